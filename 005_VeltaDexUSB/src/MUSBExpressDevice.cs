@@ -3,13 +3,19 @@ using System.Collections.Generic;
 
 namespace VeltaDex.USB
 {
+    /// <summary>
+    /// giving the Management view of a MUSBExpress device.
+    /// </summary>
     public partial class MUSBExpressDevice : IDisposable
     {
         /// <summary>
         /// Shared across all instances, so access to it has to be synchronized by its users.
         /// </summary>
+        //used to build a lookup device dictionary. The
+        /// Key for the dictionary is the hardware serial number
         private static Dictionary<string, MUSBExpressDevice> deviceLookup = new Dictionary<string, MUSBExpressDevice>();
 
+        //used for accessing one device at a time.
         object selfLock = null;
         string deviceID = null;
         IntPtr deviceHandle;
@@ -19,16 +25,37 @@ namespace VeltaDex.USB
         /// </summary>
         int timeout = 1000;
 
+        #region deviceManagement
+        /// <summary>
+        /// bootloader firmware major version number
+        /// </summary>
         byte di_BL_FW_ver_high;
+        /// <summary>
+        /// bootloader firmware minor version number
+        /// </summary>
         byte di_BL_FW_ver_low;
+        /// <summary>
+        /// usb library major version
+        /// </summary>
         byte di_USBX_FWLib_ver_high;
+        /// <summary>
+        /// usb library minor version
+        /// </summary>
         byte di_USBX_FWLib_ver_low;
         byte di_App_FW_ver_high;
         byte di_App_FW_ver_low;
+        /// <summary>
+        /// Returned by GetRandomID as the device serial number.
+        /// </summary>
         string di_randomID = null;
         UInt32 di_signature;
         byte di_devCode;
+        #endregion
 
+        /// <summary>
+        /// Returns usb id of the device>
+        /// </summary>
+        /// <returns></returns>
         public string GetDeviceID()
         {
             return deviceID;
@@ -42,16 +69,28 @@ namespace VeltaDex.USB
             return string.Format("{0}.{1}", di_BL_FW_ver_high, di_BL_FW_ver_low);
         }
 
+        /// <summary>
+        /// Returns usb application FW version of the device
+        /// </summary>
+        /// <returns></returns>
         public string GetAppFWVersion()
         {
             return string.Format("{0}.{1}", di_App_FW_ver_high, di_App_FW_ver_low);
         }
 
+        /// <summary>
+        /// Returns usb library version of the device
+        /// </summary>
+        /// <returns></returns>
         public string GetLibFWVersion()
         {
             return string.Format("{0}.{1}", di_USBX_FWLib_ver_high, di_USBX_FWLib_ver_low);
         }
 
+        /// <summary>
+        /// Used to obtain the serial number of the device
+        /// </summary>
+        /// <returns></returns>
         public string GetRandomID()
         {
             return di_randomID;

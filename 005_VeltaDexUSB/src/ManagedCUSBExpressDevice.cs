@@ -5,6 +5,9 @@ namespace VeltaDex.USB
     /// <summary>
     /// Wraps one SiUSBXp device handle and serializes calls on it with a per-instance lock.
     /// </summary>
+    /// <summary>
+    /// Used as a managed wrapper to a usb express device
+    /// </summary>
     public class ManagedCUSBExpressDevice : IDisposable
     {
         private uint numDevices;
@@ -53,9 +56,19 @@ namespace VeltaDex.USB
         }
 
         /// <summary>
+        /// General purpose IOControl for a specific device instance
+        /// </summary>
+        /// <param name="IOControlCode">device code</param>
+        /// <param name="InBuffer">Pointer to the input buffer</param>
+        /// <param name="BytesToRead">Pointer to the number of bytes that should be read from the device</param>
+        /// <param name="OutBuffer">Pointer to the output buffer</param>
+        /// <param name="BytesToWrite">Number of bytes to place in the OutBuffer</param>
+        /// <param name="BytesSucceeded">Pointer to the number of bytes that were actually written to the device</param>
+        /// <returns></returns>
+        /// <remarks>
         /// Raw pointers go straight to the driver, so callers must keep the buffers pinned and
         /// sized to match the counts passed.
-        /// </summary>
+        /// </remarks>
         public unsafe int DeviceIOControl(uint IOControlCode, void* InBuffer, uint BytesToRead,
                                           void* OutBuffer, uint BytesToWrite, uint* BytesSucceeded)
         {
@@ -67,9 +80,15 @@ namespace VeltaDex.USB
         }
 
         /// <summary>
+        /// Used to set the device time outs
+        /// </summary>
+        /// <param name="ReadTimeout">Read Timeout</param>
+        /// <param name="WriteTimeout">Write Timeout</param>
+        /// <returns></returns>
+        /// <remarks>
         /// SI_SetTimeouts sets the timeouts for every device in the process, which is why it takes
         /// the process-wide lock.
-        /// </summary>
+        /// </remarks>
         public int SetTimeout(uint ReadTimeout, uint WriteTimeout)
         {
             lock (xpressWideSyncLock)
@@ -81,8 +100,14 @@ namespace VeltaDex.USB
 
         #region Static Methods
         /// <summary>
-        /// Passes straight through to the device class using the serial number.
+        /// Used to enable/disable the devices
         /// </summary>
+        /// <param name="sn">The serial number of the device</param>
+        /// <param name="enable">true if to enable, false to disable</param>
+        /// <returns></returns>
+        /// <remarks>
+        /// Passes straight through to the device class using the serial number.
+        /// </remarks>
         public static bool EnableDevice(string sn, bool enable)
         {
             return MUSBExpressDevice.EnableDevice(sn, enable);
