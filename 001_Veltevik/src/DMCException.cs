@@ -32,6 +32,22 @@ namespace Veltevik
 		}
 
 		/// <summary>
+		/// An error nDMCErrorCode (a DMCErrorCode value) from controller nController over handle hDmc,
+		/// with the method and parameter information that BuildParameterInfo gives.
+		/// </summary>
+		public DMCException(int nDMCErrorCode, int nController, int hDmc, string sParameterInfo)
+			: base(sParameterInfo) {
+			m_sParameterInfo = sParameterInfo;
+			m_nDMCErrorCode = nDMCErrorCode;
+			m_nControllerNum = nController;
+			m_hDmc = hDmc;
+		}
+
+		public DMCException(Veltevik.DMCErrorCode code, int nController, int hDmc, string sParameterInfo)
+			: this((int)code, nController, hDmc, sParameterInfo) {
+		}
+
+		/// <summary>
 		/// Corresponds to MCR:  Motion Control Return value return type.
 		/// Values are in the DMCxxxx_API::DMCErrorCode Enumeration
 		/// </summary>

@@ -116,23 +116,23 @@ namespace Veltevik
         {
             switch (Marshal.ReadInt16(pgalReg3, 20))
             {
-                case (short)DMCProductType.DMCController_ISA:
+                case (short)DMCProductType.ControllerTypeISABus:
                 {
                     return new DMCRegISA().SetMembersFromGalReg3(pgalReg3);
                 }
-                case (short)DMCProductType.DMCController_Serial:
+                case (short)DMCProductType.ControllerTypeSerial:
                 {
                     return new DMCRegSerial().SetMembersFromGalReg3(pgalReg3);
                 }
-                case (short)DMCProductType.DMCController_PCI:
+                case (short)DMCProductType.ControllerTypePCIBus:
                 {
                     return new DMCRegPCI().SetMembersFromGalReg3(pgalReg3);
                 }
-                case (short)DMCProductType.DMCController_USB:
+                case (short)DMCProductType.ControllerTypeUSB:
                 {
                     return new DMCRegUSB().SetMembersFromGalReg3(pgalReg3);
                 }
-                case (short)DMCProductType.DMCController_Ethernet:
+                case (short)DMCProductType.ControllerTypeEthernet:
                 {
                     return new DMCRegEthernet().SetMembersFromGalReg3(pgalReg3);
                 }

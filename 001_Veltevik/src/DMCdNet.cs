@@ -156,8 +156,12 @@ namespace Veltevik {
     DMCError_FirmwareVersionTooOld = -28,
     DMCError_EthernetNoMoreHandles = -29,
     DMCError_NetworkUnreachable = -30,
+    DMCError_UnrecognizedResponse = -31,
+    DMCError_NoUnsolMsgForLParam = -32,
+    DMCError_InvalidArrayParms = -33,
     DMCWarning_Monitor = 1,
     DMCNoError = 0,
+    DMCError_None = 0,
   };
 
   [Serializable]
