@@ -2,8 +2,21 @@
  * Stand-in for SiUSBXp.dll, the USBXpress host library, and the boards behind it.
  * No hardware here: a few simulated boards, found by their serial numbers, each keeping
  * what it was last sent. A board answers each 64-byte request with one reply of the same
- * op-code (byte 0), built from what it holds: a board with no handler of its own
- * answers an op-code with the last payload it was sent under that op-code.
+ * op-code (byte 0; byte 1 is the message size; the payload follows), built from what it
+ * holds: an op-code a board has no rule for is answered with the last payload it was sent
+ * under that op-code.
+ *
+ * The boards share one ink system: six tanks (cyan, magenta, yellow, black, white 1,
+ * white 2) at 0-100 %, each filled by its pump from its bulk bottle (read by the bulk ink
+ * sensor as ADC counts, full at 1000) and drawn down by purging. A tank's float reads dry
+ * below 50 %.
+ *   heater board: Get* read back the configs set; GetData gives each thermistor at the
+ *     target of its heater while that heater is enabled (else 25 C): tanks at the ink
+ *     heater targets, water loops at the supply targets less their offsets, head water at
+ *     the supply targets; pump, fan and enables as set; the tank floats.
+ *   ink/vacuum board: each vacuum reads its target once set; pumps fill 40 % a second,
+ *     purge groups (0 white, 2 CMYK) use 20 % a second, both at once.
+ *   bulk ink sensor: the bulk bottle levels.
  *
  * Entry points: SI_GetNumDevices, SI_GetProductString, SI_Open, SI_Close, SI_Read,
  * SI_Write, SI_FlushBuffers, SI_SetTimeouts, SI_DeviceIOControl (code 1: the device
@@ -36,6 +49,7 @@ struct board {
     int disabled;
     int open;
     uint8_t held[256][MSG_SIZE];
+    uint8_t outputs[8];
     uint8_t reply[MSG_SIZE];
     int replyReady;
 };
@@ -46,10 +60,113 @@ static void answer_held(board *b, const uint8_t *request, uint8_t *reply)
     memcpy(reply, b->held[request[0]], MSG_SIZE);
 }
 
+#define PAYLOAD 2
+#define AMBIENT_COUNT 696  /* 25 C */
+
+static double tankLevel[6] = { 100, 100, 100, 100, 100, 100 };
+static double bulkLevel[10] = { 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000 };
+
+static int16_t get16(const uint8_t *p) { int16_t v; memcpy(&v, p, 2); return v; }
+static void put16(uint8_t *p, int v) { int16_t w = (int16_t)v; memcpy(p, &w, 2); }
+
+/* Heater board op-codes: 2-4 set filter count, heater and supply configs, 5-7 get them,
+   8 data, 9 output (index, on), 10 heater enables. */
+static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
+{
+    const uint8_t *heater = b->held[3] + PAYLOAD, *supply = b->held[4] + PAYLOAD, *enable = b->held[10] + PAYLOAD;
+    uint8_t *data = reply + PAYLOAD;
+    switch (request[0]) {
+    case 5: case 6: case 7:
+        memcpy(reply, b->held[request[0] - 3], MSG_SIZE);
+        break;
+    case 8: {
+        int water0 = get16(supply + 4) ? get16(supply + 4) - get16(supply) : AMBIENT_COUNT;
+        int water1 = get16(supply + 15) ? get16(supply + 15) - get16(supply + 11) : AMBIENT_COUNT;
+        put16(data + 0, enable[1] ? get16(heater + 13) : AMBIENT_COUNT);   /* white tank */
+        put16(data + 2, enable[0] ? get16(heater + 4) : AMBIENT_COUNT);    /* CMYK tank */
+        put16(data + 4, enable[2] ? water0 : AMBIENT_COUNT);
+        put16(data + 6, enable[2] ? water0 : AMBIENT_COUNT);
+        put16(data + 8, enable[3] ? water1 : AMBIENT_COUNT);
+        put16(data + 10, enable[3] ? water1 : AMBIENT_COUNT);
+        put16(data + 12, enable[2] && get16(supply + 4) ? get16(supply + 4) : AMBIENT_COUNT);
+        put16(data + 14, enable[3] && get16(supply + 15) ? get16(supply + 15) : AMBIENT_COUNT);
+        put16(data + 16, 800);
+        for (int i = 0; i < 4; i++)
+            data[18 + i] = enable[i] ? 50 : 0;
+        data[24] = b->outputs[4];
+        data[25] = b->outputs[5];
+        put16(data + 27, water0);
+        put16(data + 29, water1);
+        int floats = 0;
+        for (int i = 0; i < 6; i++)
+            if (tankLevel[i] < 50) floats |= 1 << i;
+        put16(data + 31, floats);
+        break;
+    }
+    case 9:
+        if (request[PAYLOAD] < 8)
+            b->outputs[request[PAYLOAD]] = request[PAYLOAD + 1];
+        /* fall through */
+    default:
+        answer_held(b, request, reply);
+    }
+}
+
+/* Ink/vacuum board op-codes: 2 set vacuums, 3 vacuum status, 4 board status, 5 run pump and
+   6 run purge group (index, milliseconds), 7 valve (index, open). */
+static void answer_inkvac(board *b, const uint8_t *request, uint8_t *reply)
+{
+    double seconds, target, level;
+    uint32_t ms;
+    switch (request[0]) {
+    case 3:
+        memcpy(reply, b->held[2], MSG_SIZE);
+        for (int v = 0; v < 2; v++) {
+            memcpy(&target, reply + PAYLOAD + v * 26, 8);
+            memcpy(reply + PAYLOAD + v * 26 + 18, &target, 8);
+        }
+        break;
+    case 4:
+        break;   /* no shutdown */
+    case 5: case 6:
+        memcpy(&ms, request + PAYLOAD + 1, 4);
+        seconds = ms / 1000.0;
+        for (int t = 0; t < 6; t++) {
+            int pump = request[0] == 5 && request[PAYLOAD] == t;
+            int purged = request[0] == 6 && ((request[PAYLOAD] == 0 && t >= 4) || (request[PAYLOAD] == 2 && t < 4));
+            if (pump) {
+                level = tankLevel[t] + 40 * seconds;
+                tankLevel[t] = level > 100 ? 100 : level;
+                level = bulkLevel[t] - 40 * seconds;
+                bulkLevel[t] = level < 0 ? 0 : level;
+            } else if (purged) {
+                level = tankLevel[t] - 20 * seconds;
+                tankLevel[t] = level < 0 ? 0 : level;
+            }
+        }
+        /* fall through */
+    default:
+        answer_held(b, request, reply);
+    }
+}
+
+/* Bulk ink sensor op-codes: 2 set config, 3 get config, 4 data (ten counts), 5 error frequency. */
+static void answer_bulk(board *b, const uint8_t *request, uint8_t *reply)
+{
+    if (request[0] == 3)
+        memcpy(reply, b->held[2], MSG_SIZE);
+    else if (request[0] == 4)
+        for (int i = 0; i < 10; i++)
+            put16(reply + PAYLOAD + 2 * i, (int)(bulkLevel[i] + 0.5));
+    else
+        answer_held(b, request, reply);
+}
+
 static board boards[] = {
     { "irismotion_0001", "Motion I/O board", {1, 2, 3, 1, 2, 0, 0x78, 0x56, 0x34, 0x12, 1, 1}, answer_held },
-    { "ttec1000_ink_0001", "Heater double board", {1, 2, 3, 1, 1, 4, 0x78, 0x56, 0x34, 0x12, 2, 1}, answer_held },
-    { "pump_vac_0001", "Ink/vacuum double board", {1, 2, 3, 1, 1, 7, 0x78, 0x56, 0x34, 0x12, 3, 1}, answer_held },
+    { "ttec1000_ink_0001", "Heater double board", {1, 2, 3, 1, 1, 4, 0x78, 0x56, 0x34, 0x12, 2, 1}, answer_heater },
+    { "pump_vac_0001", "Ink/vacuum double board", {1, 2, 3, 1, 1, 7, 0x78, 0x56, 0x34, 0x12, 3, 1}, answer_inkvac },
+    { "bulk_ink_0001", "Bulk ink sensor", {1, 2, 3, 1, 1, 0, 0x78, 0x56, 0x34, 0x12, 4, 1}, answer_bulk },
 };
 #define BOARD_COUNT (int)(sizeof(boards) / sizeof(boards[0]))
 

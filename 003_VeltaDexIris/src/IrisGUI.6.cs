@@ -521,7 +521,7 @@ namespace VeltaDex.Iris
         {
             foreach (KeyValuePair<string, IrisTank> entry in this.tendingManager.TankModules)
             {
-                if (entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Low)
+                if (entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Dry)
                 {
                     LogEvent(new LogEventArgs("VELVOVO", string.Format("WARNING:  Cannot purge, because tank {0} is low.", entry.Key), EventLogEntryType.Warning, 0, 0, true));
                     return;
@@ -556,7 +556,7 @@ namespace VeltaDex.Iris
             {
                 // Only tanks whose color contains "white", in any case, can block this purge;
                 // PurgeColor checks all the others.
-                if (entry.Value.Color.ToLower().Contains("white") && entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Low)
+                if (entry.Value.Color.ToLower().Contains("white") && entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Dry)
                 {
                     LogEvent(new LogEventArgs("VELVOVO", string.Format("WARNING:  Cannot purge, because tank {0} is low.", entry.Key), EventLogEntryType.Warning, 0, 0, true));
                     return;
@@ -572,7 +572,7 @@ namespace VeltaDex.Iris
         {
             foreach (KeyValuePair<string, IrisTank> entry in this.tendingManager.TankModules)
             {
-                if (!entry.Value.Color.ToLower().Contains("white") && entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Low)
+                if (!entry.Value.Color.ToLower().Contains("white") && entry.Value.InkLevelStatus == HeaterDoubleBoard.FloatStatus.Dry)
                 {
                     LogEvent(new LogEventArgs("VELVOVO", string.Format("WARNING:  Cannot purge, because tank {0} is low.", entry.Key), EventLogEntryType.Warning, 0, 0, true));
                     return;

@@ -322,7 +322,7 @@ namespace VeltaDex.Iris
                         case "inkLevel_DataGridViewColumn":
                             // Anything other than Low is shown as "Full" in green, including any
                             // float status besides Low.
-                            if (tank.InkLevelStatus == DoubleBoardLib.HeaterDoubleBoard.FloatStatus.Low)
+                            if (tank.InkLevelStatus == DoubleBoardLib.HeaterDoubleBoard.FloatStatus.Dry)
                             {
                                 e.Value = "Low";
                                 tankData_DataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex].Style.BackColor = Color.Red;

@@ -116,7 +116,7 @@ namespace VeltaDex.Iris
                 {
                     // An unregistered name does not throw; it reads as an empty tank at 0 degrees,
                     // so callers cannot tell a bad name from a real empty reading.
-                    tank.FloatStatus = HeaterDoubleBoard.FloatStatus.Empty;
+                    tank.FloatStatus = HeaterDoubleBoard.FloatStatus.Dry;
                     tank.TankTemperature = 0;
                 }
                 return tank;

@@ -11,7 +11,7 @@ using VeltaDex;
 using VeltaDex.Global;
 using VeltaDex.USB;
 using System.Runtime.CompilerServices;
-using DoubleBoardLib.HeaterDoubleBoard;
+using static DoubleBoardLib.HeaterDoubleBoard;
 
 namespace VeltaDex.Iris {
     /// <summary>
@@ -790,7 +790,7 @@ namespace VeltaDex.Iris {
                                 lowInkTanks.Add(tank.Color);
                             }
                         }
-                        else if (tank.InkLevelStatus == FloatStatus.High && lowInkTanks.Contains(tank.Color)) {
+                        else if (tank.InkLevelStatus == FloatStatus.Wet && lowInkTanks.Contains(tank.Color)) {
                             lowInkTanks.RemoveAll(s => s == tank.Color);
                             this.inkControl.FillCancel(tank.Color);
                         }
