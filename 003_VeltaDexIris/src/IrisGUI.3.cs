@@ -959,7 +959,7 @@ namespace VeltaDex.Iris
 			if (printTemperatureDumpBooleanSwitch.Enabled)
 			{
 				string loggingPrintType = "unidirectional";
-				if (e.CurrentPrint.PrintMode.Direction == PrintDirection.BIDIRECTIONAL)
+				if (e.CurrentPrint.PrintMode.Direction == PrintDirection.Bidirectional)
 				{
 					loggingPrintType = "bidirectional";
 				}

@@ -50,8 +50,8 @@ namespace VeltaDex.Iris
                 // Each water temperature is the mean of its inlet and outlet readings.
                 double water0Temp = (this.water0InTemp_NumericTextBox.Value + this.water0OutTemp_NumericTextBox.Value) / 2;
                 double water1Temp = (this.water1InTemp_NumericTextBox.Value + this.water1OutTemp_NumericTextBox.Value) / 2;
-                double vacuum0Reading = Math.Round(this.vac0Reading_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.English),2);
-                double vacuum1Reading = Math.Round(this.vac1Reading_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.English),2);
+                double vacuum0Reading = Math.Round(this.vac0Reading_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches),2);
+                double vacuum1Reading = Math.Round(this.vac1Reading_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches),2);
 
                 // The log columns are head 0, head 1, water 0, water 1, vacuum 0 and vacuum 1. The
                 // head temps and vacuum values are rounded to 2 decimals, and the vacuum is in
@@ -509,10 +509,10 @@ namespace VeltaDex.Iris
 
             printInfo.SetPrintOrigins(this.configObject.MotionSettings.PrintOriginX, this.configObject.MotionSettings.PrintOriginY);
             printInfo.SetPrintMaximums(this.configObject.MotionSettings.MaxPrintX, this.configObject.MotionSettings.MaxPrintY);
-            double requestedLeftMargin = this.leftMediaEdge_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.English);
-            double requestedTopMargin = this.topMediaEdge_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.English);
-            double requestedHorizontalCopyGap = this.horizontalCopyGap_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.English);
-            double requestedVerticalCopyGap = this.verticalCopyGap_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.English);
+            double requestedLeftMargin = this.leftMediaEdge_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.Inches);
+            double requestedTopMargin = this.topMediaEdge_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.Inches);
+            double requestedHorizontalCopyGap = this.horizontalCopyGap_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.Inches);
+            double requestedVerticalCopyGap = this.verticalCopyGap_MetricEnglishConversionTextBox.GetInUnits(VeltaDex.GUIControls.MetricEnglishConversionTextBox.ConversionUnits.Inches);
             printInfo.SetPositions(layer, requestedLeftMargin, requestedTopMargin, false);
 
             printInfo.SetCopyGaps(requestedHorizontalCopyGap, requestedVerticalCopyGap, false);
@@ -563,9 +563,9 @@ namespace VeltaDex.Iris
                 bulbMode.RightBulb.ForwardShutterState = ShutterState.Closed;
                 bulbMode.RightBulb.ReverseShutterState = ShutterState.Closed;
                 if (printDirection == PrintDirection.Bidirectional)
-                    bulbMode.Direction = ModeDirection.Bidirectional;
+                    bulbMode.Direction = PrintDirection.Bidirectional;
                 else
-                    bulbMode.Direction = ModeDirection.Unidirectional;
+                    bulbMode.Direction = PrintDirection.Unidirectional;
             }
 
             printInfo.SetBulbMode(bulbMode, GetLampMode(bulbMode));

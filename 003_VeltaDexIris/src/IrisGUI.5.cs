@@ -727,7 +727,7 @@ namespace VeltaDex.Iris
 		{
 			double horizontalResolution = 604.761905;
 			double verticalResolution = 601.183432;
-			PrintMode printMode = GetPrintMode(8, verticalResolution, PrintDirection.Forward, 1, false);
+			PrintMode printMode = GetPrintMode(8, verticalResolution, PrintDirection.Unidirectional, 1, false);
 			WaveformMap waveMap = GetWaveformMap(horizontalResolution, verticalResolution);
 			PrintAlignment printAlignment = GetPrintAlignment(horizontalResolution, verticalResolution);
 			if (!tendingManager.HeadsAreAtTemp())

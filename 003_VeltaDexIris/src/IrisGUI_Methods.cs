@@ -690,8 +690,8 @@ namespace VeltaDex.Iris
             uniLampMode_ComboBox.Items.Clear();
             biLampMode_ComboBox.Items.Clear();
 
-            unidirectionalModes = allModes.FindAll(delegate(BulbMode b) { return b.Direction == ModeDirection.Unidirectional; });
-            bidirectionalModes = allModes.FindAll(delegate(BulbMode b) { return b.Direction == ModeDirection.Bidirectional; });
+            unidirectionalModes = allModes.FindAll(delegate(BulbMode b) { return b.Direction == PrintDirection.Unidirectional; });
+            bidirectionalModes = allModes.FindAll(delegate(BulbMode b) { return b.Direction == PrintDirection.Bidirectional; });
 
             if (unidirectionalModes != null)
             {
@@ -805,18 +805,18 @@ namespace VeltaDex.Iris
                         //We went from English to Metric or Metric to Metric
                         SetMetricLabels();
 
-                        leftMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        topMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        horizontalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        verticalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
+                        leftMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        topMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        horizontalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        verticalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
 
-                        sendGantryAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        sendCarriageAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
+                        sendGantryAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        sendCarriageAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
 
-                        vac0Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        vac1Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        vac0Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
-                        vac1Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Metric_mm;
+                        vac0Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        vac1Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        vac0Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
+                        vac1Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Millimeters;
                     }
                 }
                 else
@@ -824,18 +824,18 @@ namespace VeltaDex.Iris
                     //we're going to English, no matter what
                     SetEnglishLabels();
 
-                    leftMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    topMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    horizontalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    verticalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
+                    leftMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    topMediaEdge_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    horizontalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    verticalCopyGap_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
 
-                    sendGantryAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    sendCarriageAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
+                    sendGantryAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    sendCarriageAbsolute_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
 
-                    vac0Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    vac1Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    vac0Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
-                    vac1Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.English_in;
+                    vac0Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    vac1Setting_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    vac0Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
+                    vac1Reading_MetricEnglishConversionTextBox.Units = MetricEnglishConversionTextBox.ConversionUnits.Inches;
                 }
             };
 

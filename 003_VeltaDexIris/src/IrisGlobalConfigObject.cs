@@ -128,13 +128,14 @@ namespace VeltaDex.Iris
             ((XmlElement)node).SetAttribute("vacuumReadingFilter", "8");
 
 
-            String carriageStepsValue=((XmlElement)node).GetAttribute("carriageMotorStepsPerInch");
+            XmlElement motionNode = (XmlElement)doc.SelectSingleNode("//configuration/MotionConfigurationSection");
+            String carriageStepsValue = motionNode != null ? motionNode.GetAttribute("carriageMotorStepsPerInch") : "";
 
             // A failed calibration can leave the text NaN. It is replaced with a placeholder so
             // the section still parses, and the user is told to recalibrate.
             if (carriageStepsValue == "NaN")
             {
-                ((XmlElement)node).SetAttribute("carriageMotorStepsPerInch", "5900.0");
+                motionNode.SetAttribute("carriageMotorStepsPerInch", "5900.0");
                 MessageBox.Show("The carriage needs to be recalibrated.  Click the 'Calibrate Carriage' button on the Service tab.");
             }
 

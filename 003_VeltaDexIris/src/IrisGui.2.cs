@@ -592,9 +592,9 @@ namespace VeltaDex.Iris
                         this.verticalCopyGap_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches, 0);
                     }
 
-                    // Index 1 must be the Reverse entry of the direction combo; every other
+                    // Index 1 must be the Bidirectional entry of the direction combo; every other
                     // direction maps to index 0.
-                    if (singlePreviewFile.PrintModeDirection == PrintDirection.Reverse)
+                    if (singlePreviewFile.PrintModeDirection == PrintDirection.Bidirectional)
                     {
                         this.printDirection_ComboBox.SelectedIndex = 1;
                     }
@@ -772,7 +772,7 @@ namespace VeltaDex.Iris
                     }
 
                     // Direction, DPI and passes are taken from the first layer only.
-                    if (layers[0].PrintModeDirection == PrintDirection.Reverse)
+                    if (layers[0].PrintModeDirection == PrintDirection.Bidirectional)
                     {
                         this.printDirection_ComboBox.SelectedIndex = 1;
                     }

@@ -7,7 +7,7 @@ using VeltaDex.Iris.Properties;
 
 namespace VeltaDex.Iris
 {
-	public enum ModeDirection : int
+	public enum PrintDirection : int
 	{
 		Unidirectional = 0,
 		Bidirectional = 1

@@ -83,7 +83,7 @@ namespace Tests.USB
             change.PerformClick();
             refresh.PerformClick();
             Assert.Equal("AB", Row(list, 1)[4]);
-            var core = new VeltaDex.USB.UsbFpgaCore();
+            var core = new global::VeltaDex.USB.UsbFpgaCore();
             core.Open(1);
             Assert.Equal("AB" + new string('\0', 14), core.GetEepromID());
             core.Close();
