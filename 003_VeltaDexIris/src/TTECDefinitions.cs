@@ -7,12 +7,6 @@ using VeltaDex.Iris.Properties;
 
 namespace VeltaDex.Iris
 {
-	public enum PrintDirection : int
-	{
-		Unidirectional = 0,
-		Bidirectional = 1
-	}
-
 	/// <summary>
 	/// Dry and wet are separate bits, so both (0x3) or neither (0) can be represented.
 	/// </summary>

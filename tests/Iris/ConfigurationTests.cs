@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using VeltaDex;
 using VeltaDex.Global;
 using VeltaDex.Iris;
 using Xunit;
