@@ -155,26 +155,25 @@ namespace Veltevik
 
 		public int ecOpenDesc(string sDescription, IntPtr hWnd)
 		{
-			int nController = FindControllerByDescription(sDescription);
-			if (nController == 0)
-				return (int)DMCErrorCode.DMCError_Registry;
-			int hDmc;
-			int nError = DMCOpen((ushort)nController, hWnd, out hDmc);
-			if (nError == (int)DMCErrorCode.DMCError_None)
-			{
-				m_nController = nController;
-				m_hDmc = hDmc;
-			}
-			return nError;
+			return OpenByDescription(sDescription, false, hWnd.ToInt32());
 		}
 
 		public int ecOpenDesc2(string sDescription, int hThreadId)
+		{
+			return OpenByDescription(sDescription, true, hThreadId);
+		}
+
+		/// <summary>
+		/// Opens the controller found by FindControllerByDescription, notifying the thread (or the
+		/// window) hNotify.
+		/// </summary>
+		private int OpenByDescription(string sDescription, bool bNotifyThread, int hNotify)
 		{
 			int nController = FindControllerByDescription(sDescription);
 			if (nController == 0)
 				return (int)DMCErrorCode.DMCError_Registry;
 			int hDmc;
-			int nError = DMCOpen2((ushort)nController, hThreadId, out hDmc);
+			int nError = bNotifyThread ? DMCOpen2((ushort)nController, hNotify, out hDmc) : DMCOpen((ushort)nController, (IntPtr)hNotify, out hDmc);
 			if (nError == (int)DMCErrorCode.DMCError_None)
 			{
 				m_nController = nController;

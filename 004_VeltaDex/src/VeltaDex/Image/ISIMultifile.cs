@@ -64,13 +64,7 @@ namespace VeltaDex.Image
                     HorizontalCopyGap = reader.ReadDouble();
                     VerticalCopyGap = reader.ReadDouble();
                     TestPrint = reader.ReadByte() != 0;
-                    int previewLength = reader.ReadInt32();
-                    GlobalPreview = null;
-                    if (previewLength > 0)
-                    {
-                        using (Bitmap png = new Bitmap(new MemoryStream(reader.ReadBytes(previewLength))))
-                            GlobalPreview = new Bitmap(png);
-                    }
+                    GlobalPreview = IrisISIFile3.ReadPreview(reader);
                     layerOffsets = new List<long>();
                     for (int n = reader.ReadInt32(); n > 0; n--)
                         layerOffsets.Add(reader.ReadInt64());

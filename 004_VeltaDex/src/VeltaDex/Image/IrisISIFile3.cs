@@ -128,13 +128,7 @@ namespace VeltaDex.Image
                 VerticalCopies = reader.ReadInt32();
                 HorizontalCopyGap = reader.ReadDouble();
                 VerticalCopyGap = reader.ReadDouble();
-                int previewLength = reader.ReadInt32();
-                Preview = null;
-                if (previewLength > 0)
-                {
-                    using (Bitmap png = new Bitmap(new MemoryStream(reader.ReadBytes(previewLength))))
-                        Preview = new Bitmap(png);
-                }
+                Preview = ReadPreview(reader);
                 dataOffset = stream.Position;
                 return true;
             }
@@ -148,6 +142,18 @@ namespace VeltaDex.Image
                 Dispose();
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A preview as both formats store it: its length, then a PNG (length 0: none).
+        /// </summary>
+        internal static Bitmap ReadPreview(BinaryReader reader)
+        {
+            int length = reader.ReadInt32();
+            if (length == 0)
+                return null;
+            using (Bitmap png = new Bitmap(new MemoryStream(reader.ReadBytes(length))))
+                return new Bitmap(png);
         }
 
         /// <summary>
