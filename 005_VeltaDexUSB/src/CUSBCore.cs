@@ -35,6 +35,10 @@ namespace VeltaDex.USB
         [DllImport(Driver)]
         internal static extern int EZ_AbortEndpoint(IntPtr handle, byte address);
 
+        [DllImport(Driver)]
+        internal static extern int EZ_BulkTransfer(IntPtr handle, byte address, [In, Out] byte[] buffer, int length,
+            out int transferred);
+
         const int SERIAL_LENGTH = 64;
 
         private IntPtr handle = MUSBUtils.INVALID_HANDLE_VALUE;
@@ -144,6 +148,18 @@ namespace VeltaDex.USB
         public bool Abort()
         {
             return CUSBCore.EZ_AbortEndpoint(core.DeviceHandle, address) == 0;
+        }
+
+        /// <summary>
+        /// Moves length bytes of buffer through this endpoint (OUT below 0x80, IN from 0x80) in
+        /// pieces of the transfer size; length becomes the count moved.
+        /// </summary>
+        public bool XferData(byte[] buffer, ref int length)
+        {
+            int transferred;
+            bool ok = CUSBCore.EZ_BulkTransfer(core.DeviceHandle, address, buffer, length, out transferred) == 0;
+            length = transferred;
+            return ok;
         }
 
         public uint GetXferSize()

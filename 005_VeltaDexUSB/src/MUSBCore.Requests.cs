@@ -72,6 +72,18 @@ namespace VeltaDex.USB
             }
         }
 
+        /// <summary>
+        /// Sends the whole of buffer out through an OUT endpoint.
+        /// </summary>
+        public bool WriteEndpoint(int endpoint, byte[] buffer)
+        {
+            int length = buffer.Length;
+            lock (objSyncLock)
+            {
+                return unman.GetEndpoint((byte)endpoint).XferData(buffer, ref length) && length == buffer.Length;
+            }
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)

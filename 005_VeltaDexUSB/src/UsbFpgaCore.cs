@@ -12,11 +12,12 @@ namespace VeltaDex.USB
         /// <summary>
         /// Request 0xB0 carries the next piece of the configuration file (value 1 on the first piece
         /// starts a new load), 0xB1 reads the FPGA's done flag, 0xB2 writes register value to
-        /// register index.
+        /// register index, 0xB3 reads register value.
         /// </summary>
         const byte FPGA_LOAD_DATA = 0xB0;
         const byte FPGA_LOAD_DONE = 0xB1;
         const byte FPGA_REGISTER = 0xB2;
+        const byte FPGA_REGISTER_READ = 0xB3;
 
         /// <summary>
         /// Sends the .bin file to the FPGA; false when the file can't be read or the FPGA does not
@@ -50,6 +51,11 @@ namespace VeltaDex.USB
         public bool LoadFpgaRegister(byte register, byte value)
         {
             return SendControlCodeWrite(new byte[0], FPGA_REGISTER, register, value);
+        }
+
+        public bool ReadFpgaRegister(byte register, ref byte value)
+        {
+            return SendControlCode(ref value, FPGA_REGISTER_READ, register, 0);
         }
     }
 }

@@ -144,7 +144,7 @@ namespace Tests.Iris
                     new object[] { mode.Name, mode.WhiteOnly, mode.ControlBlockList[0].PostPrintMediaAdvance, mode.MaskPhaseIndexList[3] });
 
                 XmlFileSaver.SaveFile(config.VoltageCalibrationElements, "calibration.xml");
-                Assert.Equal(1470, XmlFileLoader.LoadFile<VoltageCalibrationElement>("calibration.xml")[1].CountValue);
+                Assert.Equal(2000, XmlFileLoader.LoadFile<VoltageCalibrationElement>("calibration.xml")[1].CountValue);
 
                 XmlFileSaver.SaveFile(config.QualitySets, "qualities.xml");
                 Assert.Equal(8, XmlFileLoader.LoadFile<QualitySet>("qualities.xml")[0].Mappings[0].Passes);

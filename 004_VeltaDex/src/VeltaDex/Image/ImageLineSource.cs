@@ -60,14 +60,14 @@ namespace VeltaDex.Image
             return planes;
         }
 
-        protected static int GetPixel(byte[] line, long x, int bitsPerPixel)
+        public static int GetPixel(byte[] line, long x, int bitsPerPixel)
         {
             long bit = x * bitsPerPixel;
             int shift = 8 - bitsPerPixel - (int)(bit % 8);
             return (line[bit / 8] >> shift) & ((1 << bitsPerPixel) - 1);
         }
 
-        protected static void SetPixel(byte[] line, long x, int bitsPerPixel, int value)
+        public static void SetPixel(byte[] line, long x, int bitsPerPixel, int value)
         {
             long bit = x * bitsPerPixel;
             int shift = 8 - bitsPerPixel - (int)(bit % 8);
