@@ -16,8 +16,15 @@
  *   EI m[,p]      event mask: bits 0-7 axis complete, 8 all complete, 13 program stopped
  *   TC0 TC1       last error code (and its text)
  *   XQ #label  HX  EN  WT ms  JP #label  UI n      program execution, user interrupt
- *   SP AC DC PA PR (n,n,.. or X=n), BG ST AB [axes], SH MO [axes],
- *   DP DE (define position), TP TD RP [axes]       motion
+ *   SP AC DC PA PR (n,n,.. or X=n), BG ST AB HM [axes], SH MO [axes],
+ *   DP DE (define position), TP TD RP [axes]       motion; HM makes the next BG a move
+ *                                                  to the home switch, at position 0
+ *   BP BN         burn program / parameters (accepted, nothing to keep)
+ * An axis moves in motor units (RP and TD read them); TP reads its main encoder. The
+ * printer's axes (see IrisDMCMotion): X and Y, the gantry servos, read their motor
+ * encoder on TP and the gantry's linear encoders (1 count a micron, 2 motor counts each)
+ * on TD; Z, the carriage stepper, reads its steps (5897 an inch) on TD and the carriage's
+ * linear encoder (1 count a micron) on TP.
  * Expressions are evaluated left to right (+ - * /), as the controller does.
  * Binary commands (the stand-in's own form): 0x80, a length byte, the ASCII command.
  * Notifications go to the thread given at open through the poster the caller registers
@@ -186,6 +193,10 @@ static int axis_index(char letter)
     return p && letter ? p - names : -1;
 }
 
+/* Main encoder (TP) counts per motor unit, and auxiliary (TD) counts per motor unit. */
+static const double mainRatio[AXES] = { 1, 1, 25400.0 / 5897.0, 1, 1, 1, 1, 1 };
+static const double auxRatio[AXES] = { 0.5, 0.5, 1, 1, 1, 1, 1, 1 };
+
 static double axis_position(axis *a)
 {
     if (!a->moving)
@@ -295,7 +306,9 @@ static int operand(controller *c, const char *name, double *value)
         int i = axis_index(name[3]);
         if (i < 0) return 0;
         axis *a = &c->axes[i];
-        if (!strncmp(name, "_TP", 3) || !strncmp(name, "_TD", 3) || !strncmp(name, "_RP", 3) || !strncmp(name, "_DE", 3))
+        if (!strncmp(name, "_TP", 3)) { *value = round(axis_position(a) * mainRatio[i]); return 1; }
+        if (!strncmp(name, "_TD", 3)) { *value = round(axis_position(a) * auxRatio[i]); return 1; }
+        if (!strncmp(name, "_RP", 3) || !strncmp(name, "_DE", 3))
             { *value = round(axis_position(a)); return 1; }
         if (!strncmp(name, "_BG", 3)) { *value = a->moving; return 1; }
         if (!strncmp(name, "_MO", 3)) { *value = a->motorOff; return 1; }
@@ -565,8 +578,9 @@ static int command(controller *c, const char *cmd, char *out, int cap, int inPro
         }
         return 1;
     }
+    if (!strcmp(op, "BP") || !strcmp(op, "BN")) return 1;
     if (!strcmp(op, "BG") || !strcmp(op, "ST") || !strcmp(op, "AB") || !strcmp(op, "SH") || !strcmp(op, "MO")
-        || !strcmp(op, "TP") || !strcmp(op, "TD") || !strcmp(op, "RP")) {
+        || !strcmp(op, "HM") || !strcmp(op, "TP") || !strcmp(op, "TD") || !strcmp(op, "RP")) {
         int chosen[AXES], first = 1;
         if (!axis_list(args, chosen)) return 0;
         for (int i = 0; i < AXES; i++) {
@@ -579,6 +593,9 @@ static int command(controller *c, const char *cmd, char *out, int cap, int inPro
                 a->position = round(axis_position(a));
                 a->moving = 0;
                 a->hasPending = 0;
+            } else if (!strcmp(op, "HM")) {
+                a->pending = 0;
+                a->hasPending = 1;
             } else if (!strcmp(op, "SH")) {
                 a->motorOff = 0;
             } else if (!strcmp(op, "MO")) {
@@ -586,7 +603,8 @@ static int command(controller *c, const char *cmd, char *out, int cap, int inPro
                 a->motorOff = 1;
             } else {
                 if (!first) append(out, cap, ",");
-                append_number(out, cap, round(axis_position(a)));
+                double ratio = op[1] == 'P' && op[0] == 'T' ? mainRatio[i] : op[1] == 'D' ? auxRatio[i] : 1;
+                append_number(out, cap, round(axis_position(a) * ratio));
                 first = 0;
             }
         }

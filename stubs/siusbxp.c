@@ -17,6 +17,10 @@
  *   ink/vacuum board: each vacuum reads its target once set; pumps fill 40 % a second,
  *     purge groups (0 white, 2 CMYK) use 20 % a second, both at once.
  *   bulk ink sensor: the bulk bottle levels.
+ *   motion-I/O board: keeps its five relays (left and right heater power, table vacuum
+ *     zones 1 and 2, vacuum footswitch) as set; its status reads the e-stop released
+ *     unless the environment variable SIUSBXP_ESTOP is set (and not "0"), the vacuum on
+ *     while a table zone is, then the relays.
  *
  * Entry points: SI_GetNumDevices, SI_GetProductString, SI_Open, SI_Close, SI_Read,
  * SI_Write, SI_FlushBuffers, SI_SetTimeouts, SI_DeviceIOControl (code 1: the device
@@ -25,6 +29,7 @@
  */
 #include <pthread.h>
 #include <stdint.h>
+#include <stdlib.h>
 #include <string.h>
 
 #define SI_SUCCESS 0x00
@@ -150,6 +155,25 @@ static void answer_inkvac(board *b, const uint8_t *request, uint8_t *reply)
     }
 }
 
+/* Motion-I/O board op-codes: 2 relays (0x00 off, 0xFE on, 0xFF unchanged), 3 status. */
+static void answer_motion(board *b, const uint8_t *request, uint8_t *reply)
+{
+    const char *estop = getenv("SIUSBXP_ESTOP");
+    if (request[0] == 2) {
+        for (int i = 0; i < 5; i++)
+            if (request[PAYLOAD + i] != 0xFF)
+                b->outputs[i] = request[PAYLOAD + i] == 0xFE;
+        answer_held(b, request, reply);
+    } else if (request[0] == 3) {
+        memcpy(reply, request, MSG_SIZE);
+        reply[PAYLOAD] = estop && *estop && strcmp(estop, "0") != 0;
+        reply[PAYLOAD + 1] = b->outputs[2] || b->outputs[3];
+        memcpy(reply + PAYLOAD + 2, b->outputs, 5);
+    } else {
+        answer_held(b, request, reply);
+    }
+}
+
 /* Bulk ink sensor op-codes: 2 set config, 3 get config, 4 data (ten counts), 5 error frequency. */
 static void answer_bulk(board *b, const uint8_t *request, uint8_t *reply)
 {
@@ -163,7 +187,7 @@ static void answer_bulk(board *b, const uint8_t *request, uint8_t *reply)
 }
 
 static board boards[] = {
-    { "irismotion_0001", "Motion I/O board", {1, 2, 3, 1, 2, 0, 0x78, 0x56, 0x34, 0x12, 1, 1}, answer_held },
+    { "irismotion_0001", "Motion I/O board", {1, 2, 3, 1, 2, 0, 0x78, 0x56, 0x34, 0x12, 1, 1}, answer_motion },
     { "ttec1000_ink_0001", "Heater double board", {1, 2, 3, 1, 1, 4, 0x78, 0x56, 0x34, 0x12, 2, 1}, answer_heater },
     { "pump_vac_0001", "Ink/vacuum double board", {1, 2, 3, 1, 1, 7, 0x78, 0x56, 0x34, 0x12, 3, 1}, answer_inkvac },
     { "bulk_ink_0001", "Bulk ink sensor", {1, 2, 3, 1, 1, 0, 0x78, 0x56, 0x34, 0x12, 4, 1}, answer_bulk },

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading;
-using VeltaDex.DMC;
-using VeltaDex.Graphics;
 using VeltaDex.GUIControls;
 using System.Xml;
 

@@ -649,9 +649,9 @@ namespace VeltaDex.Iris
 				}
 			}
 
-			public void CalculateMotorCount(double inchesDestination, ref long xCounts, ref long yCounts)
+			public void CalculateMotorCount(double inchesDestination, out long xCounts, out long yCounts)
 			{
-				CalculateMotorCount(inchesDestination, ref xCounts, ref yCounts, 0);
+				CalculateMotorCount(inchesDestination, out xCounts, out yCounts, 0);
 			}
 
 			/// <summary>
@@ -660,7 +660,7 @@ namespace VeltaDex.Iris
 			/// in encoder units. The Y target is shifted by gantryOrthagonalityMicrons to correct
 			/// gantry skew.
 			/// </summary>
-			public void CalculateMotorCount(double inchesDestination, ref long xCounts, ref long yCounts, int gantryOrthagonalityMicrons)
+			public void CalculateMotorCount(double inchesDestination, out long xCounts, out long yCounts, int gantryOrthagonalityMicrons)
 			{
 				long xColumn, yColumn;
 				int xIndex, yIndex;
@@ -858,7 +858,7 @@ namespace VeltaDex.Iris
 				}
 
 
-				CalculateMotorCount(dest, ref xCounts, ref yCounts, gantryOrthagonalityMicronAdjustment);
+				CalculateMotorCount(dest, out xCounts, out yCounts, gantryOrthagonalityMicronAdjustment);
 				// In even/odd mode, passes with interlace phase 1 are shifted by one column to
 				// fill between the dots of the other phase.
 				if (passBlock.EvenOdd)
@@ -1410,9 +1410,9 @@ namespace VeltaDex.Iris
 						}
 						long xCounts = 0, yCounts = 0;
 						if (!moveBlock.PrintBackwards)
-							CalculateMotorCount(moveBlock.TopGantryPosition, ref xCounts, ref yCounts, gantryOrthagonalityMicronAdjustment);
+							CalculateMotorCount(moveBlock.TopGantryPosition, out xCounts, out yCounts, gantryOrthagonalityMicronAdjustment);
 						else
-							CalculateMotorCount(moveBlock.BottomGantryPosition, ref xCounts, ref yCounts, gantryOrthagonalityMicronAdjustment);
+							CalculateMotorCount(moveBlock.BottomGantryPosition, out xCounts, out yCounts, gantryOrthagonalityMicronAdjustment);
 
 						motion.GantryMoveAbsoluteMotorCounts(xCounts, yCounts);
 						if (stopFlag)
