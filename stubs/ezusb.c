@@ -15,8 +15,8 @@
  * scaled by 0.3749 on the way in), and 0xC1 reads the outputs back through the 4700 /
  * 104700 divider into a 2.5 V, 12-bit ADC, 0 on channels whose power bit (register 0x18)
  * is off, followed by 16 head thermistor
- * words at each head's temperature (40 C until EZ_SetHeadTemperature, a stand-in-only
- * export, changes it). Register 0x04 onwards (the position counter) reads back what was
+ * words at each head's temperature (standin.c: 40 C until the heater board heats the water
+ * loops, or EZ_SetHeadTemperature, a stand-in-only export, sets one). Register 0x04 onwards (the position counter) reads back what was
  * written. Swaths come through endpoint 0x02 into an image FIFO of 8: raising timed fire
  * (control bit 0) fires the oldest at once, and while automatic head reset or PLL fire
  * (bits 1, 2) is on one is printed every 200 ms; strobe 0x01 bit 0 empties it, register
@@ -29,6 +29,8 @@
 #include <stdint.h>
 #include <string.h>
 #include <time.h>
+
+extern double standinHeadCelsius[16];
 
 #define FIFO_SWATHS 8
 #define PASS_MS 200
@@ -47,7 +49,6 @@ typedef struct {
     long fpgaBytes;
     uint8_t registers[256];
     uint16_t dac[16];
-    double headTemp[16];
     int fifo;
     long fifoSince;
 } board;
@@ -150,8 +151,6 @@ int EZ_Open(int index, void **handle)
     if (!b->initialised) {
         strncpy((char *)b->eeprom + 0x20, b->eepromId, 16);
         memcpy(b->eeprom + 0x30, b->revision, 4);
-        for (int i = 0; i < 16; i++)
-            b->headTemp[i] = 40.0;
         b->initialised = 1;
     }
     b->open++;
@@ -222,7 +221,7 @@ int EZ_ControlTransfer(void *h, int directionIn, uint8_t request, uint16_t value
     } else if (b && request == 0xC1 && directionIn && length >= 64) {
         for (int i = 0; i < 16; i++) {
             uint16_t volts = channel_powered(b, i) ? output_count(b, i) : 0;
-            uint16_t temp = thermistor_count(b->headTemp[i]);
+            uint16_t temp = thermistor_count(standinHeadCelsius[i]);
             buffer[2 * i] = volts >> 8;
             buffer[2 * i + 1] = volts & 0xFF;
             buffer[32 + 2 * i] = temp >> 8;
@@ -267,9 +266,6 @@ int EZ_BulkTransfer(void *h, uint8_t address, uint8_t *buffer, int length, int *
 /* Stand-in only: what the thermistor of a voltage-controller channel reads. */
 void EZ_SetHeadTemperature(int channel, double celsius)
 {
-    pthread_mutex_lock(&lock);
-    for (int i = 0; i < BOARD_COUNT; i++)
-        if (channel >= 0 && channel < 16)
-            boards[i].headTemp[channel] = celsius;
-    pthread_mutex_unlock(&lock);
+    if (channel >= 0 && channel < 16)
+        standinHeadCelsius[channel] = celsius;
 }

@@ -13,7 +13,9 @@
  *   heater board: Get* read back the configs set; GetData gives each thermistor at the
  *     target of its heater while that heater is enabled (else 25 C): tanks at the ink
  *     heater targets, water loops at the supply targets less their offsets, head water at
- *     the supply targets; pump, fan and enables as set; the tank floats.
+ *     the supply targets (on the older 10 kohm divider of those two thermistors); pump,
+ *     fan and enables as set; the tank floats. The heads in the water loops (standin.c;
+ *     addresses 0-7 in loop 0, 8-11 in loop 1) follow the head water.
  *   ink/vacuum board: each vacuum reads its target once set; pumps fill 40 % a second,
  *     purge groups (0 white, 2 CMYK) use 20 % a second, both at once.
  *   bulk ink sensor: the bulk bottle levels.
@@ -22,11 +24,14 @@
  *     unless the environment variable SIUSBXP_ESTOP is set (and not "0"), the vacuum on
  *     while a table zone is, then the relays.
  *
+ * The legacy ink boards pump001_pmp1 and pump001_pmp2 answer as the ink/vacuum board.
+ *
  * Entry points: SI_GetNumDevices, SI_GetProductString, SI_Open, SI_Close, SI_Read,
  * SI_Write, SI_FlushBuffers, SI_SetTimeouts, SI_DeviceIOControl (code 1: the device
  * information block), and SI_EnableDevice, which stands for the device manager's
  * enable/disable of a board by serial number.
  */
+#include <math.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -71,6 +76,21 @@ static void answer_held(board *b, const uint8_t *request, uint8_t *reply)
 static double tankLevel[6] = { 100, 100, 100, 100, 100, 100 };
 static double bulkLevel[10] = { 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000 };
 
+extern double standinHeadCelsius[16];
+
+/* A thermistor (10 kohm at 25 C, B 3950) on the low side of pullup into a 10-bit ADC on 3.3 V. */
+static double count_celsius(int count, double pullup)
+{
+    double v = 3.3 * count / 1023.0;
+    return 1.0 / (1.0 / 298.15 + log(pullup * v / (3.3 - v) / 10000.0) / 3950.0) - 273.15;
+}
+
+static int celsius_count(double celsius, double pullup)
+{
+    double r = 10000.0 * exp(3950.0 * (1.0 / (celsius + 273.15) - 1.0 / 298.15));
+    return (int)lround(1023.0 * r / (r + pullup));
+}
+
 static int16_t get16(const uint8_t *p) { int16_t v; memcpy(&v, p, 2); return v; }
 static void put16(uint8_t *p, int v) { int16_t w = (int16_t)v; memcpy(p, &w, 2); }
 
@@ -93,8 +113,8 @@ static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
         put16(data + 6, enable[2] ? water0 : AMBIENT_COUNT);
         put16(data + 8, enable[3] ? water1 : AMBIENT_COUNT);
         put16(data + 10, enable[3] ? water1 : AMBIENT_COUNT);
-        put16(data + 12, enable[2] && get16(supply + 4) ? get16(supply + 4) : AMBIENT_COUNT);
-        put16(data + 14, enable[3] && get16(supply + 15) ? get16(supply + 15) : AMBIENT_COUNT);
+        put16(data + 12, celsius_count(standinHeadCelsius[0], 10000));
+        put16(data + 14, celsius_count(standinHeadCelsius[8], 10000));
         put16(data + 16, 800);
         for (int i = 0; i < 4; i++)
             data[18 + i] = enable[i] ? 50 : 0;
@@ -114,6 +134,10 @@ static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
         /* fall through */
     default:
         answer_held(b, request, reply);
+    }
+    for (int i = 0; i < 12; i++) {
+        int loop = i < 8 ? 0 : 1, target = get16(supply + (loop ? 15 : 4));
+        standinHeadCelsius[i] = enable[2 + loop] && target ? count_celsius(target, 4700) : 25.0;
     }
 }
 
@@ -191,6 +215,8 @@ static board boards[] = {
     { "ttec1000_ink_0001", "Heater double board", {1, 2, 3, 1, 1, 4, 0x78, 0x56, 0x34, 0x12, 2, 1}, answer_heater },
     { "pump_vac_0001", "Ink/vacuum double board", {1, 2, 3, 1, 1, 7, 0x78, 0x56, 0x34, 0x12, 3, 1}, answer_inkvac },
     { "bulk_ink_0001", "Bulk ink sensor", {1, 2, 3, 1, 1, 0, 0x78, 0x56, 0x34, 0x12, 4, 1}, answer_bulk },
+    { "pump001_pmp1", "Legacy ink board 1", {1, 0, 3, 1, 1, 0, 0x78, 0x56, 0x34, 0x12, 5, 1}, answer_inkvac },
+    { "pump001_pmp2", "Legacy ink board 2", {1, 0, 3, 1, 1, 0, 0x78, 0x56, 0x34, 0x12, 5, 1}, answer_inkvac },
 };
 #define BOARD_COUNT (int)(sizeof(boards) / sizeof(boards[0]))
 

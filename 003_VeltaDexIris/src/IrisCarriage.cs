@@ -184,11 +184,11 @@ namespace VeltaDex.Iris
             int fullDrop = (1 << bitsPerPixel) - 1;
             foreach (IrisTTecPrinthead head in heads)
             {
-                int count = head.ColorList.Contains("White") ? spitCountWhite : spitCount;
+                int count = head.ColorList[0].ToLower().StartsWith("white") ? spitCountWhite : spitCount;
                 head.InitLines((Math.Max(spitCount, spitCountWhite) * bitsPerPixel + 7) / 8);
                 for (int c = 0; c < head.ColorList.Count; c++)
                 {
-                    if (colorMap != null && !colorMap.Colors.Contains(head.ColorList[c]))
+                    if (colorMap != null && Plane(colorMap, head.ColorList[c]) < 0)
                         continue;
                     foreach (byte[] line in head.Lines[c])
                         for (int x = 0; x < count; x++)
@@ -243,7 +243,7 @@ namespace VeltaDex.Iris
                     byte[] maskLine = mask == null ? null : mask.GetLine(line + offset)[0];
                     for (int c = 0; c < head.ColorList.Count; c++)
                     {
-                        int plane = map.Colors.IndexOf(head.ColorList[c]);
+                        int plane = Plane(map, head.ColorList[c]);
                         if (plane < 0)
                             continue;
                         for (int x = 0; x < pixels; x++)
@@ -259,6 +259,16 @@ namespace VeltaDex.Iris
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The image plane a head colour prints: the plane of that name, or else of the name
+        /// without its number (the white1 and white2 heads print the white plane).
+        /// </summary>
+        private static int Plane(ColorMap map, string color)
+        {
+            int plane = map.Colors.IndexOf(color);
+            return plane >= 0 ? plane : map.Colors.IndexOf(color.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9'));
         }
 
         public void MakeHeadSwaths(bool printReverse, int leftPad, int rightPad)

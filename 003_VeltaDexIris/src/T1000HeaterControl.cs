@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VeltaDex.Iris;
 using DoubleBoardLib;
-using VeltaDex.Framework;
 using System.Threading;
 
 namespace VeltaDex.Iris

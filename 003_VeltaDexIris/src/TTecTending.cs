@@ -91,6 +91,8 @@ namespace VeltaDex.Iris {
 
         private bool resetHeaterBoard;
 
+        private volatile bool emptyingWhite;
+
         /// <summary>
         /// Whether the heads are held at their idle temperature.
         /// </summary>
@@ -393,6 +395,21 @@ namespace VeltaDex.Iris {
             // Both threads start together, and only if neither is running. A Thread object can be
             // started only once.
             if (updateThread != null && !updateThread.IsAlive && this.inkUpdateThread != null && !this.inkUpdateThread.IsAlive) {
+                //Start pumps
+
+                //If an exception is thrown when attempting to write to an invalid heater board
+                //we must assume a board was removed and no communication could be attempted.
+                //This runs on the caller's thread, so the caller receives the exception.
+                try {
+                    this.WaterPumpsOn();
+                    this.HeatersOn();
+                    // A board that does not answer is routed into the same failure path as one
+                    // that throws.
+                    if (inkModule.GetData() == null) throw new NullReferenceException();
+                }
+                catch (NullReferenceException ex) {
+                    throw new InkModuleException("Heater module could not be found.", ex);
+                }
                 runUpdateLoop = true;
                 updateThread.Start();
                 this.inkUpdateThread.Start();
@@ -640,18 +657,6 @@ namespace VeltaDex.Iris {
             bool isDataValid = false;
             HeaterData data = null;
             Exception exception = null;
-            //Start pumps
-
-            //If an exception is thrown when attempting to write to an invalid heater board
-            //we must assume a board was removed and no communication could be attempted.
-            try {
-                this.WaterPumpsOn();
-                this.HeatersOn();
-            }
-            catch (NullReferenceException ex) {
-                runUpdateLoop = false;
-                throw new InkModuleException("Heater module could not be found.");
-            }
 
             while (runUpdateLoop) {
                 //attempt reconnecting to heater board
@@ -901,10 +906,26 @@ namespace VeltaDex.Iris {
             return true;
         }
 
+        /// <summary>
+        /// Empties the white tanks through the white purge group, one second at a time, until
+        /// CancelEmptyingWhite.
+        /// </summary>
         public void StartEmptyingWhite() {
+            emptyingWhite = true;
+            Thread emptyingThread = new Thread(delegate() {
+                while (emptyingWhite) {
+                    this.inkControl.Purge("w", 1.0);
+                }
+            });
+            emptyingThread.IsBackground = true;
+            emptyingThread.Start();
         }
 
+        /// <summary>
+        /// Stops emptying once the current one-second purge has run.
+        /// </summary>
         public void CancelEmptyingWhite() {
+            emptyingWhite = false;
         }
 
         public void RecirculateEnable(TimeSpan recirculateDuration) {

@@ -104,10 +104,11 @@ namespace Tests.DoubleBoardLib
             inkVac.Init("pump_vac_");
             try
             {
-                Assert.Equal(1000, sensor.GetBoardDataCounts().Value.InkLow5);
+                // Other tests' pumps share the bottles, so the level is taken as found.
+                int before = sensor.GetBoardDataCounts().Value.InkLow5;
                 Assert.False(sensor.GetBoardData()[5]);
                 inkVac.RunPump(5, 8);
-                Assert.Equal(680, sensor.GetBoardDataCounts().Value.InkLow5);
+                Assert.Equal(before - 320, sensor.GetBoardDataCounts().Value.InkLow5);
                 Assert.True(sensor.GetBoardData()[5]);
                 Assert.False(sensor.GetBoardData()[9]);
             }

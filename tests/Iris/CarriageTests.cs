@@ -62,10 +62,11 @@ namespace Tests.Iris
             using (new PrinterFolder())
             using (IrisCarriage carriage = BuildCarriage(new IrisGlobalConfigObject()))
             {
-                Assert.Equal(new[] { "CyanMagentaA", "CyanMagentaB", "YellowBlackA", "YellowBlackB", "WhiteA", "WhiteB" }, carriage.Heads.Select(h => h.Name));
-                Assert.Equal(new[] { "Yellow", "Black" }, carriage.Heads["YellowBlackB"].ColorList);
-                Assert.Equal(1, carriage.Heads["YellowBlackB"].RowIndex);
-                Assert.Null(carriage.Heads["OrangeA"]);
+                Assert.Equal(new[] { "cyanA", "cyanB", "magentaA", "magentaB", "yellowA", "yellowB", "blackA", "blackB", "white1A", "white1B", "white2A", "white2B" },
+                    carriage.Heads.Select(h => h.Name));
+                Assert.Equal(new[] { "white2" }, carriage.Heads["white2B"].ColorList);
+                Assert.Equal(1, carriage.Heads["white2B"].RowIndex);
+                Assert.Null(carriage.Heads["orangeA"]);
                 Assert.Equal(0.5, carriage.GetCarriagePositionInches());
             }
         }
@@ -87,6 +88,9 @@ namespace Tests.Iris
 
                 TemperatureRangeErrorEventArgs error = null;
                 voltages.TemperatureOutOfRangeErrorEvent += (s, e) => error = e;
+                // The heater board's water loops, which other tests run, set these as well.
+                for (int channel = 0; channel < 12; channel++)
+                    EZ_SetHeadTemperature(channel, 40);
                 Assert.Equal(40.0, voltages.GetTemperatures()[0], 0);
                 Assert.Null(error);
                 EZ_SetHeadTemperature(3, 60);
@@ -217,22 +221,22 @@ namespace Tests.Iris
             using (IrisCarriage carriage = BuildCarriage(new IrisGlobalConfigObject()))
             {
                 string path = IsiFiles.Write(Path.Combine(folder.Path, "full.isi"),
-                    new IsiFiles.Image { Width = 16, Height = 400, Colors = new[] { "Cyan", "Magenta" }, Dot = (p, x, y) => 1 });
+                    new IsiFiles.Image { Width = 16, Height = 400, Colors = new[] { "cyan", "magenta" }, Dot = (p, x, y) => 1 });
                 var cache = new ImageCache(8000);
                 cache.SetDataSource(new ISIFileImageLineSource(new IrisISIFile3(path, FileMode.Open, FileAccess.Read), false));
                 cache.CacheLines(0);
                 carriage.SetHeadProperties(604.761905, 601.183432, 1);
                 carriage.PrintInit(12000, cache.SourceColorMap);
                 carriage.InitHeadLines(2);
-                IrisTTecPrinthead rowB = carriage.Heads["CyanMagentaB"];
+                IrisTTecPrinthead rowB = carriage.Heads["magentaB"];
                 var printed = new int[IrisTTecPrinthead.NozzlesPerColor, 16];
                 for (int pass = 0; pass < 4; pass++)
                 {
                     carriage.FillHeadsFromCache(cache, (PhaseMaskCollection)null, pass, 1, 4, 601.183432, 0, 319, 0, 0, false, false, 0);
                     for (int n = 0; n < IrisTTecPrinthead.NozzlesPerColor; n++)
                         for (int x = 0; x < 16; x++)
-                            printed[n, x] += ImageLineSource.GetPixel(rowB.Lines[1][n], x, 1);
-                    Assert.Equal(0, carriage.Heads["YellowBlackA"].Lines[0][0][0]);
+                            printed[n, x] += ImageLineSource.GetPixel(rowB.Lines[0][n], x, 1);
+                    Assert.Equal(0, carriage.Heads["yellowA"].Lines[0][0][0]);
                 }
                 Assert.All(printed.Cast<int>(), count => Assert.Equal(1, count));
             }

@@ -24,10 +24,10 @@ namespace Tests.Iris
                 Assert.Equal(60.0, config.MotionSettings.MaxPrintX);
                 Assert.Equal(5897.0, config.MotionSettings.CarriageMotorStepsPerInch);
                 Assert.Equal("Uni", config.GuiSettings.UniBulbMode);
-                Assert.Equal(6, config.HeadDefinitions.HeadProperties.Count);
-                Assert.Equal("White", config.HeadDefinitions.HeadProperties[4].Color);
-                Assert.Equal("CyanMagentaB", config.AlignmentSettings.HeadAlignments[1].Name);
-                Assert.Equal(0.0423, config.AlignmentSettings.HeadAlignments[1].ForwardHeadDatum.YForward);
+                Assert.Equal(12, config.HeadDefinitions.HeadProperties.Count);
+                Assert.Equal("white1", config.HeadDefinitions.HeadProperties[8].Color);
+                Assert.Equal("cyanB", config.AlignmentSettings.HeadAlignments[1].Name);
+                Assert.Equal(1.8, config.AlignmentSettings.HeadAlignments[2].ForwardHeadDatum.XForward);
                 Assert.Equal(42, config.InkModuleSettings.Settings.SupplySettings.Supply0.Settings.TargetDegrees);
 
                 PrintMode restJet = config.PrintModes[0];
@@ -36,9 +36,9 @@ namespace Tests.Iris
                 Assert.Equal(PrintDirection.Bidirectional, config.PrintModes[2].Direction);
 
                 CustomWaveformEntry custom = new CustomWaveformEntry();
-                Assert.True(config.WaveformMaps[0].GetCustomWaveform("whitea", ref custom));
+                Assert.True(config.WaveformMaps[0].GetCustomWaveform("WHITE1A", ref custom));
                 Assert.Equal("CE2_WHITE", custom.CustomWaveform);
-                Assert.False(config.WaveformMaps[1].GetCustomWaveform("WhiteA", ref custom));
+                Assert.False(config.WaveformMaps[1].GetCustomWaveform("white1A", ref custom));
 
                 ColorAdjustment cyan;
                 Assert.True(config.PrintAlignments[0].GetColorAdjustments("cyan", out cyan));
@@ -78,7 +78,7 @@ namespace Tests.Iris
                 Assert.Equal(50, reloaded.InkModuleSettings.Settings.HeaterSettings.Heater0.TargetDegrees);
                 Assert.Equal(0.25, reloaded.HeadDefinitions.HeadProperties[0].FireVoltageAdjustment);
                 Assert.Equal(69.5, reloaded.AlignmentSettings.HeadAlignments[2].Angle);
-                Assert.Equal(0.0423, reloaded.AlignmentSettings.HeadAlignments[3].ForwardHeadDatum.YForward);
+                Assert.Equal(1.9, reloaded.AlignmentSettings.HeadAlignments[3].ForwardHeadDatum.XReverse);
                 Assert.Equal(9000, reloaded.WaveformMaps[1].FireFrequency);
                 Assert.Equal(5, reloaded.PrintAlignments[1].LeftRightAdjustment);
             }

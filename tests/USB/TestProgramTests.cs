@@ -48,7 +48,7 @@ namespace Tests.USB
         public void UsbXpressTabListsTheBoards()
         {
             ListView list = Dialogs.Find<ListView>(form, "deviceListview");
-            Assert.Equal(new[] { "irismotion_0001", "ttec1000_ink_0001", "pump_vac_0001", "bulk_ink_0001" },
+            Assert.Equal(new[] { "irismotion_0001", "ttec1000_ink_0001", "pump_vac_0001", "bulk_ink_0001", "pump001_pmp1", "pump001_pmp2" },
                 list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
             Assert.Equal(new[] { "0", "irismotion_0001", "Motion I/O board", "1.2", "2.0", "3.1", "Application" }, Row(list, 0));
         }
