@@ -358,12 +358,14 @@ namespace VeltaDex.Iris
         }
 
         /// <summary>
-        /// Waits until the pass StartPrintPass began has passed its gantry trigger.
+        /// Waits until the pass StartPrintPass began has passed its gantry trigger and the carriage
+        /// has stopped at its destination.
         /// </summary>
         public void WaitForLastDropFired(double carriageDestination, double gantryTrigger)
         {
             if (!lastDropFired.WaitOne(TimeSpan.FromMinutes(1)))
                 throw new DMCMotionException("The print pass did not reach its gantry trigger.");
+            WaitForCarriageMotionComplete();
         }
 
         /// <summary>
