@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-using VeltaDex.Communication.ModbusTCP;
 using VeltaDex.GUIControls;
 using VeltaDex.Global;
 using VeltaDex.Head;
@@ -17,7 +16,6 @@ using VeltaDex.Iris.Head;
 using VeltaDex.Motion;
 using VeltaDex.Printhead;
 
-using VeltaDex.GUIHead;
 
 namespace VeltaDex.Iris
 {

@@ -6,15 +6,11 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
-using VeltaDex.Control;
 using VeltaDex.Image;
-using VeltaDex.Control.Tending;
 using VeltaDex.Iris;
-using VeltaDex.Iris.Carriage;
 using VeltaDex.Iris.Head;
 using VeltaDex.Global;
 using VeltaDex.Iris.Motion;
-using VeltaDex.Iris.IO;
 using VeltaDex.GUIControls;
 
 

@@ -12,29 +12,13 @@ using System.IO;
 using System.Diagnostics;
 using System.Security.Permissions;
 using System.IO.Ports;
-using VeltaDex.Files.IniConfig;
 using VeltaDex.Global;
 using VeltaDex.Ink;
 using VeltaDex.Image;
-using VeltaDex.Heater;
-using VeltaDex.Carriage;
 using VeltaDex.Motion;
-using VeltaDex.Motion.IO;
 using VeltaDex.Iris.Head;
-using VeltaDex.Iris.Config;
 using VeltaDex.GUIControls;
 using IrisBootloaderInkModule;
-using TTecBulbModuleComms;
-using ConfigurationForm;
-using VeltaDex.Data;
-using DeicOffsetHeaterModule;
-using SlClass;
-using SimpleCrypt;
-using IrisInkModule;
-using VeltaDex.Files;
-using VeltaDex.Gui;
-using VeltaDex.Factory;
-using VeltaDex.Encoding;
 
 namespace VeltaDex.Iris
 {

@@ -10,10 +10,6 @@ using VeltaDex.GUIControls;
 using VeltaDex.Ink;
 using VeltaDex.Iris;
 using VeltaDex.Iris.Head;
-using VeltaDex.Media;
-using VeltaDex.Media.Printer;
-using VeltaDex.Media.Printer.Transport;
-using VeltaDex.Console;
 
 using DoubleBoardLib;
 

@@ -7,11 +7,9 @@ using System.IO.Ports;
 using System.Text;
 using System.Windows.Forms;
 
-using VeltaDex.DeviceNet;
 using VeltaDex.Global;
 using VeltaDex.GUIControls;
 using VeltaDex.Image;
-using VeltaDex.IO;
 using VeltaDex.Motion;
 
 namespace VeltaDex.Iris
@@ -131,10 +129,17 @@ namespace VeltaDex.Iris
             appLog.Source = configObject.GuiSettings.EventLogSource;
 
 			// Max out the event log size
-            appLog.MaximumKilobytes = 512 * 1024;
-			// The size above is 512 * 1024 = 524288 KB, a 512 MB cap and a multiple of 64 KB. When
-			// the log is full, the oldest entries are overwritten.
-			appLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
+			try
+			{
+				appLog.MaximumKilobytes = 512 * 1024;
+				// The size above is 512 * 1024 = 524288 KB, a 512 MB cap and a multiple of 64 KB. When
+				// the log is full, the oldest entries are overwritten.
+				appLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
+			}
+			catch (NotSupportedException)
+			{
+				// Mono's event logs (files or none) keep no size or overflow policy.
+			}
 		}
 
         /// <summary>
