@@ -895,8 +895,9 @@ namespace VeltaDex.Iris
 
             // The lookup uses the HorizontalDPI from printInfo but takes the vertical DPI straight
             // from the layer.
+            // With no quality chosen no entry matches, and the print is not remapped.
             RemappingEntry entry =
-                remapping.GetRemappingEntry(printInfo.HorizontalDPI, layer.VerticalDotsPerInch, quality.Index);
+                remapping.GetRemappingEntry(printInfo.HorizontalDPI, layer.VerticalDotsPerInch, quality == null ? -1 : quality.Index);
 
             if (entry != null)
             {

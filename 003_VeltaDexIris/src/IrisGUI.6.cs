@@ -339,8 +339,16 @@ namespace VeltaDex.Iris
             vac1Reading_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches, args.VacuumInInchesOfWaterBoard2);
         }
 
+        /// <summary>
+        /// Fires the heads as the rest jet does: a spit from home, unless the rest jet is paused.
+        /// </summary>
         private void firePrinthead_Button_Click(object sender, EventArgs e)
         {
+            lock (restJetSyncLock)
+            {
+                if (!pauseRestJet && motionControl.CarriageIsHome)
+                    DoIdleSpit();
+            }
         }
 
         /// <summary>
