@@ -102,6 +102,31 @@ namespace Tests.Iris
                 answer.Dispose();
             }
 
+            /// <summary>
+            /// Clicks a menu item and, once the dialog of type T it opens shows, runs act on it.
+            /// </summary>
+            public void Menu<T>(string item, Action<T> act) where T : Form
+            {
+                bool done = false;
+                Timer drive = new Timer { Interval = 100 };
+                drive.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (!done && form is T && form.Visible)
+                        {
+                            done = true;
+                            drive.Stop();
+                            act((T)form);
+                            return;
+                        }
+                };
+                drive.Start();
+                Get<ToolStripMenuItem>(item).PerformClick();
+                drive.Stop();
+                drive.Dispose();
+                Assert.True(done, item + " showed no " + typeof(T).Name);
+            }
+
             public void Dispose()
             {
                 foreach (string timer in new[] { "restJetTimer", "initTimer", "postPrintTimeoutTimer" })
@@ -176,6 +201,201 @@ namespace Tests.Iris
                 printer.Click("calibrateCarriage_Button");
                 Assert.Equal(5897, printer.Get<IrisGlobalConfigObject>("configObject").MotionSettings.CarriageMotorStepsPerInch, 0);
                 Assert.Contains("INFO:  Carriage calibrated at 5897", printer.Status);
+            }
+        }
+    
+        static Control Child(Control parent, Func<Control, bool> match)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (match(control))
+                    return control;
+                Control inner = Child(control, match);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        static Button ButtonOf(Form form, string text)
+        {
+            return (Button)Child(form, c => c is Button && c.Text == text);
+        }
+
+        [Fact]
+        public void ANewBulbModeIsSavedAndListed()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                printer.Menu<global::VeltaDex.Iris.Dialogs.BulbModeSetupDialog>("setupBulbModesToolStripMenuItem", dialog =>
+                {
+                    ButtonOf(dialog, "New").PerformClick();
+                    ((TextBox)Child(dialog, c => c is TextBox && c.Parent == dialog)).Text = "Right only";
+                    ((ComboBox)Child(dialog, c => c is ComboBox)).SelectedIndex = 0;
+                    ((CheckBox)Child(dialog, c => c.Text == "Lamp on" && c.Parent.Text == "Right lamp")).Checked = true;
+                    ButtonOf(dialog, "Save").PerformClick();
+                });
+                ComboBox uni = printer.Get<ComboBox>("uniLampMode_ComboBox");
+                BulbMode added = (BulbMode)uni.Items[uni.Items.Count - 1];
+                Assert.Equal("Right only", added.Name);
+                Assert.True(added.RightBulb.LampOn && !added.LeftBulb.LampOn);
+                Assert.Equal(5, BulbMode.LoadBulbModes("bulbModes.xml").Count);
+            }
+        }
+
+        [Fact]
+        public void AlignmentsChangedWithOkAreSavedAndCancelLeavesThem()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                printer.Menu<IrisHeadAlignmentForm>("alignHeadsToolStripMenuItem", form =>
+                {
+                    var grids = new List<DataGridView>();
+                    foreach (Control control in form.Controls)
+                        if (control is DataGridView)
+                            grids.Add((DataGridView)control);
+                    grids[0].Rows[0].Cells[2].Value = "11000";
+                    grids[1].Rows[0].Cells[2].Value = "3";
+                    grids[2].Rows[1].Cells[2].Value = "0.004";
+                    ButtonOf(form, "OK").PerformClick();
+                });
+                var config = new IrisGlobalConfigObject();
+                Assert.Equal(11000, config.WaveformMaps[0].FireFrequency);
+                Assert.Equal(3, config.PrintAlignments[0].LeftRightAdjustment);
+                Assert.Equal(0.004, config.PrintAlignments[0].ColorAdjustments[1].ColorToColorAdjustment);
+
+                printer.Menu<IrisHeadAlignmentForm>("alignHeadsToolStripMenuItem", form =>
+                {
+                    foreach (Control control in form.Controls)
+                        if (control is DataGridView)
+                        {
+                            ((DataGridView)control).Rows[0].Cells[2].Value = "1";
+                            break;
+                        }
+                    ButtonOf(form, "Cancel").PerformClick();
+                });
+                Assert.Equal(11000, new IrisGlobalConfigObject().WaveformMaps[0].FireFrequency);
+            }
+        }
+
+        [Fact]
+        public void OptionsSwitchToMetricAndSetTheLampTimeout()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                printer.Menu<global::VeltaDex.Iris.Dialogs.MiscellaneousSetupDialog>("optionsToolStripMenuItem", dialog =>
+                {
+                    ((CheckBox)Child(dialog, c => c is CheckBox)).Checked = true;
+                    ((NumericUpDown)Child(dialog, c => c is NumericUpDown && ((NumericUpDown)c).Minimum == 1)).Value = 7;
+                    ButtonOf(dialog, "OK").PerformClick();
+                });
+                printer.Pump(() => printer.Get<Label>("leftEdge_Label").Text == "mm", 5000);
+                Assert.Equal("mm of H2O", printer.Get<Label>("vac0_Label").Text);
+                var vacuum = printer.Get<MetricEnglishConversionTextBox>("vac0Setting_MetricEnglishConversionTextBox");
+                Assert.Equal(MetricEnglishConversionTextBox.ConversionUnits.Millimeters, vacuum.Units);
+                Assert.Equal(13 * 25.4, vacuum.Value, 6);
+                var bulb = printer.Get<global::VeltaDex.Iris.Bulb.GuiBulb>("leftBulb");
+                Assert.Equal(TimeSpan.FromMinutes(7), typeof(global::VeltaDex.Iris.Bulb.GuiBulb).GetProperty("BulbOnStateTimeout").GetValue(bulb, null));
+                Assert.True(new IrisGlobalConfigObject().GuiSettings.MetricMachine);
+            }
+        }
+
+        [Fact]
+        public void ProfilingVoltagesRewritesTheCalibration()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                DateTime before = System.IO.File.GetLastWriteTime("voltageCalibration.xml");
+                bool shown = false;
+                Timer drive = new Timer { Interval = 100 };
+                drive.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (!shown && form is VoltageCalibrationDialog && form.Visible)
+                        {
+                            shown = true;
+                            ButtonOf(form, "Start").PerformClick();
+                            ButtonOf(form, "Close").PerformClick();
+                            return;
+                        }
+                };
+                drive.Start();
+                printer.Click("profileVoltages_Button");
+                drive.Stop();
+                Assert.True(shown);
+                List<VoltageCalibrationElement> table = global::VeltaDex.Global.XmlFileLoader.LoadFile<VoltageCalibrationElement>("voltageCalibration.xml");
+                Assert.Equal(9, table.Count);
+                Assert.Equal(20, table.Find(r => r.CountValue == 2000).ChannelVoltages[3], 1);
+                Assert.Equal(24, table.Find(r => r.CountValue == 1800).ChannelVoltages[15], 1);
+                Assert.Equal(9, printer.Get<IrisGlobalConfigObject>("configObject").VoltageCalibrationElements.Count);
+                Assert.True(System.IO.File.GetLastWriteTime("voltageCalibration.xml") >= before);
+            }
+        }
+
+        [Fact]
+        public void AboutShowsTheProgram()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                string text = null;
+                printer.Menu<global::VeltaDex.Iris.Dialogs.AboutDialog>("aboutToolStripMenuItem", dialog =>
+                {
+                    text = Child(dialog, c => c is Label).Text;
+                    ButtonOf(dialog, "OK").PerformClick();
+                });
+                Assert.StartsWith("T1000 Control Program\nVersion ", text);
+            }
+        }
+        /// <summary>
+        /// Runs a File menu item and cancels the file dialog it opens.
+        /// </summary>
+        static void FileMenuCancelled(PrinterWindow printer, string item, FileDialog dialog)
+        {
+            bool answered = false;
+            Timer drive = new Timer { Interval = 100 };
+            drive.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (!answered && form.Visible && form != printer.Window && form.GetType().FullName.Contains("DialogForm"))
+                    {
+                        answered = true;
+                        MethodInfo cancel = typeof(FileDialog).GetMethod("OnClickCancelButton", BindingFlags.NonPublic | BindingFlags.Instance);
+                        form.BeginInvoke((MethodInvoker)delegate { cancel.Invoke(dialog, new object[] { null, EventArgs.Empty }); });
+                        return;
+                    }
+            };
+            drive.Start();
+            printer.Get<ToolStripMenuItem>(item).PerformClick();
+            drive.Stop();
+            drive.Dispose();
+            Assert.True(answered);
+        }
+
+        /// <summary>
+        /// Save and Load print setup as the File menu runs them; a cancelled file dialog changes
+        /// nothing. (The file names are given to the setup calls the menu items make: Mono's file
+        /// dialog takes a typed name only in the first window a process opens.)
+        /// </summary>
+        [Fact]
+        public void APrintSetupIsSavedAndLoadedBack()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                string setup = System.IO.Path.Combine(Environment.CurrentDirectory, "setup1.config");
+                IrisGlobalConfigObject config = printer.Get<IrisGlobalConfigObject>("configObject");
+                string before = System.IO.File.ReadAllText("headdefs.config");
+                FileMenuCancelled(printer, "savePrintSetupToolStripMenuItem", printer.Get<SaveFileDialog>("printSetup_SaveFileDialog"));
+                FileMenuCancelled(printer, "loadToolStripMenuItem", printer.Get<OpenFileDialog>("printSetup_OpenFileDialog"));
+                Assert.False(System.IO.File.Exists(setup));
+                Assert.Equal(before, System.IO.File.ReadAllText("headdefs.config"));
+
+                config.SavePrintConfig(setup);
+                Assert.Equal(before, System.IO.File.ReadAllText(setup));
+                config.HeadDefinitions.HeadProperties[0].FireVoltageAdjustment = 0.75;
+                config.Save();
+                Assert.True(config.LoadConfig(setup));
+                Assert.Equal(0, config.HeadDefinitions.HeadProperties[0].FireVoltageAdjustment);
+                Assert.Equal(before, System.IO.File.ReadAllText("headdefs.config"));
             }
         }
     }
