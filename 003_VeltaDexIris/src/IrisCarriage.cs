@@ -369,7 +369,7 @@ namespace VeltaDex.Iris
                 low = Math.Min(low, place(head));
                 high = Math.Max(high, place(head));
             }
-            return heads.GetEnumerator().MoveNext() ? high - low : 0;
+            return high >= low ? high - low : 0;
         }
 
         public void Dispose()

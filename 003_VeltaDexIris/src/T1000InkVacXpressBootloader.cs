@@ -15,7 +15,7 @@ namespace VeltaDex.Iris
         const int WhitePurgeGroup = 0;
         const int ColorPurgeGroup = 2;
 
-        private double errorRange;
+        private short errorRange;
         private short readingFilter;
 
         public event EventHandler PurgeDoneEvent;
@@ -70,7 +70,7 @@ namespace VeltaDex.Iris
 
         public void UpdateVacuumSettings(double setPoint)
         {
-            UpdateVacuumSettings(setPoint, (short)errorRange, readingFilter);
+            UpdateVacuumSettings(setPoint, errorRange, readingFilter);
         }
 
         public void UpdateVacuumSettings(double setPoint, short errorRange, short readingFilter)

@@ -23,7 +23,7 @@ namespace Tests.Iris
         [DllImport("EzUsbDriver.dll")]
         static extern void EZ_SetHeadTemperature(int channel, double celsius);
 
-        static IrisCarriage BuildCarriage(IrisGlobalConfigObject config)
+        internal static IrisCarriage BuildCarriage(IrisGlobalConfigObject config)
         {
             var carriage = new IrisCarriage(config.HeadDefinitions.HeadProperties);
             carriage.CarriageController.VoltageController.LoadCalibrationTable(config.VoltageCalibrationElements);
@@ -40,7 +40,7 @@ namespace Tests.Iris
         }
 
         /// <summary>A second handle on the carriage board, to read what reached its registers.</summary>
-        static byte Register(int register)
+        internal static byte Register(int register)
         {
             using (var board = new UsbFpgaCore())
             {
@@ -51,7 +51,7 @@ namespace Tests.Iris
             }
         }
 
-        static int Register32(int register)
+        internal static int Register32(int register)
         {
             return Enumerable.Range(0, 4).Sum(i => Register(register + i) << (8 * i));
         }

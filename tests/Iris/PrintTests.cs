@@ -5,7 +5,6 @@ using System.Threading;
 using Tests.VeltaDex;
 using VeltaDex.Image;
 using VeltaDex.Iris;
-using VeltaDex.USB;
 using Xunit;
 
 namespace Tests.Iris
@@ -32,14 +31,7 @@ namespace Tests.Iris
 
             public Printer()
             {
-                Carriage = new IrisCarriage(Config.HeadDefinitions.HeadProperties);
-                foreach (TTecHeadElement head in Config.HeadDefinitions.HeadProperties)
-                {
-                    TTecHeadAlignment ha = Config.AlignmentSettings.HeadAlignments[head.Address];
-                    var printhead = new IrisTTecPrinthead(head.Address, head.Name, head.Color.Split(','), ha.ForwardHeadDatum, ha.Angle, head.DrivingVoltageAL, head.RowIndex);
-                    printhead.SetHeadProperties(IrisTTecPrinthead.HalfHeadHDPI, IrisTTecPrinthead.HalfHeadVDPI);
-                    Carriage.AddHead(printhead);
-                }
+                Carriage = CarriageTests.BuildCarriage(Config);
                 Motion = new IrisDMCMotion(Config.MotionSettings);
                 Motion.InitController();
                 Motion.CarriageHome();
@@ -124,25 +116,6 @@ namespace Tests.Iris
             }
         }
 
-        static byte Register(int register)
-        {
-            using (var board = new UsbFpgaCore())
-            {
-                Assert.True(board.Init(IrisCarriageController.VendorId, IrisCarriageController.ProductId));
-                byte value = 0;
-                board.ReadFpgaRegister((byte)register, ref value);
-                return value;
-            }
-        }
-
-        static int Register32(int register)
-        {
-            int value = 0;
-            for (int i = 0; i < 4; i++)
-                value |= Register(register + i) << (8 * i);
-            return value;
-        }
-
         /// <summary>
         /// A one-layer print: three passes of 80 lines for 240 lines, each built, sent and moved,
         /// then the carriage back home; the passes' trigger points stay on the board.
@@ -161,8 +134,8 @@ namespace Tests.Iris
                 Assert.True(printer.Motion.CarriageIsHome);
                 Assert.Equal(0, printer.Carriage.CarriageSwathsReadyToSend);
                 double imageWidth = 199 / 604.761905;
-                Assert.Equal((int)Math.Round(10.0 * 25400), Register32(0x08));
-                Assert.Equal((int)Math.Round((10.0 + imageWidth + IrisCarriage.CarriageWidthInInches + 0.4) * 25400), Register32(0x0C));
+                Assert.Equal((int)Math.Round(10.0 * 25400), CarriageTests.Register32(0x08));
+                Assert.Equal((int)Math.Round((10.0 + imageWidth + IrisCarriage.CarriageWidthInInches + 0.4) * 25400), CarriageTests.Register32(0x0C));
             }
         }
 
@@ -194,7 +167,7 @@ namespace Tests.Iris
                 Assert.Equal(1, printer.Passes);
                 Assert.True(printer.Motion.CarriageIsHome);
                 Assert.Equal(0, printer.Carriage.CarriageSwathsReadyToSend);
-                Assert.Equal(0, Register(0x48));
+                Assert.Equal(0, CarriageTests.Register(0x48));
             }
         }
 
@@ -255,7 +228,7 @@ namespace Tests.Iris
                 Assert.True(printer.Error == null, printer.Error);
                 Assert.Contains("Mode: 8 pass unidirectional", printer.Started[0]);
                 Assert.Equal(6 + 7, printer.Passes);
-                Assert.Equal(80, Register(0x40));
+                Assert.Equal(80, CarriageTests.Register(0x40));
                 Assert.Throws<FileNotFoundException>(() => new RemappingLoader("missing.xml"));
             }
         }
