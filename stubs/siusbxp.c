@@ -11,11 +11,12 @@
  * sensor as ADC counts, full at 1000) and drawn down by purging. A tank's float reads dry
  * below 50 %.
  *   heater board: Get* read back the configs set; GetData gives each thermistor at the
- *     target of its heater while that heater is enabled (else 25 C): tanks at the ink
- *     heater targets, water loops at the supply targets less their offsets, head water at
- *     the supply targets (on the older 10 kohm divider of those two thermistors); pump,
- *     fan and enables as set; the tank floats. The heads in the water loops (standin.c;
- *     addresses 0-7 in loop 0, 8-11 in loop 1) follow the head water.
+ *     target of its heater while that heater is enabled: tanks at the ink heater targets,
+ *     water loops at the supply targets less their offsets, head water at the supply
+ *     targets (on the older 10 kohm divider of those two thermistors); pump, fan and
+ *     enables as set; the tank floats. A switched-off heater's thermistors cool from where
+ *     they were toward 25 C at COOLING_PER_SECOND, as a water loop does. The heads in the
+ *     water loops (standin.c; addresses 0-7 in loop 0, 8-11 in loop 1) follow the head water.
  *   ink/vacuum board: each vacuum reads its target once set; pumps fill 40 % a second,
  *     purge groups (0 white, 2 CMYK) use 20 % a second, both at once.
  *   bulk ink sensor: the bulk bottle levels.
@@ -36,6 +37,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 
 #define SI_SUCCESS 0x00
 #define SI_INVALID_HANDLE 0x01
@@ -94,6 +96,40 @@ static int celsius_count(double celsius, double pullup)
 static int16_t get16(const uint8_t *p) { int16_t v; memcpy(&v, p, 2); return v; }
 static void put16(uint8_t *p, int v) { int16_t w = (int16_t)v; memcpy(p, &w, 2); }
 
+#define COOLING_PER_SECOND 0.02  /* degrees C */
+
+/* Degrees C of what each heater warms (in the order of its enable: the CMYK tank, the white
+   tank, water loops 0 and 1), as last answered. */
+static double heatedCelsius[4] = { 25, 25, 25, 25 };
+static struct timespec lastWarmed;
+
+/* The heaters' thermistor counts at their targets, in the order of their enables. */
+static void hot_counts(const uint8_t *heater, const uint8_t *supply, int hot[4])
+{
+    hot[0] = get16(heater + 4);
+    hot[1] = get16(heater + 13);
+    hot[2] = get16(supply + 4) ? get16(supply + 4) - get16(supply) : AMBIENT_COUNT;
+    hot[3] = get16(supply + 15) ? get16(supply + 15) - get16(supply + 11) : AMBIENT_COUNT;
+}
+
+/* Each heater's thermistors, and the heads in its water loop, at its target while it is
+   enabled and cooling toward 25 C since the last answer while it is not. */
+static void warm(const uint8_t *heater, const uint8_t *supply, const uint8_t *enable)
+{
+    struct timespec now;
+    int hot[4];
+    clock_gettime(CLOCK_MONOTONIC, &now);
+    double cooling = lastWarmed.tv_sec ? COOLING_PER_SECOND * (now.tv_sec - lastWarmed.tv_sec + (now.tv_nsec - lastWarmed.tv_nsec) / 1e9) : 0;
+    lastWarmed = now;
+    hot_counts(heater, supply, hot);
+    for (int i = 0; i < 4; i++)
+        heatedCelsius[i] = enable[i] ? count_celsius(hot[i], 4700) : fmax(25.0, heatedCelsius[i] - cooling);
+    for (int i = 0; i < 12; i++) {
+        int loop = i < 8 ? 0 : 1, target = get16(supply + (loop ? 15 : 4));
+        standinHeadCelsius[i] = enable[2 + loop] && target ? count_celsius(target, 4700) : fmax(25.0, standinHeadCelsius[i] - cooling);
+    }
+}
+
 /* Heater board op-codes: 2-4 set filter count, heater and supply configs, 5-7 get them,
    8 data, 9 output (index, on), 10 heater enables. */
 static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
@@ -105,14 +141,16 @@ static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
         memcpy(reply, b->held[request[0] - 3], MSG_SIZE);
         break;
     case 8: {
-        int water0 = get16(supply + 4) ? get16(supply + 4) - get16(supply) : AMBIENT_COUNT;
-        int water1 = get16(supply + 15) ? get16(supply + 15) - get16(supply + 11) : AMBIENT_COUNT;
-        put16(data + 0, enable[1] ? get16(heater + 13) : AMBIENT_COUNT);   /* white tank */
-        put16(data + 2, enable[0] ? get16(heater + 4) : AMBIENT_COUNT);    /* CMYK tank */
-        put16(data + 4, enable[2] ? water0 : AMBIENT_COUNT);
-        put16(data + 6, enable[2] ? water0 : AMBIENT_COUNT);
-        put16(data + 8, enable[3] ? water1 : AMBIENT_COUNT);
-        put16(data + 10, enable[3] ? water1 : AMBIENT_COUNT);
+        int hot[4], count[4];
+        hot_counts(heater, supply, hot);
+        for (int i = 0; i < 4; i++)
+            count[i] = enable[i] ? hot[i] : celsius_count(heatedCelsius[i], 4700);
+        put16(data + 0, count[1]);   /* white tank */
+        put16(data + 2, count[0]);   /* CMYK tank */
+        put16(data + 4, count[2]);
+        put16(data + 6, count[2]);
+        put16(data + 8, count[3]);
+        put16(data + 10, count[3]);
         put16(data + 12, celsius_count(standinHeadCelsius[0], 10000));
         put16(data + 14, celsius_count(standinHeadCelsius[8], 10000));
         put16(data + 16, 800);
@@ -120,8 +158,8 @@ static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
             data[18 + i] = enable[i] ? 50 : 0;
         data[24] = b->outputs[4];
         data[25] = b->outputs[5];
-        put16(data + 27, water0);
-        put16(data + 29, water1);
+        put16(data + 27, hot[2]);
+        put16(data + 29, hot[3]);
         int floats = 0;
         for (int i = 0; i < 6; i++)
             if (tankLevel[i] < 50) floats |= 1 << i;
@@ -135,10 +173,7 @@ static void answer_heater(board *b, const uint8_t *request, uint8_t *reply)
     default:
         answer_held(b, request, reply);
     }
-    for (int i = 0; i < 12; i++) {
-        int loop = i < 8 ? 0 : 1, target = get16(supply + (loop ? 15 : 4));
-        standinHeadCelsius[i] = enable[2 + loop] && target ? count_celsius(target, 4700) : 25.0;
-    }
+    warm(heater, supply, enable);
 }
 
 /* Ink/vacuum board op-codes: 2 set vacuums, 3 vacuum status, 4 board status, 5 run pump and

@@ -325,7 +325,8 @@ namespace VeltaDex.Iris
 
         /// <summary>
         /// Starts a print pass: the carriage moves to carriageDestination, and once it passes
-        /// gantryTrigger (the last drop of the pass fired) the gantry moves to the counts given.
+        /// gantryTrigger (the last drop of the pass fired) the gantry moves to the counts given,
+        /// once its previous move has ended.
         /// </summary>
         public void StartPrintPass(double carriageDestination, double gantryTrigger, long gantryX, long gantryY)
         {
@@ -338,6 +339,7 @@ namespace VeltaDex.Iris
                 {
                     while (CarriageIsMoving() && (forward ? GetCarriageLocationInches() < gantryTrigger : GetCarriageLocationInches() > gantryTrigger))
                         Thread.Sleep(2);
+                    WaitForGantryMotionComplete();
                     GantryMoveAbsoluteMotorCounts(gantryX, gantryY);
                 }
                 finally

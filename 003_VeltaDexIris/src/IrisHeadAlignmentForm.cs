@@ -77,7 +77,8 @@ namespace VeltaDex.Iris
         }
 
         /// <summary>
-        /// A grid of one row per item; the first two columns (or the colour name) are read-only.
+        /// A grid of one row per item, in the items' order (it cannot be sorted); the first two
+        /// columns (or the colour name) are read-only.
         /// </summary>
         private DataGridView Grid(int left, int top, int height, params string[] columns)
         {
@@ -88,7 +89,7 @@ namespace VeltaDex.Iris
             grid.RowHeadersVisible = false;
             grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             foreach (string column in columns)
-                grid.Columns.Add(column.Replace(" ", ""), column);
+                grid.Columns[grid.Columns.Add(column.Replace(" ", ""), column)].SortMode = DataGridViewColumnSortMode.NotSortable;
             grid.Columns[0].ReadOnly = true;
             if (columns.Length < 5)
                 grid.Columns[1].ReadOnly = true;

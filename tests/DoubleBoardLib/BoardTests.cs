@@ -35,9 +35,7 @@ namespace Tests.DoubleBoardLib
 
                 board.TurnOffHeaters();
                 board.TurnOffWaterPump();
-                var cold = board.GetBoardData(40, 38).Value;
-                Assert.Equal(25, TemperatureResistanceLookup.CountToTemperature(cold.ADCReading.Therm1), 0);
-                Assert.False(cold.PumpOn);
+                Assert.False(board.GetBoardData(40, 38).Value.PumpOn);
 
                 board.SetHeatersEnable(true, true, true, false);
                 board.TurnOnWaterPump();
@@ -46,7 +44,6 @@ namespace Tests.DoubleBoardLib
                 Assert.Equal(45, TemperatureResistanceLookup.CountToTemperature(warm.ADCReading.Therm1), 0);
                 Assert.Equal(35, TemperatureResistanceLookup.CountToTemperature(warm.ADCReading.Therm0), 0);
                 Assert.True(warm.WaterHeater0SetPoint > 40);
-                Assert.Equal(25, TemperatureResistanceLookup.CountToTemperature(warm.ADCReading.Therm4), 0);
                 Assert.True(warm.PumpOn && warm.FanOn);
                 Assert.Equal(new byte[] { 50, 50, 50, 0 }, new[] { warm.Heater0Duty, warm.Heater1Duty, warm.Heater2Duty, warm.Heater3Duty });
                 Assert.NotEmpty(board.FirmwareVersion);

@@ -100,7 +100,7 @@ namespace Tests.Iris
             public void Print(params SinglePrintInfo[] layers)
             {
                 Control.StartPrint(layers);
-                Assert.True(Done.Wait(60000));
+                Assert.True(Done.Wait(60000), string.Join("\n", Log));
                 Assert.True(SpinWait.SpinUntil(() => !Control.Printing, 5000));
             }
 
@@ -152,6 +152,24 @@ namespace Tests.Iris
                 Assert.Contains("white.isi - Mode: 4 pass unidirectional white layer# 1", printer.Started[0]);
                 Assert.Contains("colour.isi - Mode: 4 pass unidirectional layer# 2", printer.Started[1]);
                 Assert.Equal(6, printer.Passes);
+            }
+        }
+
+        /// <summary>
+        /// A bidirectional print: each pass's gantry move waits for the one before it, so the
+        /// controller refuses none of them.
+        /// </summary>
+        [Fact]
+        public void ABidirectionalPrintsGantryMovesAreAllTaken()
+        {
+            using (var printer = new Printer())
+            {
+                var refused = new List<string>();
+                printer.Motion.MotionError += (s, e) => refused.Add(e.Message);
+                printer.Print(printer.Layer(printer.Image("both.isi", "cyan"), printer.Config.PrintModes[2], 0));
+                Assert.True(printer.Error == null, printer.Error);
+                Assert.Empty(refused);
+                Assert.EndsWith("with 3 passes.", printer.Finished);
             }
         }
 

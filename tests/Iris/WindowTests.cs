@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Timer = System.Windows.Forms.Timer;
@@ -396,6 +397,97 @@ namespace Tests.Iris
                 Assert.True(config.LoadConfig(setup));
                 Assert.Equal(0, config.HeadDefinitions.HeadProperties[0].FireVoltageAdjustment);
                 Assert.Equal(before, System.IO.File.ReadAllText("headdefs.config"));
+            }
+        }
+
+        /// <summary>
+        /// A head temperature typed into its box takes effect on Enter, not at each keystroke
+        /// (the "4" on the way to 40 is out of the heads' range), and the heads follow it.
+        /// </summary>
+        [Fact]
+        public void ATypedHeadTemperatureTakesEffectOnEnter()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                NumericTextBox box = printer.Get<NumericTextBox>("headTemp0Setting_NumericTextBox");
+                box.Text = "4";
+                box.Text = "40";
+                TTecTending tending = printer.Get<TTecTending>("tendingManager");
+                Assert.Equal(42, tending.GetHeadStatsAtAddress(0).TargetTemp);
+                typeof(NumericTextBox).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
+                Assert.Equal(40, tending.GetHeadStatsAtAddress(0).TargetTemp);
+                printer.Pump(() => Math.Round(tending.GetHeadStatsAtAddress(0).HeadTemp) == 40, 10000);
+            }
+        }
+
+        /// <summary>
+        /// Sorting an alignment grid by a column and pressing OK saves each resolution's own values.
+        /// </summary>
+        [Fact]
+        public void ASortedAlignmentGridSavesEachResolutionsOwnValues()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                printer.Menu<IrisHeadAlignmentForm>("alignHeadsToolStripMenuItem", form =>
+                {
+                    DataGridView waveforms = (DataGridView)Child(form, c => c is DataGridView);
+                    typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(waveforms,
+                        new object[] { new DataGridViewCellMouseEventArgs(2, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+                    ButtonOf(form, "OK").PerformClick();
+                });
+                var config = new IrisGlobalConfigObject();
+                Assert.Equal(12000, config.WaveformMaps.Find(m => m.HResolution > 600).FireFrequency);
+                Assert.Equal(6000, config.WaveformMaps.Find(m => m.HResolution < 600).FireFrequency);
+            }
+        }
+
+        /// <summary>
+        /// The print list the window makes for an image, after it is chosen and the print tab's
+        /// boxes are set, as Start print makes it.
+        /// </summary>
+        static List<SinglePrintInfo> PrintListFor(PrinterWindow printer, string image, Action set)
+        {
+            typeof(IrisGUI).GetMethod("SelectedImageChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(printer.Window, new object[] { image });
+            set();
+            return (List<SinglePrintInfo>)typeof(IrisGUI).GetMethod("GetSingleLayerPrintInfoList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(printer.Window, new object[] { image });
+        }
+
+        /// <summary>
+        /// Copies across and down make one image source of the whole grid, with its gaps.
+        /// </summary>
+        [Fact]
+        public void CopiesAcrossAndDownPrintTheWholeGrid()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                string image = Tests.VeltaDex.IsiFiles.Write(System.IO.Path.GetFullPath("copies.isi"), new Tests.VeltaDex.IsiFiles.Image { Width = 200, Height = 240 });
+                SinglePrintInfo print = PrintListFor(printer, image, () =>
+                {
+                    printer.Get<NumericUpDown>("horizontalCopies_NumericUpDown").Value = 2;
+                    printer.Get<NumericUpDown>("verticalCopies_NumericUpDown").Value = 3;
+                    printer.Get<MetricEnglishConversionTextBox>("horizontalCopyGap_MetricEnglishConversionTextBox").Value = 1;
+                })[0];
+                Assert.Equal(2 * 200 + 605, print.ImageSource.HorizontalDots);
+                Assert.Equal(3 * 240, print.ImageSource.VerticalDots);
+            }
+        }
+
+        /// <summary>
+        /// Fine quality prints the image's 4-pass resolution in the 8-pass mode one way (the shipped
+        /// print_remappings.xml), and keeps the image's own mode the other way.
+        /// </summary>
+        [Fact]
+        public void FineQualityPrintsEightPassesOneWay()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                string image = Tests.VeltaDex.IsiFiles.Write(System.IO.Path.GetFullPath("fine.isi"), new Tests.VeltaDex.IsiFiles.Image { Width = 200, Height = 240 });
+                ComboBox quality = printer.Get<ComboBox>("printQuality_ComboBox");
+                ComboBox direction = printer.Get<ComboBox>("printDirection_ComboBox");
+                Action fine = () => quality.SelectedItem = quality.Items.Cast<QualityMapping>().Single(q => q.Name == "Fine (8 pass)");
+                Assert.Equal("8 pass unidirectional", PrintListFor(printer, image, fine)[0].PrintMode.Name);
+                Assert.Equal("4 pass bidirectional", PrintListFor(printer, image, () => { fine(); direction.SelectedIndex = 1; })[0].PrintMode.Name);
+                Assert.Equal("4 pass unidirectional", PrintListFor(printer, image, () => direction.SelectedIndex = 0)[0].PrintMode.Name);
             }
         }
     }

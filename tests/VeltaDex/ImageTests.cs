@@ -134,8 +134,8 @@ namespace Tests.VeltaDex
             var reversed = new ReversedImageLineSource(file);
             var info = new StitchingImageLineSource.StitchingInfo
             {
-                ImageSource = reversed, ImagePath = path, HorizontalCopies = 2, HorizontalCopyGap = 3 / 604.761905,
-                VerticalCopies = 2, VerticalCopyGap = 1 / 601.183432, VerticalGapDPI = 601.183432, LeftEdge = 1, VerticalImageOffset = 2
+                ImageSource = reversed, ImagePath = path, HorizontalCopies = 1, HorizontalCopyGap = 3 / 604.761905,
+                VerticalCopies = 1, VerticalCopyGap = 1 / 601.183432, VerticalGapDPI = 601.183432, LeftEdge = 1, VerticalImageOffset = 2
             };
             var stitched = new T1000StitchingImageLineSource(info, 604.761905, 1);
             var upscaled = new UpscaleImageLineSource1To2(stitched, new byte[] { 0, 3 });

@@ -61,6 +61,8 @@ namespace Tests.VeltaDex
             Assert.Equal(3.5, numeric.Value);
             numeric.Text = "x";
             Assert.Equal(0, numeric.Value);
+            Assert.Equal(1, changes);
+            Leave(numeric, "x");
             Assert.Equal(2, changes);
 
             var integer = new IntegerTextBox { Text = "42" };

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -6,12 +7,15 @@ namespace VeltaDex.GUIControls
 {
     /// <summary>
     /// A text box for a decimal number: it takes only the keys of one, and its Value is the number
-    /// typed (0 while the text is not one).
+    /// typed (0 while the text is not one). Typed text takes effect when the box is left or Enter
+    /// is pressed.
     /// </summary>
     public class NumericTextBox : TextBox
     {
+        private bool edited;
+
         /// <summary>
-        /// Raised on every change of the text, typed or set through Value.
+        /// Raised when a changed text is committed, typed or set through Value.
         /// </summary>
         public event EventHandler ValueChanged;
 
@@ -22,20 +26,44 @@ namespace VeltaDex.GUIControls
                 double value;
                 return double.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out value) ? value : 0;
             }
-            set { Text = value.ToString(CultureInfo.CurrentCulture); }
+            set
+            {
+                Text = value.ToString(CultureInfo.CurrentCulture);
+                Commit();
+            }
+        }
+
+        private void Commit()
+        {
+            if (edited && ValueChanged != null)
+                ValueChanged(this, EventArgs.Empty);
+            edited = false;
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            e.Handled = !GUITools.IsValidNumericKey(e.KeyChar);
+            if (e.KeyChar == '\r')
+            {
+                Commit();
+                e.Handled = true;
+            }
+            else
+            {
+                e.Handled = !GUITools.IsValidNumericKey(e.KeyChar);
+            }
             base.OnKeyPress(e);
         }
 
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
-            if (ValueChanged != null)
-                ValueChanged(this, e);
+            edited = true;
+        }
+
+        protected override void OnValidating(CancelEventArgs e)
+        {
+            Commit();
+            base.OnValidating(e);
         }
     }
 

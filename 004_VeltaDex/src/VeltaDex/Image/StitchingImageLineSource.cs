@@ -12,10 +12,11 @@ namespace VeltaDex.Image
         {
             public string ImagePath { get; set; }
             public ImageLineSource ImageSource { get; set; }
-            /// <summary>Copies across, 1 or more.</summary>
+            /// <summary>Copies across beyond the first: 0 is one copy.</summary>
             public int HorizontalCopies { get; set; }
             /// <summary>Inches between copies across.</summary>
             public double HorizontalCopyGap { get; set; }
+            /// <summary>Copies down beyond the first: 0 is one copy.</summary>
             public int VerticalCopies { get; set; }
             /// <summary>Inches between copies down, at VerticalGapDPI lines an inch.</summary>
             public double VerticalCopyGap { get; set; }
@@ -37,8 +38,8 @@ namespace VeltaDex.Image
         {
             this.info = info;
             this.bitsPerPixel = bitsPerPixel;
-            horizontalCopies = Math.Max(1, info.HorizontalCopies);
-            verticalCopies = Math.Max(1, info.VerticalCopies);
+            horizontalCopies = info.HorizontalCopies + 1;
+            verticalCopies = info.VerticalCopies + 1;
             gapDots = (long)Math.Round(info.HorizontalCopyGap * horizontalDotsPerInch);
             gapLines = (int)Math.Round(info.VerticalCopyGap * info.VerticalGapDPI);
         }
