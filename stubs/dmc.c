@@ -24,7 +24,8 @@
  * printer's axes (see IrisDMCMotion): X and Y, the gantry servos, read their motor
  * encoder on TP and the gantry's linear encoders (1 count a micron, 2 motor counts each)
  * on TD; Z, the carriage stepper, reads its steps (5897 an inch) on TD and the carriage's
- * linear encoder (1 count a micron) on TP.
+ * linear encoder (1 count a micron) on TP. The first controller's Z encoder is shared with
+ * the carriage board's position counter (ezusb.c) through standin.c, kept there every 5 ms.
  * Expressions are evaluated left to right (+ - * /), as the controller does.
  * Binary commands (the stand-in's own form): 0x80, a length byte, the ASCII command.
  * Notifications go to the thread given at open through the poster the caller registers
@@ -88,6 +89,8 @@ static char *unsolicited[256];
 static int nextKey = 1;
 static pthread_t ticker;
 static int tickerStarted;
+
+extern double standinCarriageMicrons;
 
 static double now(void)
 {
@@ -233,6 +236,7 @@ static void *tick(void *unused)
         pthread_mutex_lock(&lock);
         for (int i = 0; i < CONTROLLER_COUNT; i++)
             update_axes(&controllers[i]);
+        standinCarriageMicrons = axis_position(&controllers[0].axes[2]) * mainRatio[2];
         pthread_mutex_unlock(&lock);
         usleep(5000);
     }

@@ -16,8 +16,10 @@
  * 104700 divider into a 2.5 V, 12-bit ADC, 0 on channels whose power bit (register 0x18)
  * is off, followed by 16 head thermistor
  * words at each head's temperature (standin.c: 40 C until the heater board heats the water
- * loops, or EZ_SetHeadTemperature, a stand-in-only export, sets one). Register 0x04 onwards (the position counter) reads back what was
- * written. Swaths come through endpoint 0x02 into an image FIFO of 8: raising timed fire
+ * loops, or EZ_SetHeadTemperature, a stand-in-only export, sets one). Registers 0x04-0x07 (the
+ * position counter) read the count last written plus the carriage's linear-encoder travel
+ * since then (standin.c, from axis Z of dmc.c); reading 0x04 latches the count that 0x05-0x07
+ * then read. Swaths come through endpoint 0x02 into an image FIFO of 8: raising timed fire
  * (control bit 0) fires the oldest at once, and while automatic head reset or PLL fire
  * (bits 1, 2) is on one is printed every 200 ms; strobe 0x01 bit 0 empties it, register
  * 0x48 counts it. A shutter's status (0x21, 0x31) follows its mode (0x20, 0x30): the
@@ -31,6 +33,7 @@
 #include <time.h>
 
 extern double standinHeadCelsius[16];
+extern double standinCarriageMicrons;
 
 #define FIFO_SWATHS 8
 #define PASS_MS 200
@@ -51,6 +54,8 @@ typedef struct {
     uint16_t dac[16];
     int fifo;
     long fifoSince;
+    double positionSetAt;  /* the carriage's linear encoder when the position counter was written */
+    uint32_t positionLatched;
 } board;
 
 static board boards[] = {
@@ -113,6 +118,8 @@ static void write_register(board *b, uint8_t reg, uint8_t value)
         b->fifo = 0;
     else if (reg != 0x01)
         b->registers[reg] = value;
+    if (reg >= 0x04 && reg <= 0x07)
+        b->positionSetAt = standinCarriageMicrons;
     fifo_update(b);
 }
 
@@ -121,6 +128,13 @@ static uint8_t read_register(board *b, uint8_t reg)
     if (reg == 0x21 || reg == 0x31) {
         uint8_t mode = b->registers[reg - 1];
         return 0x01 | ((mode & 0x90) ? 0 : 0x02) | ((mode & 0x02) ? 0x04 : 0x08);
+    }
+    if (b->productId == 0x3225 && reg >= 0x04 && reg <= 0x07) {
+        if (reg == 0x04) {
+            uint32_t set = b->registers[4] | b->registers[5] << 8 | b->registers[6] << 16 | (uint32_t)b->registers[7] << 24;
+            b->positionLatched = set + (uint32_t)lround(standinCarriageMicrons - b->positionSetAt);
+        }
+        return (uint8_t)(b->positionLatched >> (8 * (reg - 0x04)));
     }
     if (reg == 0x48) {
         fifo_update(b);
