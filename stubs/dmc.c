@@ -25,7 +25,8 @@
  * encoder on TP and the gantry's linear encoders (1 count a micron, 2 motor counts each)
  * on TD; Z, the carriage stepper, reads its steps (5897 an inch) on TD and the carriage's
  * linear encoder (1 count a micron) on TP. The first controller's Z encoder is shared with
- * the carriage board's position counter (ezusb.c) through standin.c, kept there every 5 ms.
+ * the carriage board's position counter (ezusb.c) through standin.c, kept there each time the
+ * axes are brought up to date (every 5 ms, and in DMCWaitForMotionComplete).
  * Expressions are evaluated left to right (+ - * /), as the controller does.
  * Binary commands (the stand-in's own form): 0x80, a length byte, the ASCII command.
  * Notifications go to the thread given at open through the poster the caller registers
@@ -221,6 +222,8 @@ static void update_axes(controller *c)
                 post_all(c, 1152, 208 + i, NULL);
         }
     }
+    if (c == &controllers[0])
+        standinCarriageMicrons = axis_position(&c->axes[2]) * mainRatio[2];
     if (completed && (c->eventMask & (1 << 8))) {
         int any = 0;
         for (int i = 0; i < AXES; i++)
@@ -236,7 +239,6 @@ static void *tick(void *unused)
         pthread_mutex_lock(&lock);
         for (int i = 0; i < CONTROLLER_COUNT; i++)
             update_axes(&controllers[i]);
-        standinCarriageMicrons = axis_position(&controllers[0].axes[2]) * mainRatio[2];
         pthread_mutex_unlock(&lock);
         usleep(5000);
     }
