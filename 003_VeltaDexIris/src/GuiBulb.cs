@@ -9,8 +9,10 @@ namespace VeltaDex.Iris.Bulb
     /// if the board reports it no longer cool, or else cools down without ignition, first without
     /// and then with its fan. After warming it is On until the on-timeout passes with no
     /// UpdateBulbOnTimeout. Off: the lamp goes dark and its fan runs for the cooling time; asked
-    /// during ignition, the ignition finishes first (IgnitionInterrupt). Every state with a
-    /// timeout moves on from the ticks StartTick starts.
+    /// during ignition, the ignition finishes first (IgnitionInterrupt). On asked while the lamp
+    /// cools is kept, and the lamp ignites as soon as its cooling ends; asked during an
+    /// interrupted ignition, the ignition goes on. An Off asked after it drops it again. Every
+    /// state with a timeout moves on from the ticks StartTick starts.
     /// </summary>
     public class GuiBulb
     {
@@ -22,6 +24,7 @@ namespace VeltaDex.Iris.Bulb
         private BulbState state = BulbState.Off;
         private DateTime stateStart = DateTime.Now;
         private DateTime onTimeoutStart = DateTime.Now;
+        private bool onAsked;
 
         public GuiBulb(IrisCarriageController controller, bool isLeft)
         {
@@ -65,6 +68,14 @@ namespace VeltaDex.Iris.Bulb
                 {
                     onTimeoutStart = DateTime.Now;
                 }
+                else if (state == BulbState.IgnitionInterrupt)
+                {
+                    state = BulbState.Ignition;
+                }
+                else if (state != BulbState.Ignition && state != BulbState.WarmUp)
+                {
+                    onAsked = true;
+                }
             }
         }
 
@@ -72,6 +83,7 @@ namespace VeltaDex.Iris.Bulb
         {
             lock (stateLock)
             {
+                onAsked = false;
                 if (state == BulbState.Ignition)
                 {
                     Enter(BulbState.IgnitionInterrupt);
@@ -155,7 +167,11 @@ namespace VeltaDex.Iris.Bulb
                         SetLamp(ShutterMode.FanOn, BulbState.CoolingNoIgnitionFanOn);
                         break;
                     default:
-                        SetLamp(ShutterMode.AllDisabled, BulbState.Off);
+                        if (onAsked)
+                            SetLamp(ShutterMode.FanOn | ShutterMode.LampStandbyEnable, BulbState.Ignition);
+                        else
+                            SetLamp(ShutterMode.AllDisabled, BulbState.Off);
+                        onAsked = false;
                         break;
                 }
             }

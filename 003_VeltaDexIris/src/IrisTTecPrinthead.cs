@@ -49,6 +49,8 @@ namespace VeltaDex.Iris
 
         /// <summary>
         /// The lines turned into firing order: per column, per colour and nozzle, the pixel bits.
+        /// Only MakeSwath sets it, so the lines of the next pass may be filled while it is laid
+        /// into a carriage swath.
         /// </summary>
         internal byte[] Swath { get; set; }
         internal int SwathColumns { get; set; }
@@ -72,8 +74,6 @@ namespace VeltaDex.Iris
                 for (int n = 0; n < NozzlesPerColor; n++)
                     Lines[c][n] = new byte[lineLengthBytes];
             }
-            Swath = new byte[0];
-            SwathColumns = 0;
         }
 
         /// <summary>

@@ -110,19 +110,26 @@ namespace Tests.Iris
             }
         }
 
+        /// <summary>The left lamp, its states timing out in 0.3 s (on for 30 s), ticking.</summary>
+        static GuiBulb FastBulb(IrisCarriage carriage)
+        {
+            TimeSpan step = TimeSpan.FromMilliseconds(300);
+            var bulb = new GuiBulb(carriage.CarriageController, true)
+            {
+                BulbIgnitionStateTimeout = step, BulbWarmingStateTimeout = step, BulbOnStateTimeout = TimeSpan.FromSeconds(30),
+                BulbFanCoolingStateTimeout = step, BulbNoIgnitionStateTimeout = step, BulbNoIgnitionFanOnStateTimeout = step
+            };
+            bulb.StartTick();
+            return bulb;
+        }
+
         [Fact]
         public void ALampIgnitesWarmsUpIsOnThenCoolsToOff()
         {
             using (new PrinterFolder())
             using (IrisCarriage carriage = BuildCarriage(new IrisGlobalConfigObject()))
             {
-                TimeSpan step = TimeSpan.FromMilliseconds(300);
-                var bulb = new GuiBulb(carriage.CarriageController, true)
-                {
-                    BulbIgnitionStateTimeout = step, BulbWarmingStateTimeout = step, BulbOnStateTimeout = TimeSpan.FromSeconds(30),
-                    BulbFanCoolingStateTimeout = step, BulbNoIgnitionStateTimeout = step, BulbNoIgnitionFanOnStateTimeout = step
-                };
-                bulb.StartTick();
+                GuiBulb bulb = FastBulb(carriage);
                 Assert.Equal("Off", bulb.GetStateString());
                 bulb.GoToBulbOn();
                 Assert.Equal(BulbState.Ignition, bulb.State);
@@ -141,6 +148,26 @@ namespace Tests.Iris
                 Assert.True(SpinWait.SpinUntil(() => bulb.State == BulbState.Off, 2000));
                 Assert.Equal((byte)ShutterMode.AllDisabled, Register(0x20));
                 Assert.NotEqual(0, (int)(carriage.CarriageController.LeftShutter.Status & ShutterStatus.LampIsCool));
+            }
+        }
+
+        /// <summary>
+        /// A print asked while the lamp cools: the lamp ignites once the cooling ends.
+        /// </summary>
+        [Fact]
+        public void AnOnAskedWhileTheLampCoolsLightsItAfterTheCooling()
+        {
+            using (new PrinterFolder())
+            using (IrisCarriage carriage = BuildCarriage(new IrisGlobalConfigObject()))
+            {
+                GuiBulb bulb = FastBulb(carriage);
+                bulb.GoToBulbOn();
+                Assert.True(SpinWait.SpinUntil(() => bulb.State == BulbState.On, 2000));
+                bulb.GoToBulbOff();
+                bulb.GoToBulbOn();
+                Assert.Equal(BulbState.CoolingFan, bulb.State);
+                Assert.True(SpinWait.SpinUntil(() => bulb.State == BulbState.On, 3000));
+                bulb.GoToBulbOff();
             }
         }
 
@@ -208,6 +235,29 @@ namespace Tests.Iris
                 controller.ControlRegister.TimedFireEnable = true;
                 Assert.Equal(0, Register(0x48));
                 controller.ControlRegister.TimedFireEnable = false;
+            }
+        }
+
+        /// <summary>
+        /// The print's stages overlap: the heads are filled for the next pass while the swath made
+        /// for the previous one is laid into a carriage swath.
+        /// </summary>
+        [Fact]
+        public void FillingTheNextPassKeepsTheSwathMadeForThePrevious()
+        {
+            using (new PrinterFolder())
+            using (IrisCarriage carriage = BuildCarriage(new IrisGlobalConfigObject()))
+            {
+                carriage.SetHeadProperties(604.761905, 601.183432, 4);
+                carriage.InitHeadLines(1);
+                carriage.FillHeadsForSpit(150);
+                carriage.MakeHeadSwaths(false, 0, 0);
+                IrisTTecPrinthead head = carriage.Heads["cyanA"];
+                byte[] swath = head.Swath;
+                int columns = head.SwathColumns;
+                carriage.InitHeadLines(2);
+                Assert.Same(swath, head.Swath);
+                Assert.Equal(columns, head.SwathColumns);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using VeltaDex.GUIControls;
 using Xunit;
@@ -69,6 +70,34 @@ namespace Tests.VeltaDex
             Assert.Equal(42, integer.Value);
             integer.Text = "-1";
             Assert.Equal(0, integer.Value);
+        }
+
+        /// <summary>
+        /// The window's tending thread sets its reading boxes: each box changes its text on its own thread.
+        /// </summary>
+        [Fact]
+        public void AValueSetFromAnotherThreadIsSetOnTheBoxsThread()
+        {
+            using (var numeric = new NumericTextBox())
+            using (var metric = new MetricEnglishConversionTextBox())
+            {
+                numeric.CreateControl();
+                metric.CreateControl();
+                var textThreads = new System.Collections.Generic.List<Thread>();
+                numeric.TextChanged += (s, e) => textThreads.Add(Thread.CurrentThread);
+                metric.TextChanged += (s, e) => textThreads.Add(Thread.CurrentThread);
+                var tending = new Thread(() =>
+                {
+                    numeric.Value = 2.5;
+                    metric.SetFromUnits(Units.Millimeters, 25.4);
+                });
+                tending.Start();
+                while (tending.IsAlive)
+                    Application.DoEvents();
+                Assert.Equal("2.5", numeric.Text);
+                Assert.Equal("1", metric.Text);
+                Assert.Equal(new[] { Thread.CurrentThread, Thread.CurrentThread }, textThreads);
+            }
         }
     }
 }

@@ -10,7 +10,7 @@ namespace VeltaDex.GUIControls
     /// The value is kept in inches, so switching units converts the text, and it reads back in
     /// either unit. Typed text takes effect when the box is left or Enter is pressed: a number
     /// outside Minimum..Maximum is held at the nearer limit, and text that is not a number gives
-    /// back the previous value.
+    /// back the previous value. A value set from another thread is set on the box's own thread.
     /// </summary>
     public class MetricEnglishConversionTextBox : TextBox
     {
@@ -82,6 +82,11 @@ namespace VeltaDex.GUIControls
 
         public void SetFromUnits(ConversionUnits units, double value)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(delegate { SetFromUnits(units, value); }));
+                return;
+            }
             double inches = Math.Max(minimumInches, Math.Min(maximumInches, ToInches(value, units)));
             bool changed = inches != valueInches;
             valueInches = inches;

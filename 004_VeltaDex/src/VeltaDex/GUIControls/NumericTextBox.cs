@@ -8,7 +8,7 @@ namespace VeltaDex.GUIControls
     /// <summary>
     /// A text box for a decimal number: it takes only the keys of one, and its Value is the number
     /// typed (0 while the text is not one). Typed text takes effect when the box is left or Enter
-    /// is pressed.
+    /// is pressed. A Value set from another thread is set on the box's own thread.
     /// </summary>
     public class NumericTextBox : TextBox
     {
@@ -28,6 +28,11 @@ namespace VeltaDex.GUIControls
             }
             set
             {
+                if (InvokeRequired)
+                {
+                    Invoke(new MethodInvoker(delegate { Value = value; }));
+                    return;
+                }
                 Text = value.ToString(CultureInfo.CurrentCulture);
                 Commit();
             }
