@@ -108,6 +108,14 @@ namespace Tests.Iris
             /// </summary>
             public void Menu<T>(string item, Action<T> act) where T : Form
             {
+                Drive(() => Get<ToolStripMenuItem>(item).PerformClick(), item, act);
+            }
+
+            /// <summary>
+            /// Runs open and, once the dialog of type T it opens shows, runs act on it.
+            /// </summary>
+            public void Drive<T>(Action open, string what, Action<T> act) where T : Form
+            {
                 bool done = false;
                 Timer drive = new Timer { Interval = 100 };
                 drive.Tick += delegate
@@ -122,10 +130,10 @@ namespace Tests.Iris
                         }
                 };
                 drive.Start();
-                Get<ToolStripMenuItem>(item).PerformClick();
+                open();
                 drive.Stop();
                 drive.Dispose();
-                Assert.True(done, item + " showed no " + typeof(T).Name);
+                Assert.True(done, what + " showed no " + typeof(T).Name);
             }
 
             public void Dispose()
@@ -307,23 +315,11 @@ namespace Tests.Iris
             using (var printer = new PrinterWindow())
             {
                 DateTime before = System.IO.File.GetLastWriteTime("voltageCalibration.xml");
-                bool shown = false;
-                Timer drive = new Timer { Interval = 100 };
-                drive.Tick += delegate
+                printer.Drive<VoltageCalibrationDialog>(() => printer.Click("profileVoltages_Button"), "profileVoltages_Button", form =>
                 {
-                    foreach (Form form in Application.OpenForms)
-                        if (!shown && form is VoltageCalibrationDialog && form.Visible)
-                        {
-                            shown = true;
-                            ButtonOf(form, "Start").PerformClick();
-                            ButtonOf(form, "Close").PerformClick();
-                            return;
-                        }
-                };
-                drive.Start();
-                printer.Click("profileVoltages_Button");
-                drive.Stop();
-                Assert.True(shown);
+                    ButtonOf(form, "Start").PerformClick();
+                    ButtonOf(form, "Close").PerformClick();
+                });
                 List<VoltageCalibrationElement> table = global::VeltaDex.Global.XmlFileLoader.LoadFile<VoltageCalibrationElement>("voltageCalibration.xml");
                 Assert.Equal(9, table.Count);
                 Assert.Equal(20, table.Find(r => r.CountValue == 2000).ChannelVoltages[3], 1);
