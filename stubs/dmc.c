@@ -32,6 +32,10 @@
  * Notifications go to the thread given at open through the poster the caller registers
  * (DMCSetThreadMessagePoster): 1152 interrupt (wParam = event), 1154 unsolicited message
  * (lParam = its key for GetUnsolicitedMsgFromLParam), 1156 the handle is closing.
+ * Threads: the ticker (started by the first open) brings the axes up to date, and each XQ runs
+ * its program on a thread of its own. When the library is unloaded (at the process's end) they
+ * are told to stop, a program in WT included, and waited for, so none outlives the library;
+ * nothing is posted from then on.
  */
 #include <ctype.h>
 #include <math.h>
@@ -73,6 +77,7 @@ typedef struct {
     char program[65536];
     axis axes[AXES];
     int eventMask, lastError, programRunning, programStop;
+    pthread_t programThread; int programStarted;
 } controller;
 
 typedef struct { int used, controller, threadId; } handle;
@@ -89,7 +94,7 @@ static int (*poster)(unsigned thread, unsigned msg, unsigned wParam, int lParam)
 static char *unsolicited[256];
 static int nextKey = 1;
 static pthread_t ticker;
-static int tickerStarted;
+static int tickerStarted, stopping;
 
 extern double standinCarriageMicrons;
 
@@ -159,7 +164,7 @@ void DMCEditRegistry(int hwnd) { }
 static void post_all(controller *c, unsigned msg, unsigned wParam, const char *text)
 {
     for (int h = 0; h < 32; h++) {
-        if (!handles[h].used || &controllers[handles[h].controller] != c || !handles[h].threadId || !poster)
+        if (!handles[h].used || &controllers[handles[h].controller] != c || !handles[h].threadId || !poster || stopping)
             continue;
         int key = 0;
         if (text) {
@@ -235,13 +240,15 @@ static void update_axes(controller *c)
 
 static void *tick(void *unused)
 {
-    for (;;) {
-        pthread_mutex_lock(&lock);
+    pthread_mutex_lock(&lock);
+    while (!stopping) {
         for (int i = 0; i < CONTROLLER_COUNT; i++)
             update_axes(&controllers[i]);
         pthread_mutex_unlock(&lock);
         usleep(5000);
+        pthread_mutex_lock(&lock);
     }
+    pthread_mutex_unlock(&lock);
     return NULL;
 }
 
@@ -564,7 +571,8 @@ static int command(controller *c, const char *cmd, char *out, int cap, int inPro
         double ms;
         if (!inProgram || !expression(c, &args, &ms)) return 0;
         pthread_mutex_unlock(&lock);
-        usleep((useconds_t)(ms * 1000));
+        for (double end = now() + ms / 1000; now() < end && !c->programStop; )
+            usleep(1000);
         pthread_mutex_lock(&lock);
         return 1;
     }
@@ -701,14 +709,30 @@ static void *program_thread(void *arg)
 
 static void start_program(controller *c, const char *label)
 {
-    pthread_t t;
     program_start *start = calloc(1, sizeof *start);
     start->c = c;
     snprintf(start->label, sizeof start->label, "%s", label);
     c->programRunning = 1;
     c->programStop = 0;
-    pthread_create(&t, NULL, program_thread, start);
-    pthread_detach(t);
+    if (c->programStarted)  /* the last program has ended (programRunning is 0): only its thread is left */
+        pthread_join(c->programThread, NULL);
+    pthread_create(&c->programThread, NULL, program_thread, start);
+    c->programStarted = 1;
+}
+
+/* Run when the library is unloaded: the ticker and the programs stop, and are waited for. */
+static void __attribute__((destructor)) stop_threads(void)
+{
+    pthread_mutex_lock(&lock);
+    stopping = 1;
+    for (int i = 0; i < CONTROLLER_COUNT; i++)
+        controllers[i].programStop = 1;
+    pthread_mutex_unlock(&lock);
+    if (tickerStarted)
+        pthread_join(ticker, NULL);
+    for (int i = 0; i < CONTROLLER_COUNT; i++)
+        if (controllers[i].programStarted)
+            pthread_join(controllers[i].programThread, NULL);
 }
 
 /* ---------- handles ---------- */
