@@ -604,7 +604,15 @@ namespace VeltaDex.Iris
             // There is a one-second pause before Application.Exit.
             Thread.Sleep(1000);
 
-            Application.Exit();
+            // The window closes, is disposed and saves the settings on its own thread, once.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(Application.Exit));
+            }
+            else
+            {
+                Application.Exit();
+            }
         }
 
         #region Context menu handlers
