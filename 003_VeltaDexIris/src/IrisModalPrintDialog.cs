@@ -16,12 +16,16 @@ namespace VeltaDex.Iris.Printing
         private readonly ProgressBar passes_ProgressBar = new ProgressBar();
         private readonly Button stop_Button = new Button();
         private readonly Timer elapsedTimer = new Timer();
+        // The dialog's own handle goes when it closes, so its members run on its thread through
+        // this control, whose handle stays.
+        private readonly Control ownThread = new Control();
         private DateTime started;
 
         public event EventHandler<EventArgs> StopButtonClickEvent;
 
         public IrisModalPrintDialog()
         {
+            ownThread.CreateControl();
             Text = "Printing";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.Manual;
@@ -46,12 +50,12 @@ namespace VeltaDex.Iris.Printing
 
         public string FileName
         {
-            set { GUITools.ControlSetText(this, fileName_Label, value); }
+            set { GUITools.ControlSetText(ownThread, fileName_Label, value); }
         }
 
         public int MaxPasses
         {
-            set { GUITools.ProgressBarSetMaximum(this, passes_ProgressBar, Math.Max(1, value)); }
+            set { GUITools.ProgressBarSetMaximum(ownThread, passes_ProgressBar, Math.Max(1, value)); }
         }
 
         /// <summary>
@@ -59,7 +63,7 @@ namespace VeltaDex.Iris.Printing
         /// </summary>
         public void Clear()
         {
-            GUITools.ProgressBarSetValue(this, passes_ProgressBar, 0);
+            GUITools.ProgressBarSetValue(ownThread, passes_ProgressBar, 0);
             OnOwnThread(delegate
             {
                 elapsedTimer.Stop();
@@ -79,13 +83,13 @@ namespace VeltaDex.Iris.Printing
 
         public void IncrementProgressBar()
         {
-            GUITools.ProgressBarPerformStep(this, passes_ProgressBar);
+            GUITools.ProgressBarPerformStep(ownThread, passes_ProgressBar);
         }
 
         private void OnOwnThread(MethodInvoker action)
         {
-            if (InvokeRequired)
-                Invoke(action);
+            if (ownThread.InvokeRequired)
+                ownThread.Invoke(action);
             else
                 action();
         }

@@ -7,6 +7,7 @@ using Timer = System.Windows.Forms.Timer;
 using System.Windows.Forms;
 using VeltaDex.GUIControls;
 using VeltaDex.Iris;
+using VeltaDex.Iris.Printing;
 using Xunit;
 
 namespace Tests.Iris
@@ -484,6 +485,44 @@ namespace Tests.Iris
                 Assert.Equal("8 pass unidirectional", PrintListFor(printer, image, fine)[0].PrintMode.Name);
                 Assert.Equal("4 pass bidirectional", PrintListFor(printer, image, () => { fine(); direction.SelectedIndex = 1; })[0].PrintMode.Name);
                 Assert.Equal("4 pass unidirectional", PrintListFor(printer, image, () => direction.SelectedIndex = 0)[0].PrintMode.Name);
+            }
+        }
+
+        /// <summary>
+        /// The print dialog, once shown and closed, takes the next print's progress from the print
+        /// thread.
+        /// </summary>
+        [Fact]
+        public void AClosedPrintDialogTakesTheNextPrintsProgress()
+        {
+            using (var dialog = new IrisModalPrintDialog())
+            {
+                Timer close = new Timer { Interval = 100 };
+                close.Tick += delegate { close.Stop(); dialog.Hide(); };
+                close.Start();
+                dialog.ShowDialog();
+                close.Dispose();
+                Exception error = null;
+                Thread printThread = new Thread(() =>
+                {
+                    try
+                    {
+                        dialog.Clear();
+                        dialog.MaxPasses = 4;
+                        dialog.IncrementProgressBar();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                });
+                printThread.Start();
+                while (printThread.IsAlive)
+                    Application.DoEvents();
+                Assert.Null(error);
+                ProgressBar bar = dialog.Controls.OfType<ProgressBar>().Single();
+                Assert.Equal(4, bar.Maximum);
+                Assert.Equal(1, bar.Value);
             }
         }
     }
