@@ -4,6 +4,7 @@ using System.Text;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace Veltevik
 {
@@ -128,9 +129,8 @@ namespace Veltevik
 				m_sName=arTemp.m_sName;
 				m_nFirst = arTemp.m_nFirst;
 				m_nLast = (int)((arTemp.m_nLast));
-				// The buffer is sized from the stored last index, not from the stored array
-				// length; the copy below still copies the full stored array.
-				m_fArr = new float[m_nLast+1];
+				// The buffer is sized from the stored array, whatever the stored last index.
+				m_fArr = new float[arTemp.m_fArr.Length];
 				float[] fTemp;
 				fTemp = (float[])arTemp.m_fArr;
 				System.Array.Copy(fTemp, m_fArr, fTemp.Length);
@@ -190,7 +190,7 @@ namespace Veltevik
 				m_sName=arTemp.m_sName;
 				m_nFirst = arTemp.m_nFirst;
 				m_nLast = (int)((arTemp.m_nLast));
-				m_fArr = new float[m_nLast+1];
+				m_fArr = new float[arTemp.m_fArr.Length];
 				float[] fTemp;
 				fTemp = (float[])arTemp.m_fArr;
 				System.Array.Copy(fTemp, m_fArr, fTemp.Length);
@@ -468,39 +468,40 @@ namespace Veltevik
 					// remove the comma and put the data into the array
 					bCommaDelim=true;
 					arFields = strLine.Split(",".ToCharArray());
-					nSize=arFields.Length;
-					// The array grows to the field count up front, so the per-field grow branch
-					// below is normally not reached.
+					nSize=i+arFields.Length;
+					// The array grows up front to the values read so far plus this line's fields,
+					// so the per-field grow branch below is normally not reached.
 					if (m_fArr.Length < nSize) 
 					{                   
 						// if there's not enough array to store the values resize the array
 						
 						newArray = new float[nSize];
+						System.Array.Copy(m_fArr,newArray, i);
 						m_nFirst=0;
-						m_nLast=(int)((arFields.Length-1));
+						m_nLast=(int)((nSize-1));
 						m_fArr=newArray;
 					}
 					for (nArIdx=0; nArIdx<arFields.Length; nArIdx++)
 					{
-						nSize=m_fArr.Length;
-						if (nArIdx < nSize)
+						try 
 						{
-							// if there a room in the destination array
-							// set the destination element
-							float temp=System.Convert.ToSingle(arFields.GetValue(nArIdx));
-							m_fArr[nArIdx]=temp;
-						}
-						else
-						{
-							// if there's not enough room - resize it
-							int newsize=nSize+1;
-							newArray = new float[newsize];
-							m_nFirst=0;
-							m_nLast=(int)((newsize-1));
-							float[] tmparr = m_fArr;
-							System.Array.Copy(tmparr,newArray, tmparr.Length);
-							try 
+							nSize=m_fArr.Length;
+							if (i < nSize)
 							{
+								// if there a room in the destination array
+								// set the destination element
+								float temp=System.Convert.ToSingle(arFields.GetValue(nArIdx), CultureInfo.InvariantCulture);
+								m_fArr[i]=temp;
+							}
+							else
+							{
+								// if there's not enough room - resize it
+								int newsize=nSize+1;
+								newArray = new float[newsize];
+								m_nFirst=0;
+								m_nLast=(int)((newsize-1));
+								float[] tmparr = m_fArr;
+								System.Array.Copy(tmparr,newArray, tmparr.Length);
 								// Empty fields in the grow path are stored as 0.0.
 								if (arFields.GetValue(nArIdx).ToString()=="") 
 								{
@@ -508,29 +509,29 @@ namespace Veltevik
 								}
 								else
 								{
-									newArray.SetValue(System.Convert.ToSingle(arFields.GetValue(nArIdx)),m_nLast);
+									newArray.SetValue(System.Convert.ToSingle(arFields.GetValue(nArIdx), CultureInfo.InvariantCulture),m_nLast);
 								}
+								m_fArr = newArray;
 							}
-							catch (Exception arErr)
+							i++;
+						}
+						catch (Exception arErr)
+						{
+							streamIn.Close();
+							if(arErr.GetType() == typeof(FormatException))
 							{
-								streamIn.Close();
-								if(arErr.GetType() == typeof(FormatException))
-								{
-									errString= "The file ";
-									errString += fileName;
-									errString +=" passed to the method arLoadArrayValuesFromTextFile contained at least one field that could not be converted to a System::Single.";
-									// The error report uses the attached API's controller and
-									// handle, so the loader expects m_pobjAPI to be set when a
-									// value fails to parse.
-									tempAPI = m_pobjAPI;
-									throw new DMCException(DMCErrorCode.DMCError_File,tempAPI.Controller,tempAPI.hDmc,errString);
-								}
-								else
-								{
-									throw arErr;
-								}
+								errString= "The file ";
+								errString += fileName;
+								errString +=" passed to the method arLoadArrayValuesFromTextFile contained at least one field that could not be converted to a System::Single.";
+								// The error report carries the attached API's controller and
+								// handle, or 0 for both when no API is attached.
+								tempAPI = m_pobjAPI;
+								throw new DMCException(DMCErrorCode.DMCError_File,tempAPI?.Controller ?? 0,tempAPI?.hDmc ?? 0,errString);
 							}
-							m_fArr = newArray;
+							else
+							{
+								throw arErr;
+							}
 						}
 					}
 					continue;
@@ -542,7 +543,7 @@ namespace Veltevik
 					if (i < nSize)
 					{
 						// if there's room in the destination array put the value into it
-						float temp=System.Convert.ToSingle(strLine);
+						float temp=System.Convert.ToSingle(strLine, CultureInfo.InvariantCulture);
 						m_fArr[i]=temp;
 					}
 					else
@@ -554,7 +555,7 @@ namespace Veltevik
 						m_nLast=(int)((newsize-1));
 						float[] tmparr = m_fArr;
 						System.Array.Copy(tmparr,newArray, tmparr.Length);
-						newArray.SetValue(System.Convert.ToSingle(strLine),m_nLast);
+						newArray.SetValue(System.Convert.ToSingle(strLine, CultureInfo.InvariantCulture),m_nLast);
 						m_fArr=newArray;
 					}
 					i++;
@@ -568,13 +569,13 @@ namespace Veltevik
 						errString += fileName;
 						errString +=" passed to the method arLoadArrayValuesFromTextFile contained at least one field that could not be converted to a System::Single.";
 						tempAPI = m_pobjAPI;
-						throw new DMCException(DMCErrorCode.DMCError_File,tempAPI.Controller,tempAPI.hDmc,errString);
+						throw new DMCException(DMCErrorCode.DMCError_File,tempAPI?.Controller ?? 0,tempAPI?.hDmc ?? 0,errString);
 					}
 					throw arErr;
 				}
 			} // end while line line=readline != null.
 			//after the values are read into the destination array - shrink the array if needed.
-			if (bCommaDelim == false && m_fArr.Length > i)
+			if (m_fArr.Length > i)
 			{
 				// An empty file gives i = 0, which leaves a zero-length array and m_nLast = -1,
 				// outside the range the property setters allow.
@@ -616,15 +617,21 @@ namespace Veltevik
 			// The binder limits the stream to DMCArray objects, as in the file constructors.
 			binFormatter.Binder = new DMCArrayBinder();
 			Stream loadStream = new FileStream(fileName, FileMode.Open); 
-			DMCArray loadedDMCArray = binFormatter.Deserialize(loadStream) as DMCArray;			
-			loadStream.Close();
+			DMCArray loadedDMCArray;
+			try
+			{
+				loadedDMCArray = binFormatter.Deserialize(loadStream) as DMCArray;
+			}
+			finally
+			{
+				loadStream.Close();
+			}
 			m_sName = loadedDMCArray.m_sName;
 			m_nFirst = loadedDMCArray.m_nFirst;
 			m_nLast = loadedDMCArray.m_nLast;
 			float[] loadedArray = (float[])loadedDMCArray.m_fArr;
-			// Copies into the existing buffer without resizing; a loaded array longer than this
-			// one throws ArgumentException, while a shorter one leaves the old trailing values in
-			// place.
+			// The buffer is resized to the loaded array, so none of the old values stay.
+			m_fArr = new float[loadedArray.Length];
 			System.Array.Copy(loadedArray,m_fArr,loadedArray.Length);
 			return this;
 		}
@@ -647,14 +654,14 @@ namespace Veltevik
 			{
 				if(bCommaDelim==true)
 				{
-					// ToString uses the current culture, so the decimal separator can be a comma;
-					// that text then splits into extra fields on reload.
-					streamOut.Write(m_fArr.GetValue(n).ToString());
+					// Values are written in the invariant culture, so the decimal separator is
+					// always '.' and never splits into extra fields on reload.
+					streamOut.Write(m_fArr[n].ToString(CultureInfo.InvariantCulture));
 					if (n < m_fArr.Length - 1) streamOut.Write(", ");
 				}
 				else
 				{
-					streamOut.WriteLine(m_fArr.GetValue(n).ToString());
+					streamOut.WriteLine(m_fArr[n].ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			streamOut.Close();

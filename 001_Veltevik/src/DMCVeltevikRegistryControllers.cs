@@ -629,14 +629,13 @@ namespace Veltevik
             }
 
             /// <summary>
-            /// The getter returns the stored flag as it is, while the setter stores its inverse.
-            /// Setting true and then reading gives false.
+            /// The stored flag is the inverse of this property: set means no multicast handle.
             /// </summary>
             public bool OpenMulticastHandle
             {
                 get
                 {
-                    return m_bNoMultiCastHandle;
+                    return !m_bNoMultiCastHandle;
                 }
 
                 set

@@ -136,9 +136,10 @@ namespace Veltevik
 		{
 			// These handlers run on the event relay worker thread, not on the thread that opened
 			// the connection.
-			if (m_delUnsolMsg != null)
+			UnsolicitedMessageHandler handler = m_delUnsolMsg;
+			if (handler != null)
 			{
-				m_delUnsolMsg(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -161,9 +162,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.UserInterruptEventArgs"/> that contains the event data.</param>
 		public void raise_UIMsg(object sender, UserInterruptEventArgs e)
 		{
-			if (m_delUIMsg != null)
+			UserInterruptHandler handler = m_delUIMsg;
+			if (handler != null)
 			{
-				m_delUIMsg(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -186,9 +188,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.MotionCompleteEventArgs"/> that contains the event data.</param>
 		public void raise_MotionComplete(object sender, MotionCompleteEventArgs e)
 		{
-			if (m_delMotionCmplt != null)
+			MotionCompleteHandler handler = m_delMotionCmplt;
+			if (handler != null)
 			{
-				m_delMotionCmplt(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -211,9 +214,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.LimitSwitchEventArgs"/> that contains the event data.</param>
 		public void raise_LimitSwitch(object sender, LimitSwitchEventArgs e)
 		{
-			if (m_delLimSwtch != null)
+			LimitSwitchHandler handler = m_delLimSwtch;
+			if (handler != null)
 			{
-				m_delLimSwtch(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -236,9 +240,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.AppProgStoppedEventArgs"/> that contains the event data.</param>
 		public void raise_AppProgStopped(object sender, AppProgStoppedEventArgs e)
 		{
-			if (m_delAppStopped != null)
+			AppProgStoppedHandler handler = m_delAppStopped;
+			if (handler != null)
 			{
-				m_delAppStopped(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -261,9 +266,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.InputInterruptEventArgs"/> that contains the event data.</param>
 		public void raise_InputInterrupt(object sender, InputInterruptEventArgs e)
 		{
-			if (m_delInputInt != null)
+			InputInterruptHandler handler = m_delInputInt;
+			if (handler != null)
 			{
-				m_delInputInt(sender, e);
+				handler(sender, e);
 			}
 		}
 
@@ -286,9 +292,10 @@ namespace Veltevik
 		/// <param name="e">A <see cref="DMCAPI.ExcessPosEventArgs"/> that contains the event data.</param>
 		public void raise_ExcessPosition(object sender, ExcessPosEventArgs e)
 		{
-			if (m_delXcessPos != null)
+			ExcessPosInterruptHandler handler = m_delXcessPos;
+			if (handler != null)
 			{
-				m_delXcessPos(sender, e);
+				handler(sender, e);
 			}
 		}
 		#endregion
@@ -660,9 +667,9 @@ namespace Veltevik
 					"sCmd", sCmd));
 			}
 			//If we don't throw an exception, the command worked okay
-			if (sResponse.EndsWith("\r\n:"))
+			if (sResponse.EndsWith(":"))
 			{
-				sResponse = sResponse.Remove(sResponse.Length - 3, 3); 
+				sResponse = sResponse.Remove(sResponse.Length - 1, 1); 
 			}
 			sResponse = sResponse.Trim();
 			return sResponse;
@@ -1504,11 +1511,9 @@ namespace Veltevik
 		}
 
 		//Native to Veltevik DMC controller via GDiagnosticsOff
-		public static int ecDiagnosticsOff()
+		public int ecDiagnosticsOff()
 		{
-			// This overload is static and always passes handle 0, not the handle of any open
-			// instance.
-			return DMCDiagnosticsOff(0);
+			return DMCDiagnosticsOff(m_hDmc);
 		}
 		#endregion
 
@@ -1565,9 +1570,10 @@ namespace Veltevik
 				}
 				catch (DMCException)
 				{
-                    // m_bUsingEvents stays true here, so a later call to either
-                    // apiOpenWithEventsEnabled overload on this instance throws DMCError_Busy.
-                    m_bUsingEvents = true; //Cleanup by having no event messages
+                    // The event state is cleared here, so either apiOpenWithEventsEnabled overload
+                    // can start a new relay thread on this instance.
+                    m_bUsingEvents = false; //Cleanup by having no event messages
+					m_bWorkerThreadIsReady = false;
 					m_bDispatchMsgs = false;
 					m_pEventRelay = null;
                     
@@ -1631,9 +1637,9 @@ namespace Veltevik
 				}
 				catch (DMCException)
 				{
-                    // As in the other overload, m_bUsingEvents is left true after a failed open,
-                    // so this instance refuses further event opens.
-                    m_bUsingEvents = true;
+                    // As in the other overload, the event state is cleared after a failed open.
+                    m_bUsingEvents = false;
+					m_bWorkerThreadIsReady = false;
 					m_bDispatchMsgs = false;
 					m_pEventRelay = null;
                     

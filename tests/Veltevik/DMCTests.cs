@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Veltevik;
@@ -73,6 +74,52 @@ namespace Tests.Veltevik
         }
 
         [Fact]
+        public void ArrayLoadsFromItsSavedFileWithTheSavedLength()
+        {
+            string file = Path.GetTempFileName();
+            DMCArray saved = new DMCArray("POS", 4);
+            for (int i = 0; i < 4; i++)
+                saved.SetValue(i + 0.5f, i);
+            saved.DMCLastElement = 2;
+            saved.arSaveToFile(file);
+            foreach (DMCArray loaded in new[] { new DMCArray(file), new DMCArray(file, new DMCAPI()), new DMCArray(9).arLoadFromFile(file) })
+            {
+                Assert.Equal(new[] { 0.5f, 1.5f, 2.5f, 3.5f, 4 }, new[] { loaded.GetValue(0), loaded.GetValue(1), loaded.GetValue(2), loaded.GetValue(3), loaded.Length });
+                Assert.Equal(2, loaded.DMCLastElement);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void ArrayTextFilesLoadEveryValueAndRoundTripUnderADecimalCommaCulture()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "1, 2\r\n3, 4\r\n");
+            DMCArray ar = new DMCArray(file);
+            Assert.Equal(new[] { 1f, 2f, 3f, 4f, 4 }, new[] { ar.GetValue(0), ar.GetValue(1), ar.GetValue(2), ar.GetValue(3), ar.Length });
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                foreach (bool bCommaDelim in new[] { true, false })
+                {
+                    DMCArray saved = new DMCArray(2);
+                    saved.SetValue(1.5f, 0);
+                    saved.SetValue(-2.25f, 1);
+                    saved.arSaveArrayValuesToTextFile(file, bCommaDelim);
+                    ar = new DMCArray(file);
+                    Assert.Equal(new[] { 1.5f, -2.25f, 2 }, new[] { ar.GetValue(0), ar.GetValue(1), ar.Length });
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public void ProgramDownloadsFromTextAndFileAndUploadsToFile()
         {
             DMCAPI api = new DMCAPI().apiOpen2(1, 0);
@@ -99,6 +146,7 @@ namespace Tests.Veltevik
             Assert.Equal(40123, usb.SerialNumber);
             Assert.Equal("T1000 Motion", usb.Description);
             Assert.Equal("127.0.0.1", Assert.IsType<DMCVeltevikRegistry.DMCRegEthernet>(all[1]).IPv4Address);
+            Assert.True(((DMCVeltevikRegistry.DMCRegEthernet)all[1]).OpenMulticastHandle);
 
             int index = -1;
             Assert.Same(typeof(DMCVeltevikRegistry.DMCRegEthernet), registry.GetControllerFromRegistry(40124, ref index).GetType());
@@ -127,6 +175,19 @@ namespace Tests.Veltevik
             Assert.Equal(243, userCode);
             Assert.Equal(DMCMotionCompleteAxis.XAxis, axis);
             Assert.Equal("500", api.sCmdTrim("TP X").Split('.')[0]);
+            api.apiClose();
+        }
+
+        [Fact]
+        public void FailedOpensWithEventsLeaveTheInstanceFreeToOpenWithEvents()
+        {
+            DMCAPI api = new DMCAPI();
+            Assert.Throws<DMCMoreException>(() => api.apiOpenWithEventsEnabled(9, DMCEIEventMask.XAxisComplete));
+            Assert.Throws<DMCMoreException>(() => api.apiOpenWithEventsEnabled("no such controller", DMCEIEventMask.XAxisComplete));
+            var complete = new ManualResetEventSlim();
+            api.MotionComplete += (s, e) => complete.Set();
+            api.apiOpenWithEventsEnabled(1, DMCEIEventMask.XAxisComplete).apiCmdDiscard("SP 100000;PR 10;BG X");
+            Assert.True(complete.Wait(5000));
             api.apiClose();
         }
 
