@@ -484,14 +484,22 @@ namespace VeltaDex.Iris
 					{
 						return;
 					}
-					// The button stays disabled until WaitForCarriageMotionComplete returns, which
-					// blocks repeat clicks during the move.
+					// The button stays disabled until WaitForCarriageMotionComplete returns or the move
+					// fails, which blocks repeat clicks during the move.
 					GUITools.ControlSetEnabled(this, sendCarriageAbsolute_Button, false);
-					// The text box value is always read in inches, whatever units it displays.
-					double targetPosition = sendCarriageAbsolute_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches);
-					motionControl.SetCarriageMotionParams(30, 80, 80);
-					motionControl.CarriageMoveAbsolute(targetPosition);
-					motionControl.WaitForCarriageMotionComplete();
+					try
+					{
+						// The text box value is always read in inches, whatever units it displays.
+						double targetPosition = sendCarriageAbsolute_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches);
+						motionControl.SetCarriageMotionParams(30, 80, 80);
+						motionControl.CarriageMoveAbsolute(targetPosition);
+						motionControl.WaitForCarriageMotionComplete();
+					}
+					catch (DMCMotionException ex)
+					{
+						LogEvent(new LogEventArgs("ISI", String.Format("ERROR:  Motion error when moving carriage:  {0}", ex.Message), EventLogEntryType.Error, 0, 0, false));
+						MessageBox.Show(String.Format("There was an error moving the carriage.  {0}", ex.Message), "Motion Error", MessageBoxButtons.OK);
+					}
 					GUITools.ControlSetEnabled(this, sendCarriageAbsolute_Button, true);
 				}
 				else
@@ -523,16 +531,24 @@ namespace VeltaDex.Iris
 						return;
 					}
 					GUITools.ControlSetEnabled(this, sendGantryAbsolute_Button, false);
-					// The gantry speed is set to 1.5 before every absolute move, the same speed
-					// the screw pitch collection uses.
-					motionControl.SetGantrySpeed(1.5);
-					long xMotorCount = 0, yMotorCount = 0;
-					double targetPosition = sendGantryAbsolute_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches);
-					// Calculate the target position
-					printControl.CalculateMotorCount(targetPosition, out xMotorCount, out yMotorCount, configObject.MotionSettings.GantryOrthagonalityMeasurementMicrons);
-					// Move to the target position
-					motionControl.GantryMoveAbsoluteMotorCounts(xMotorCount, yMotorCount);
-					motionControl.WaitForGantryMotionComplete();
+					try
+					{
+						// The gantry speed is set to 1.5 before every absolute move, the same speed
+						// the screw pitch collection uses.
+						motionControl.SetGantrySpeed(1.5);
+						long xMotorCount = 0, yMotorCount = 0;
+						double targetPosition = sendGantryAbsolute_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Inches);
+						// Calculate the target position
+						printControl.CalculateMotorCount(targetPosition, out xMotorCount, out yMotorCount, configObject.MotionSettings.GantryOrthagonalityMeasurementMicrons);
+						// Move to the target position
+						motionControl.GantryMoveAbsoluteMotorCounts(xMotorCount, yMotorCount);
+						motionControl.WaitForGantryMotionComplete();
+					}
+					catch (DMCMotionException ex)
+					{
+						LogEvent(new LogEventArgs("ISI", String.Format("ERROR:  Motion error when moving gantry:  {0}", ex.Message), EventLogEntryType.Error, 0, 0, false));
+						MessageBox.Show(String.Format("There was an error moving the gantry.  {0}", ex.Message), "Motion Error", MessageBoxButtons.OK);
+					}
 					GUITools.ControlSetEnabled(this, sendGantryAbsolute_Button, true);
 				}
 				else
@@ -735,48 +751,54 @@ namespace VeltaDex.Iris
 			// The output file is data.txt in the current working directory. It is overwritten on
 			// each run.
 			StreamWriter sw = new StreamWriter(new FileStream(".\\data.txt", FileMode.Create));
-			carriage.CarriageController.BeepEnable(1.0);
-			motionControl.BeepOnMoves = false;
-			// This runs on a worker thread, so the form is disabled through Invoke.
-			this.Invoke((MethodInvoker)delegate()
+			try
 			{
-				this.Enabled = false;
-			});
-			WriteToStatusWindow("Beginning screw pitch data collection.\r\n");
-			//move the gantry home
-			motionControl.GantryHome();
-			// This polls every 25 ms and returns only after the controller reports the gantry
-			// homed.
-			while (!motionControl.GantryHasHomed)
-			{
-				Thread.Sleep(25);
+				carriage.CarriageController.BeepEnable(1.0);
+				motionControl.BeepOnMoves = false;
+				// This runs on a worker thread, so the form is disabled through Invoke.
+				this.Invoke((MethodInvoker)delegate()
+				{
+					this.Enabled = false;
+				});
+				WriteToStatusWindow("Beginning screw pitch data collection.\r\n");
+				//move the gantry home
+				motionControl.GantryHome();
+				// This polls every 25 ms and returns only after the controller reports the gantry
+				// homed.
+				while (!motionControl.GantryHasHomed)
+				{
+					Thread.Sleep(25);
+				}
+				//make sure the gantry is at a slow pitch speed
+				motionControl.SetGantrySpeed(1.5);
+				//start at 6" since that's when we start generally start printing
+				for (int i = 6; i <= 50; i++)
+				{
+					WriteToStatusWindow(String.Format("Collecting pitch data between {0} and {1}.\r\n", i, i + 1));
+					// Moves without hunting are used, so the encoder readings reflect the screw travel
+					// rather than a position correction.
+					motionControl.GantryMoveNoHunting(i);
+					motionControl.WaitForGantryMotionComplete();
+					xStart = motionControl.GetXEncoderPosition();
+					yStart = motionControl.GetYEncoderPosition();
+					motionControl.GantryMoveNoHunting(i + 1);
+					motionControl.WaitForGantryMotionComplete();
+					xEnd = motionControl.GetXEncoderPosition();
+					yEnd = motionControl.GetYEncoderPosition();
+					// Each line holds the X and Y encoder deltas for one inch of commanded travel.
+					sw.WriteLine(String.Format("Pitch from {0} to {1} =\t {2}, {3}", i, i + 1, (xEnd - xStart), (yEnd - yStart)));
+				}
+				WriteToStatusWindow("Screw pitch data collection complete.\r\n");
 			}
-			//make sure the gantry is at a slow pitch speed
-			motionControl.SetGantrySpeed(1.5);
-			//start at 6" since that's when we start generally start printing
-			for (int i = 6; i <= 50; i++)
+			finally
 			{
-				WriteToStatusWindow(String.Format("Collecting pitch data between {0} and {1}.\r\n", i, i + 1));
-				// Moves without hunting are used, so the encoder readings reflect the screw travel
-				// rather than a position correction.
-				motionControl.GantryMoveNoHunting(i);
-				motionControl.WaitForGantryMotionComplete();
-				xStart = motionControl.GetXEncoderPosition();
-				yStart = motionControl.GetYEncoderPosition();
-				motionControl.GantryMoveNoHunting(i + 1);
-				motionControl.WaitForGantryMotionComplete();
-				xEnd = motionControl.GetXEncoderPosition();
-				yEnd = motionControl.GetYEncoderPosition();
-				// Each line holds the X and Y encoder deltas for one inch of commanded travel.
-				sw.WriteLine(String.Format("Pitch from {0} to {1} =\t {2}, {3}", i, i + 1, (xEnd - xStart), (yEnd - yStart)));
+				this.Invoke((MethodInvoker)delegate()
+				{
+					this.Enabled = true;
+				});
+				sw.Close();
+				motionControl.BeepOnMoves = true;
 			}
-			WriteToStatusWindow("Screw pitch data collection complete.\r\n");
-			this.Invoke((MethodInvoker)delegate()
-			{
-				this.Enabled = true;
-			});
-			sw.Close();
-			motionControl.BeepOnMoves = true;
 		}
 
 		/// <summary>

@@ -54,7 +54,10 @@ namespace VeltaDex.Iris
 			else if (firstMap.NumberOfColors > 1 && secondMap.NumberOfColors == 1 && secondMap.Colors[0] == "white")
 			{
 				SourceMergingImageLineSource source = new SourceMergingImageLineSource(sources[0], sources[1]);
-				returnList.AddRange(GetLayerPrintInfoList(layers[0], source, printFile, false));
+				List<SinglePrintInfo> printInfoList = GetLayerPrintInfoList(layers[0], source, printFile, false);
+				if (printInfoList == null)
+					return null;
+				returnList.AddRange(printInfoList);
 			}
 			else
 			{

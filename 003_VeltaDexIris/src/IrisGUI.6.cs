@@ -396,7 +396,7 @@ namespace VeltaDex.Iris
         /// </summary>
         private void runPump_Button_Click(object sender, EventArgs e)
         {
-            if (runPump_IntegerTextBox.Text != "" || runPump_IntegerTextBox.Value > 0)
+            if (runPump_IntegerTextBox.Text != "" && runPump_IntegerTextBox.Value > 0)
             {
                 MethodInvoker del = delegate()
                 {

@@ -488,25 +488,23 @@ namespace VeltaDex.Iris
             try
             {
                 eStopEnabled = motionIO.EStopEnabled;
+
+                if (eStopEnabled)
+                {
+                    for (int i = 0; i < retryCount; ++i)
+                    {
+                        Thread.Sleep(50);
+                        eStopEnabled = motionIO.EStopEnabled;
+
+                        if (eStopEnabled == false)
+                            break;
+                    }
+                }
             }
             catch (NullReferenceException)
             {
                 LogEvent(new LogEventArgs("VELVOVO", "ERROR:  Check for emergency stop gave a null response.", System.Diagnostics.EventLogEntryType.Error, 0, 0, true));
                 eStopEnabled = false;
-            }
-
-            if (eStopEnabled)
-            {
-                for (int i = 0; i < retryCount; ++i)
-                {
-                    Thread.Sleep(50);
-                    // These re-reads are outside the try block, so a null response during the
-                    // recheck is not caught here.
-                    eStopEnabled = motionIO.EStopEnabled;
-
-                    if (eStopEnabled == false)
-                        break;
-                }
             }
             if (eStopEnabled)
             {
@@ -524,6 +522,11 @@ namespace VeltaDex.Iris
         {
             ShutdownDelegate progressMonitor = new ShutdownDelegate(Shutdown);
 
+            // Once Shutdown has run, its Application.Exit closes the window.
+            if (exiting)
+                return;
+            // The window stays open until Shutdown has powered the hardware down and closes it.
+            e.Cancel = true;
             if (printControl != null && printControl.Printing)
             {
                 if (MessageBox.Show("This will cancel your print.  Are you sure you want to quit?", "Really quit?", System.Windows.Forms.MessageBoxButtons.YesNo) == DialogResult.Yes)

@@ -182,8 +182,7 @@ namespace VeltaDex.Iris
         /// <param name="headName">The reference ink head</param>
         public virtual void ProcessHeadEvents(string headName)
         {
-            // HeadSearch returns 0 when no name matches, so an unknown name acts on slot 0. The
-            // range check never rejects it.
+            // HeadSearch returns -1 when no name matches, which the range check rejects.
             int headNumber = HeadSearch(headName);
             if (headNumber >= 0 && headNumber < this.HeadControl.GetLength(0) &&
                 HeadControl[headNumber].StopFillTime > DateTime.Now)
@@ -302,11 +301,11 @@ namespace VeltaDex.Iris
 
         /// <summary>
         /// Case-insensitive match on the slot name that returns the first match. When nothing
-        /// matches it returns 0, never -1.
+        /// matches it returns -1.
         /// </summary>
         protected int HeadSearch(string headName)
         {
-            int headNumber=0;
+            int headNumber=-1;
             for (int iterHead = 0; iterHead < this.HeadControl.GetLength(0); iterHead++)
             {
                 if (string.Compare(this.HeadControl[iterHead].Name.ToLower(), headName.ToLower(), true) == 0)

@@ -100,7 +100,6 @@ namespace VeltaDex.Iris
 		{
 			int white1 = HeadSearch ("white1");
 			int white2 = HeadSearch ("white2");
-			// HeadSearch never returns a negative value, so this check always passes.
 			if (white1 >= 0 && white2 >= 0)
 			{
 				// MaxValue keeps the empty running until CancelEmptyWhite is called.
@@ -167,17 +166,17 @@ namespace VeltaDex.Iris
 
 		protected override void EmptyWhite(int milliseconds)
 		{
-            // No head is named "white", so this falls back to slot 0, which is white1.
-            int white = HeadSearch("white");
+            // Both white heads are emptied, through their valves and pumps on board 2.
+            foreach (int white in new int[] { HeadSearch("white1"), HeadSearch("white2") })
 			if( white >= 0 )
 			{
 				IrisHeadControlBlock whiteBlock = this.HeadControl[white];
 				// Be sure the fill valve is closed
-                this.pumpController1.RunPump(whiteBlock.FillValve, 0);
+                this.pumpController2.RunPump(whiteBlock.FillValve, 0);
 				// The empty valve stays open 10 ms longer than the pump runs, so the pump never
 				// works against a closed valve.
-				this.pumpController1.RunPump(whiteBlock.EmptyValve, milliseconds + 10);
-                this.pumpController1.RunPump(whiteBlock.FillPumpNumber, milliseconds);
+				this.pumpController2.RunPump(whiteBlock.EmptyValve, milliseconds + 10);
+                this.pumpController2.RunPump(whiteBlock.FillPumpNumber, milliseconds);
 			}
 		}
 

@@ -1612,16 +1612,14 @@ namespace VeltaDex.Iris
 							FireLogEvent("ISI", String.Format("INFO:  Running {0} cure passes.", curePassCount), EventLogEntryType.Information, 0, 0, false);
 							for (int i = 0; i < curePassCount && !stopFlag; i++)
 							{
-								motion.WaitForCarriageMotionComplete();
-								// This is outside the try, so a motion error here leaves finally
-								// and skips StopThreads and homing.
-								StartPrintPass(ref moveBlock, true, false);
-								if (stopFlag)
-								{
-									break;
-								}
 								try
 								{
+									motion.WaitForCarriageMotionComplete();
+									StartPrintPass(ref moveBlock, true, false);
+									if (stopFlag)
+									{
+										break;
+									}
 									//Wait for last drop to fire
 									if (!moveBlock.PrintModePassBlock.PrintReverseFlag)
 									{

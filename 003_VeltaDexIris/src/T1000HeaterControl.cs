@@ -484,10 +484,9 @@ namespace VeltaDex.Iris
                         heartbeatTimer.Dispose();
                         heartbeatTimer = null;
                     }
-                    // The timer is created but never started here, so no heartbeat polling runs
-                    // unless something calls Start on it.
                     heartbeatTimer = new System.Timers.Timer(500);
                     heartbeatTimer.Elapsed += new System.Timers.ElapsedEventHandler(heartbeatTimer_Elapsed);
+                    heartbeatTimer.Start();
                 }
             }
         }
@@ -711,12 +710,12 @@ namespace VeltaDex.Iris
         /// </summary>
         public void TurnOnWaterPump()
         {
-            // These pump and fan calls do not take heaterSyncLock, so they can run alongside a
-            // heartbeat or a config write, and they can see heaterBoard become null after the
-            // check.
-            if (heaterBoard != null)
+            lock (heaterSyncLock)
             {
-                heaterBoard.TurnOnWaterPump();
+                if (heaterBoard != null)
+                {
+                    heaterBoard.TurnOnWaterPump();
+                }
             }
         }
 
@@ -725,9 +724,12 @@ namespace VeltaDex.Iris
         /// </summary>
         public void TurnOffWaterPump()
         {
-            if (heaterBoard != null)
+            lock (heaterSyncLock)
             {
-                heaterBoard.TurnOffWaterPump();
+                if (heaterBoard != null)
+                {
+                    heaterBoard.TurnOffWaterPump();
+                }
             }
         }
 
@@ -736,9 +738,12 @@ namespace VeltaDex.Iris
         /// </summary>
         public void TurnOnFan()
         {
-            if (heaterBoard != null)
+            lock (heaterSyncLock)
             {
-                heaterBoard.TurnOnFan();
+                if (heaterBoard != null)
+                {
+                    heaterBoard.TurnOnFan();
+                }
             }
         }
 
@@ -747,9 +752,12 @@ namespace VeltaDex.Iris
         /// </summary>
         public void TurnOffFan()
         {
-            if (heaterBoard != null)
+            lock (heaterSyncLock)
             {
-                heaterBoard.TurnOffFan();
+                if (heaterBoard != null)
+                {
+                    heaterBoard.TurnOffFan();
+                }
             }
         }
         

@@ -267,12 +267,12 @@ namespace VeltaDex.Iris
                 }
             }
 
-            // Index 0 is used as is in two cases: when no entry exceeds the target, and when the
-            // very first entry already does. In both cases the first entry's CountValue is taken
-            // without interpolation.
+            // No interpolation in two cases: when no entry exceeds the target, the last (highest)
+            // entry's CountValue is taken, and when the very first entry already does, the first
+            // entry's.
             if (bottomIndex == 0)
             {
-                resultCounts = this.channelCalibrations[bottomIndex].CountValue;
+                resultCounts = this.channelCalibrations[topIndex == 0 ? this.channelCalibrations.Count - 1 : bottomIndex].CountValue;
             }
             else
             {

@@ -192,13 +192,14 @@ namespace VeltaDex.Iris
 
         public new TTecHeadElement this[Int32 address]
         {
-            get { return (TTecHeadElement)BaseGet(address); }
+            // The address is the element key, not a position in the collection.
+            get { return (TTecHeadElement)BaseGet((Object)address); }
 
             // Replaces any head with the same address. The value is stored under its own Address,
             // not under the index given.
             set
             {
-                if (BaseGet(address) != null)
+                if (BaseGet((Object)address) != null)
                     Remove(address);
                 BaseAdd(value);
             }

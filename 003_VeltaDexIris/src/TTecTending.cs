@@ -393,7 +393,7 @@ namespace VeltaDex.Iris {
 
         public void StartUpdateThread() {
             // Both threads start together, and only if neither is running. A Thread object can be
-            // started only once.
+            // started only once, so threads that have run and ended are replaced.
             if (updateThread != null && !updateThread.IsAlive && this.inkUpdateThread != null && !this.inkUpdateThread.IsAlive) {
                 //Start pumps
 
@@ -411,6 +411,10 @@ namespace VeltaDex.Iris {
                     throw new InkModuleException("Heater module could not be found.", ex);
                 }
                 runUpdateLoop = true;
+                if (updateThread.ThreadState == System.Threading.ThreadState.Stopped)
+                    updateThread = new Thread(new ThreadStart(TendingThread));
+                if (inkUpdateThread.ThreadState == System.Threading.ThreadState.Stopped)
+                    inkUpdateThread = new Thread(new ThreadStart(AutoFillThread));
                 updateThread.Start();
                 this.inkUpdateThread.Start();
             }
@@ -490,9 +494,9 @@ namespace VeltaDex.Iris {
 
             if (targetVoltages != null) {
                 // Target voltages are also looked up by head address. Assignment stops at the
-                // first list position that is not below the count of returned targets.
+                // first head whose address is not below the count of returned targets.
                 for (int i = 0; i < this.headModules.Count; i++) {
-                    if (i < targetVoltages.Count) {
+                    if (this.headModules[i].Address < targetVoltages.Count) {
                         this.headModules[i].TargetVoltage = targetVoltages[this.headModules[i].Address];
                     }
                     else {
@@ -546,6 +550,11 @@ namespace VeltaDex.Iris {
             List<double> averageTemps = this.GetAverageHeadTemps();
             group0Temp = averageTemps[0];
             group1Temp = averageTemps[1];
+            // A group with no heads has no average (NaN), so its target is sent in its place.
+            if (double.IsNaN(group0Temp))
+                group0Temp = group0TargetTemp;
+            if (double.IsNaN(group1Temp))
+                group1Temp = group1TargetTemp;
 
             // One of the two events is raised on every poll, so listeners receive a continuous
             // state rather than only transitions. Example: with a target of 40 and a threshold of

@@ -71,6 +71,10 @@ namespace Tests.Iris
             }
         }
 
+        /// <summary>
+        /// Head voltages read back as set (above the calibration's highest entry, as that entry);
+        /// a head temperature out of range is reported.
+        /// </summary>
         [Fact]
         public void HeadVoltagesReadBackAndATemperatureOutOfRangeIsReported()
         {
@@ -85,6 +89,9 @@ namespace Tests.Iris
                 double[] read = voltages.GetVoltages();
                 Assert.Equal(20.0, read[0], 1);
                 Assert.Equal(24.0, read[3], 1);
+                voltages.LoadCalibrationTable(global::VeltaDex.Global.XmlFileLoader.LoadFile<VoltageCalibrationElement>(IrisGlobalConfigObject.VoltageCalibrationFile).GetRange(0, 2));
+                Assert.True(voltages.SetVoltage(targets));
+                Assert.Equal(20.0, voltages.GetVoltages()[3], 1);
 
                 TemperatureRangeErrorEventArgs error = null;
                 voltages.TemperatureOutOfRangeErrorEvent += (s, e) => error = e;

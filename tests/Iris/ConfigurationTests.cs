@@ -26,6 +26,12 @@ namespace Tests.Iris
                 Assert.Equal("Uni", config.GuiSettings.UniBulbMode);
                 Assert.Equal(12, config.HeadDefinitions.HeadProperties.Count);
                 Assert.Equal("white1", config.HeadDefinitions.HeadProperties[8].Color);
+                var heads = new TTecHeadElementCollection();
+                heads.Add(new TTecHeadElement(1) { Name = "one" });
+                heads.Add(new TTecHeadElement(0) { Name = "zero" });
+                Assert.Equal("zero", heads[0].Name);
+                heads[0] = new TTecHeadElement(0) { Name = "nought" };
+                Assert.Equal(new[] { "one", "nought" }, heads.Cast<TTecHeadElement>().Select(h => h.Name));
                 Assert.Equal("cyanB", config.AlignmentSettings.HeadAlignments[1].Name);
                 Assert.Equal(1.8, config.AlignmentSettings.HeadAlignments[2].ForwardHeadDatum.XForward);
                 Assert.Equal(42, config.InkModuleSettings.Settings.SupplySettings.Supply0.Settings.TargetDegrees);

@@ -101,6 +101,13 @@ namespace Tests.Iris
                 Assert.Equal(HeaterDoubleBoard.FloatStatus.Wet, tending.Tank("black").InkLevelStatus);
                 Assert.Equal(new[] { 13.0, 12.0 }, new[] { vacuums.VacuumInInchesOfWaterBoard1, vacuums.VacuumInInchesOfWaterBoard2 });
                 Assert.Equal(42, tending.Manager.Water0Temp, 0);
+
+                // Stopped and ended, the threads start again.
+                tending.Manager.StopUpdateThread();
+                foreach (string thread in new[] { "updateThread", "inkUpdateThread" })
+                    Assert.True(((Thread)typeof(TTecTending).GetField(thread, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tending.Manager)).Join(10000));
+                tending.Manager.StartUpdateThread();
+                tending.NextPolls();
             }
         }
 
@@ -285,11 +292,15 @@ namespace Tests.Iris
         }
     
         /// <summary>
-        /// The legacy two-board ink control (nothing in the window creates it) on its own boards.
+        /// The legacy two-board ink control (nothing in the window creates it) on its own boards:
+        /// a head name it has no slot for is refused, and emptying the white runs both white pumps.
         /// </summary>
         [Fact]
         public void TheLegacyWhiteInkControlRunsItsBoards()
         {
+            var sensor = new BulkInkSensor();
+            sensor.Init("bulk_ink_");
+            using (sensor)
             using (var legacy = new IrisInkControlWhite(11.0, 7, 8, 10.0, 7, 8))
             {
                 var purged = new ManualResetEventSlim();
@@ -304,11 +315,19 @@ namespace Tests.Iris
                 Assert.Equal(10.0, vacuum);
                 legacy.PurgeColor(TimeSpan.FromMilliseconds(200));
                 Assert.True(purged.Wait(5000));
+                int white1 = sensor.GetBoardDataCounts().Value.InkLow4;
+                legacy.Fill("orange", TimeSpan.FromSeconds(1));
+                legacy.ProcessHeadEvents("white1");
+                Assert.Equal(white1, sensor.GetBoardDataCounts().Value.InkLow4);
                 legacy.Fill("white1", TimeSpan.FromSeconds(1));
                 legacy.ProcessHeadEvents("white1");
+                legacy.FillCancel("white1");
+                white1 = sensor.GetBoardDataCounts().Value.InkLow4;
+                int white2 = sensor.GetBoardDataCounts().Value.InkLow5;
                 legacy.StartEmptyWhite();
                 legacy.ProcessHeadEvents("white2");
                 legacy.CancelEmptyWhite();
+                Assert.Equal(new[] { white1 - 80, white2 - 80 }, new int[] { sensor.GetBoardDataCounts().Value.InkLow4, sensor.GetBoardDataCounts().Value.InkLow5 });
             }
         }
     }

@@ -470,6 +470,22 @@ namespace Tests.Iris
         }
 
         /// <summary>
+        /// A colour-then-white image whose colour layer has no waveform for its resolution is
+        /// refused as a job, not started.
+        /// </summary>
+        [Fact]
+        public void ALayeredImageThatCannotBePreparedIsRefused()
+        {
+            using (var printer = new PrinterWindow())
+            {
+                string image = Tests.VeltaDex.IsiFiles.WriteMultifile(System.IO.Path.GetFullPath("unmapped.ism"),
+                    new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500 }, new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500, Colors = new[] { "white" } });
+                Assert.Null(printer.Window.GetMultiLayerPrintInfoList(image));
+                Assert.Contains("No waveform could be found for this image.", printer.Status);
+            }
+        }
+
+        /// <summary>
         /// Fine quality prints the image's 4-pass resolution in the 8-pass mode one way (the shipped
         /// print_remappings.xml), and keeps the image's own mode the other way.
         /// </summary>
