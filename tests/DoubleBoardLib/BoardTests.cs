@@ -148,6 +148,7 @@ namespace Tests.DoubleBoardLib
             Assert.Equal(60, TemperatureResistanceLookup.CountToTemperature(TemperatureResistanceLookup.TemperatureToCount(60)), 0);
             Assert.Equal(0.0, TemperatureResistanceLookup.CountToTemperature(1000));
             Assert.Equal(100.0, TemperatureResistanceLookup.CountToTemperature(100));
+            Assert.Equal(0, TemperatureResistanceLookup.GetOffsetTemperature(45.7, 0), 1);
         }
 
         [Fact]

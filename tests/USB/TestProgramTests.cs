@@ -72,7 +72,7 @@ namespace Tests.USB
             list.Items[1].Selected = true;
             name.Text = "TESTER-0123456789AB";
             Assert.Empty(Dialogs.Capture(change.PerformClick));
-            Assert.Equal("TESTER-0123456789AB", list.Items[1].SubItems[4].Text);
+            Assert.Equal("TESTER-012345678", list.Items[1].SubItems[4].Text);
 
             Button refresh = Dialogs.Find<Button>(Dialogs.Find<UserControl>(form, "cypressEZUsbDeviceList1"), "refreshDevicesButton");
             refresh.PerformClick();

@@ -162,8 +162,8 @@ namespace VeltaDex.GUIControls
                 }
                 else
                 {
-                    // Only the row is updated; the ID is not read back from the device.
-                    idListview.Items[idListview.SelectedIndices[0]].SubItems[4].Text = nameTextbox.Text;
+                    // The row shows the ID read back from the device, as a refresh would.
+                    idListview.Items[idListview.SelectedIndices[0]].SubItems[4].Text = core.GetEepromID();
                 }
 
                 // Close is reached only when Open succeeded.
