@@ -284,7 +284,7 @@ namespace VeltaDex.Iris
 				Thread.Sleep(25);
 			}
 			while (Math.Abs(carriagePos - motionPos) > minimumEncoderErrorCount && triesCount < maxTries);
-			if (triesCount >= maxTries)
+			if (Math.Abs(carriagePos - motionPos) > minimumEncoderErrorCount)
 			{
 				LogEvent(new LogEventArgs("ISI", "ERROR:  Carriage encoder did not match motion controller encoder.", EventLogEntryType.Error, 0, 0, true));
 			}

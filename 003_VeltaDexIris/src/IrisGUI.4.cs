@@ -134,9 +134,9 @@ namespace VeltaDex.Iris
                 // The short delay gives ShowDialog time to open before the worker can signal, so a
                 // signal is less likely to arrive before the dialog is shown.
                 Thread.Sleep(500);
-                // Polls once a second. The loop has no timeout of its own, so only the dialog's
-                // cancel stops the wait from the user's side.
-                while (!this.tendingManager.HeadsAreAtTemp())
+                // Polls once a second, until the heads are at temperature or the dialog is
+                // cancelled.
+                while (!this.tendingManager.HeadsAreAtTemp() && !waitDialog.Cancelled)
                 {
                     Thread.Sleep(1000);
                 }
@@ -212,9 +212,9 @@ namespace VeltaDex.Iris
                     {
                         Thread.Sleep(500);
                         // The loop keeps calling the on-timeouts so the bulb state can advance to
-                        // On while the dialog blocks the caller.
-                        while ((bulbMode.LeftBulb.LampOn && leftBulb.State != BulbState.On) ||
-                                                    (bulbMode.RightBulb.LampOn && rightBulb.State != BulbState.On))
+                        // On while the dialog blocks the caller, until the dialog is cancelled.
+                        while (((bulbMode.LeftBulb.LampOn && leftBulb.State != BulbState.On) ||
+                                                    (bulbMode.RightBulb.LampOn && rightBulb.State != BulbState.On)) && !waitDialog.Cancelled)
                         {
                             leftBulb.UpdateBulbOnTimeout();
                             rightBulb.UpdateBulbOnTimeout();
@@ -721,9 +721,8 @@ namespace VeltaDex.Iris
                 }
 
                 // The remapping may have changed HorizontalInterlace after GetPrintInfo set
-                // EvenOdd, so EvenOdd is set again here. This line only ever turns it on.
-                if (printInfo.HorizontalInterlace == 2)
-                    printInfo.EvenOdd = true;
+                // EvenOdd, so EvenOdd is set again here, on for an interlace of 2 and off otherwise.
+                printInfo.EvenOdd = printInfo.HorizontalInterlace == 2;
 
                 for (int opCount = 0; opCount < printInfo.Overprints; opCount++)
                 {

@@ -97,8 +97,7 @@ namespace VeltaDex.Iris
 		}
 
 		/// <summary>
-		/// Layers are appended in file order. On the first unreadable layer the loop stops, so the
-		/// job keeps only the layers read before it, not null.
+		/// Layers are appended in file order. An unreadable layer refuses the whole job with null.
 		/// </summary>
 		private List<SinglePrintInfo> Get3PlusLayerSetup(List<IrisISIFile3> layers, string printFile)
 		{
@@ -110,7 +109,7 @@ namespace VeltaDex.Iris
 				if (singleList == null)
 				{
 					LogEvent(new LogEventArgs("ISI", string.Format("There was an error reading the layer {0} of the image.", layerNumber + 1), EventLogEntryType.Error, 0, 0, true));
-					break;
+					return null;
 				}
 				returnList.AddRange(singleList);
 			}
@@ -411,11 +410,12 @@ namespace VeltaDex.Iris
 				}  
 				catch (Exception exc)
 				{
-					// A failure here does not restart the idle timers and does not restore process
-					// priority.
+					// A failure here restarts the idle timers and restores process priority.
 					LogEvent(new LogEventArgs("ISI", exc.Message, EventLogEntryType.Error, 0, 0, true));
 					pauseRestJet = false;   
 					printStarting = false;
+					RestartIdleTimers();
+					mainProcess.PriorityClass = ProcessPriorityClass.Normal;
 					GUITools.ControlSetEnabled(this, startPrint_Button, true);
 				}
 			} 

@@ -401,8 +401,14 @@ namespace VeltaDex.Iris
                 MethodInvoker del = delegate()
                 {
                     GUITools.ControlSetEnabled(this, runPump_Button, false);
-                    tendingManager.InkControl.Fill(Convert.ToString(GUITools.ComboBoxGetSelectedItem(this, inkManagementTank_ComboBox)), TimeSpan.FromMilliseconds((double)runPump_IntegerTextBox.Value));
-                    GUITools.ControlSetEnabled(this, runPump_Button, true);
+                    try
+                    {
+                        tendingManager.InkControl.Fill(Convert.ToString(GUITools.ComboBoxGetSelectedItem(this, inkManagementTank_ComboBox)), TimeSpan.FromMilliseconds((double)runPump_IntegerTextBox.Value));
+                    }
+                    finally
+                    {
+                        GUITools.ControlSetEnabled(this, runPump_Button, true);
+                    }
                 };
                 del.BeginInvoke(null, null);
             }

@@ -468,10 +468,16 @@ namespace VeltaDex.Iris
 
             // The NumericUpDown counts are decimals. They are cast to int and reduced by one to
             // match the inclusive loops in BuildLayoutBitmap.
+            Bitmap previousBitmap = this.layoutBitmap;
             this.layoutBitmap = BuildLayoutBitmap(imageRect, xOrigin, yOrigin, (int)horizontalCopies_NumericUpDown.Value - 1, hGap, (int)verticalCopies_NumericUpDown.Value - 1, vGap);
 
 			if (layoutBitmap != null)
+			{
 				this.layout_PictureBox.Image = layoutBitmap;
+				// The bitmap it replaces is no longer shown.
+				if (previousBitmap != null)
+					previousBitmap.Dispose();
+			}
 		}
 
         private Rectangle GetImageRectangle(IrisISIFile3 file)
@@ -549,6 +555,7 @@ namespace VeltaDex.Iris
 			}
 
 			g.Dispose();
+			pen.Dispose();
 			return bmp;
 		}
 

@@ -520,9 +520,9 @@ namespace VeltaDex.Iris
 			{
 				if (printControlThread != null && printControlThread.IsAlive)
 				{
-					PrePrintInitFinished.Set();
 					stopFlag = true;
 					threadStopFlag = true;
+					PrePrintInitFinished.Set();
 				}
 			}
 
@@ -618,6 +618,9 @@ namespace VeltaDex.Iris
 					}
 					fileSource = null;
 				}
+				// A mask that did not open, or has no lines, is not used, so its source is closed.
+				if (maskImageHeight <= 0 && fileSource != null)
+					fileSource.Dispose();
 				if (maskImageHeight > 0)
 				{
 					// Mask files are read at 1 bit per pixel. 2 bpp takes one upscale step and 4
@@ -1320,8 +1323,10 @@ namespace VeltaDex.Iris
 				foreach (SinglePrintInfo currentPrint in printLayout)
 				{
 					layerIndex++;
-					// A new timer is made per layer and the old one is not disposed. It is used
+					// A new timer is made per layer, and the previous layer's is disposed. It is used
 					// only to turn the heaters back on after the disable time.
+					if (heaterEnableTimer != null)
+						heaterEnableTimer.Dispose();
 					heaterEnableTimer = new System.Timers.Timer();
 					heaterEnableTimer.AutoReset = false;
 					heaterEnableTimer.Interval = this.PrintHeaterDisableDuration.TotalMilliseconds;

@@ -176,11 +176,12 @@ namespace VeltaDex.Iris
 
         protected void FirePurgeDoneEvent(InkRunDoneEventArgs e)
         {
-            if (null != purgeDoneHandler)
+            PurgeDoneDelegate<InkRunDoneEventArgs> handler = purgeDoneHandler;
+            if (null != handler)
             {
                 // Handlers run on the caller's thread, which is the thread that ran the blocking
                 // purge.
-                purgeDoneHandler(this, e);
+                handler(this, e);
             }
         }
 
@@ -286,11 +287,16 @@ namespace VeltaDex.Iris
             if (tank.RecirculationValve > -1)
             {
                 pumpController.ValveOn(tank.RecirculationValve);
-                pumpController.RunPump(tank.FillPump, seconds);
-                // Closing the valve is skipped if RunPump or the sleep throws, which leaves the
-                // valve open.
-                Thread.Sleep((int)(seconds * 1000));
-                pumpController.ValveOff(tank.RecirculationValve);
+                try
+                {
+                    pumpController.RunPump(tank.FillPump, seconds);
+                    Thread.Sleep((int)(seconds * 1000));
+                }
+                finally
+                {
+                    // The valve is closed even if RunPump or the sleep throws.
+                    pumpController.ValveOff(tank.RecirculationValve);
+                }
             }
             else
             {

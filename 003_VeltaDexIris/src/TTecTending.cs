@@ -214,7 +214,7 @@ namespace VeltaDex.Iris {
         }
 
         /// <summary>
-        /// Stops the update threads when this object is disposed.
+        /// Stops the update threads when this object is disposed, then releases what it holds.
         /// </summary>
         public void Dispose() {
             // Handlers are detached first so the threads cannot call back into listeners while
@@ -236,6 +236,17 @@ namespace VeltaDex.Iris {
                     Application.DoEvents();
                 }
             }
+
+            // With the threads ended, the voltage controller's handlers are detached and the
+            // boards and wait handles this object made are released.
+            voltageController.TemperatureOutOfRangeErrorEvent -= TemperatureRangeErrorHandler;
+            voltageController.NoAdcResponseEvent -= new EventHandler(voltageController_NoAdcResponseEvent);
+            voltageController.BadAdcResponseEvent -= new EventHandler(voltageController_BadAdcResponseEvent);
+            inkModule.Dispose();
+            if (bulkInkSensor != null)
+                bulkInkSensor.Dispose();
+            inkPollingStart.Close();
+            tankDataUpdated.Close();
         }
 
         public void ActiveWarmup() {
@@ -738,7 +749,7 @@ namespace VeltaDex.Iris {
                 this.HeatersOff();
             }
             catch (NullReferenceException ex) {
-                throw new InkModuleException("Heater module could not be found.  Pumps and heaters may not have been shut off.", exception);
+                throw new InkModuleException("Heater module could not be found.  Pumps and heaters may not have been shut off.", ex);
             }
             if (exception != null)
                 throw exception;
