@@ -62,13 +62,15 @@ namespace VeltaDex.Iris
 			else
 			{
 				// Any other pair of layers is printed as two independent jobs, first layer then
-				// second. If either layer fails, an empty list is returned rather than null.
+				// second. If either layer fails, the job is refused with null.
 				List<SinglePrintInfo> firstList = GetLayerPrintInfoList(layers[0], printFile);
 				List<SinglePrintInfo> secondList = GetLayerPrintInfoList(layers[1], printFile);
 				if (firstList == null)
 					LogEvent(new LogEventArgs("ISI", "There was an error reading the layer 1 of the image.", EventLogEntryType.Error, 0, 0, true));
 				else if (secondList == null)
 					LogEvent(new LogEventArgs("ISI", "There was an error reading the layer 2 of the image.", EventLogEntryType.Error, 0, 0, true));
+				if (firstList == null || secondList == null)
+					return null;
 				else
 				{
 					returnList.AddRange(firstList);

@@ -471,7 +471,7 @@ namespace Tests.Iris
 
         /// <summary>
         /// A colour-then-white image whose colour layer has no waveform for its resolution is
-        /// refused as a job, not started.
+        /// refused as a job, not started, and so is a pair of colour layers.
         /// </summary>
         [Fact]
         public void ALayeredImageThatCannotBePreparedIsRefused()
@@ -482,6 +482,9 @@ namespace Tests.Iris
                     new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500 }, new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500, Colors = new[] { "white" } });
                 Assert.Null(printer.Window.GetMultiLayerPrintInfoList(image));
                 Assert.Contains("No waveform could be found for this image.", printer.Status);
+                image = Tests.VeltaDex.IsiFiles.WriteMultifile(System.IO.Path.GetFullPath("colours.ism"),
+                    new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500 }, new Tests.VeltaDex.IsiFiles.Image { HorizontalDpi = 500, Colors = new[] { "magenta", "yellow" } });
+                Assert.Null(printer.Window.GetMultiLayerPrintInfoList(image));
             }
         }
 
