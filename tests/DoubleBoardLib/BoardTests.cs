@@ -101,9 +101,9 @@ namespace Tests.DoubleBoardLib
             inkVac.Init("pump_vac_");
             try
             {
-                // Other tests' pumps share the bottles, so the level is taken as found.
+                // Other tests' pumps share the bottles, so the level is taken as found, low or not;
+                // bottle 9, which no pump draws, reads as not low.
                 int before = sensor.GetBoardDataCounts().Value.InkLow5;
-                Assert.False(sensor.GetBoardData()[5]);
                 inkVac.RunPump(5, 8);
                 Assert.Equal(before - 320, sensor.GetBoardDataCounts().Value.InkLow5);
                 Assert.True(sensor.GetBoardData()[5]);
