@@ -128,12 +128,10 @@ namespace Veltevik
 				m_pobjAPI=null;
 				m_sName=arTemp.m_sName;
 				m_nFirst = arTemp.m_nFirst;
-				m_nLast = (int)((arTemp.m_nLast));
+				m_nLast = arTemp.m_nLast;
 				// The buffer is sized from the stored array, whatever the stored last index.
 				m_fArr = new float[arTemp.m_fArr.Length];
-				float[] fTemp;
-				fTemp = (float[])arTemp.m_fArr;
-				System.Array.Copy(fTemp, m_fArr, fTemp.Length);
+				System.Array.Copy(arTemp.m_fArr, m_fArr, arTemp.m_fArr.Length);
 			}
 			catch (System.Runtime.Serialization.SerializationException)
 			{
@@ -152,10 +150,9 @@ namespace Veltevik
 					m_pobjAPI=null;
 					m_sName=ar.m_sName;
 					m_nFirst=ar.m_nFirst;
-					m_nLast=(int)(ar.m_nLast);
+					m_nLast=ar.m_nLast;
 					m_fArr = new float[m_nLast+1];
-					float[] arArray = (float[])ar.m_fArr;
-					System.Array.Copy(arArray,m_fArr, arArray.Length);
+					System.Array.Copy(ar.m_fArr,m_fArr, ar.m_fArr.Length);
 				}
 				catch (System.Runtime.Serialization.SerializationException e)
 				{
@@ -189,11 +186,9 @@ namespace Veltevik
 				m_pobjAPI=parent;
 				m_sName=arTemp.m_sName;
 				m_nFirst = arTemp.m_nFirst;
-				m_nLast = (int)((arTemp.m_nLast));
+				m_nLast = arTemp.m_nLast;
 				m_fArr = new float[arTemp.m_fArr.Length];
-				float[] fTemp;
-				fTemp = (float[])arTemp.m_fArr;
-				System.Array.Copy(fTemp, m_fArr, fTemp.Length);
+				System.Array.Copy(arTemp.m_fArr, m_fArr, arTemp.m_fArr.Length);
 			}
 			catch (System.Runtime.Serialization.SerializationException)
 			{
@@ -208,11 +203,10 @@ namespace Veltevik
 					m_pobjAPI = parent;
 					m_sName = ar.m_sName;
 					m_nFirst = ar.m_nFirst;
-					m_nLast = (int)(ar.m_nLast);
+					m_nLast = ar.m_nLast;
 					m_fArr = new float[m_nLast+1];
-					float[] arArray = (float[])ar.m_fArr;
 
-					System.Array.Copy(arArray,m_fArr, arArray.Length);
+					System.Array.Copy(ar.m_fArr,m_fArr, ar.m_fArr.Length);
 				}
 				catch (System.Runtime.Serialization.SerializationException e)
 				{
@@ -241,8 +235,7 @@ namespace Veltevik
 			// the object.
 			if (name.Length > 8) 
 			{
-				DMCAPI tempAPI = m_pobjAPI;
-				throw new DMCException(DMCErrorCode.DMCError_InvalidArrayParms, tempAPI.Controller, tempAPI.hDmc, "Attempted to set DMCArray::DMCName > 8 characters.");
+				throw new DMCException(DMCErrorCode.DMCError_InvalidArrayParms, m_pobjAPI.Controller, m_pobjAPI.hDmc, "Attempted to set DMCArray::DMCName > 8 characters.");
 			}
 			else
 			{
@@ -374,10 +367,8 @@ namespace Veltevik
 			// 1000 free.
 			if (m_fArr.Length > nMemAvail)
 			{
-				DMCAPI pAPI;
-				pAPI = m_pobjAPI;
 				throw new DMCException(DMCErrorCode.DMCError_InvalidArrayParms,
-                    pAPI.Controller, pAPI.hDmc, DMCException.BuildParameterInfo(
+                    m_pobjAPI.Controller, m_pobjAPI.hDmc, DMCException.BuildParameterInfo(
                     "Not enough memory on the controller.", "DMCArray", "Constructor", 
                     "length", (m_fArr.Length).ToString(), "nMemAvail", nMemAvail.ToString()));
 			}
@@ -459,7 +450,6 @@ namespace Veltevik
 			string strLine;
 			string errString;
 			bool bCommaDelim=false;
-			DMCAPI tempAPI;
 			while((strLine=streamIn.ReadLine())!=null)
 			{
 				// if comma delim data
@@ -478,7 +468,7 @@ namespace Veltevik
 						newArray = new float[nSize];
 						System.Array.Copy(m_fArr,newArray, i);
 						m_nFirst=0;
-						m_nLast=(int)((nSize-1));
+						m_nLast=nSize-1;
 						m_fArr=newArray;
 					}
 					for (nArIdx=0; nArIdx<arFields.Length; nArIdx++)
@@ -490,8 +480,7 @@ namespace Veltevik
 							{
 								// if there a room in the destination array
 								// set the destination element
-								float temp=System.Convert.ToSingle(arFields.GetValue(nArIdx), CultureInfo.InvariantCulture);
-								m_fArr[i]=temp;
+								m_fArr[i]=System.Convert.ToSingle(arFields.GetValue(nArIdx), CultureInfo.InvariantCulture);
 							}
 							else
 							{
@@ -499,9 +488,8 @@ namespace Veltevik
 								int newsize=nSize+1;
 								newArray = new float[newsize];
 								m_nFirst=0;
-								m_nLast=(int)((newsize-1));
-								float[] tmparr = m_fArr;
-								System.Array.Copy(tmparr,newArray, tmparr.Length);
+								m_nLast=newsize-1;
+								System.Array.Copy(m_fArr,newArray, m_fArr.Length);
 								// Empty fields in the grow path are stored as 0.0.
 								if (arFields.GetValue(nArIdx).ToString()=="") 
 								{
@@ -525,8 +513,7 @@ namespace Veltevik
 								errString +=" passed to the method arLoadArrayValuesFromTextFile contained at least one field that could not be converted to a System::Single.";
 								// The error report carries the attached API's controller and
 								// handle, or 0 for both when no API is attached.
-								tempAPI = m_pobjAPI;
-								throw new DMCException(DMCErrorCode.DMCError_File,tempAPI?.Controller ?? 0,tempAPI?.hDmc ?? 0,errString);
+								throw new DMCException(DMCErrorCode.DMCError_File,m_pobjAPI?.Controller ?? 0,m_pobjAPI?.hDmc ?? 0,errString);
 							}
 							else
 							{
@@ -543,8 +530,7 @@ namespace Veltevik
 					if (i < nSize)
 					{
 						// if there's room in the destination array put the value into it
-						float temp=System.Convert.ToSingle(strLine, CultureInfo.InvariantCulture);
-						m_fArr[i]=temp;
+						m_fArr[i]=System.Convert.ToSingle(strLine, CultureInfo.InvariantCulture);
 					}
 					else
 					{
@@ -552,9 +538,8 @@ namespace Veltevik
 						int newsize=nSize+1;
 						newArray = new float[newsize];
 						m_nFirst=0;
-						m_nLast=(int)((newsize-1));
-						float[] tmparr = m_fArr;
-						System.Array.Copy(tmparr,newArray, tmparr.Length);
+						m_nLast=newsize-1;
+						System.Array.Copy(m_fArr,newArray, m_fArr.Length);
 						newArray.SetValue(System.Convert.ToSingle(strLine, CultureInfo.InvariantCulture),m_nLast);
 						m_fArr=newArray;
 					}
@@ -568,8 +553,7 @@ namespace Veltevik
 						errString= "The file ";
 						errString += fileName;
 						errString +=" passed to the method arLoadArrayValuesFromTextFile contained at least one field that could not be converted to a System::Single.";
-						tempAPI = m_pobjAPI;
-						throw new DMCException(DMCErrorCode.DMCError_File,tempAPI?.Controller ?? 0,tempAPI?.hDmc ?? 0,errString);
+						throw new DMCException(DMCErrorCode.DMCError_File,m_pobjAPI?.Controller ?? 0,m_pobjAPI?.hDmc ?? 0,errString);
 					}
 					throw arErr;
 				}
@@ -582,7 +566,7 @@ namespace Veltevik
 				newArray = new float[i];
 				System.Array.Copy(m_fArr,newArray, newArray.Length);
 				m_nFirst=0;
-				m_nLast=(int)((i-1));
+				m_nLast=i-1;
 				m_fArr=newArray;
 			}
 			streamIn.Close();
@@ -629,7 +613,7 @@ namespace Veltevik
 			m_sName = loadedDMCArray.m_sName;
 			m_nFirst = loadedDMCArray.m_nFirst;
 			m_nLast = loadedDMCArray.m_nLast;
-			float[] loadedArray = (float[])loadedDMCArray.m_fArr;
+			float[] loadedArray = loadedDMCArray.m_fArr;
 			// The buffer is resized to the loaded array, so none of the old values stay.
 			m_fArr = new float[loadedArray.Length];
 			System.Array.Copy(loadedArray,m_fArr,loadedArray.Length);
@@ -703,10 +687,9 @@ namespace Veltevik
 		/// </summary>
 		public void ZeroArray()
 		{
-			float[] temp = m_fArr;
 			// Clears values only; the length, the first and last indexes and the name are
 			// unchanged.
-			System.Array.Clear(temp,0,temp.Length);
+			System.Array.Clear(m_fArr,0,m_fArr.Length);
 		}// end ZeroArray()
 	}
 }
