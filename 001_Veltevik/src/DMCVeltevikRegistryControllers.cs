@@ -149,18 +149,18 @@ namespace Veltevik
                 int nStrIndex = 0;
                 // The model id at offset 18 is not written here, so whatever the record already
                 // holds at that offset is kept.
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 20, (short)m_nControllerType);
-                Marshal.WriteInt32((System.IntPtr)pgalReg3, 32, m_nSerialNumber);
-                Marshal.WriteInt32((System.IntPtr)pgalReg3, 24, m_nTimeout);
+                Marshal.WriteInt16(pgalReg3, 20, (short)m_nControllerType);
+                Marshal.WriteInt32(pgalReg3, 32, m_nSerialNumber);
+                Marshal.WriteInt32(pgalReg3, 24, m_nTimeout);
                 for (nStrIndex = 0; nStrIndex <= 15; nStrIndex++)
                 {
                     if (nStrIndex < m_sModelString.Length)
                     {
-                        Marshal.WriteByte((System.IntPtr)pgalReg3, 2 + nStrIndex, (byte)m_sModelString[nStrIndex]);
+                        Marshal.WriteByte(pgalReg3, 2 + nStrIndex, (byte)m_sModelString[nStrIndex]);
                     }
                     else
                     {
-                        Marshal.WriteByte((System.IntPtr)pgalReg3, 2 + nStrIndex, 0);
+                        Marshal.WriteByte(pgalReg3, 2 + nStrIndex, 0);
                     }
                 }
 
@@ -168,11 +168,11 @@ namespace Veltevik
                 {
                     if (nStrIndex < m_sDescription.Length)
                     {
-                        Marshal.WriteByte((System.IntPtr)pgalReg3, 132 + nStrIndex, (byte)m_sDescription[nStrIndex]);
+                        Marshal.WriteByte(pgalReg3, 132 + nStrIndex, (byte)m_sDescription[nStrIndex]);
                     }
                     else
                     {
-                        Marshal.WriteByte((System.IntPtr)pgalReg3, 132 + nStrIndex, 0);
+                        Marshal.WriteByte(pgalReg3, 132 + nStrIndex, 0);
                     }
                 }
             }
@@ -246,9 +246,9 @@ namespace Veltevik
             internal void FillGalReg3FromMembers(IntPtr pgalReg3)
             {
                 base.FillGalReg3FromMembers(pgalReg3);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 36, (short)m_nCommPort);
-                Marshal.WriteInt32((System.IntPtr)pgalReg3, 40, (int)m_nCommSpeed);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 44, (short)m_nHandshake);
+                Marshal.WriteInt16(pgalReg3, 36, (short)m_nCommPort);
+                Marshal.WriteInt32(pgalReg3, 40, (int)m_nCommSpeed);
+                Marshal.WriteInt16(pgalReg3, 44, (short)m_nHandshake);
             }
         }
 
@@ -395,15 +395,15 @@ namespace Veltevik
 
             {
                 base.FillGalReg3FromMembers(pgalReg3);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 42, (short)m_nPortAddress);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 46, (short)m_nInterrupt);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 48, (short)m_nDataRecordAccess);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 52, (short)m_nDataRecordSize);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 54, (short)m_nRefreshRate);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 58, (short)m_nPortAddress2);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 50, (short)m_nDMAChannel);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 62, (short)m_nCommWaitMethod);
-                Marshal.WriteInt16((System.IntPtr)pgalReg3, 68, (short)m_nDataRecordCacheDepth);
+                Marshal.WriteInt16(pgalReg3, 42, (short)m_nPortAddress);
+                Marshal.WriteInt16(pgalReg3, 46, (short)m_nInterrupt);
+                Marshal.WriteInt16(pgalReg3, 48, (short)m_nDataRecordAccess);
+                Marshal.WriteInt16(pgalReg3, 52, (short)m_nDataRecordSize);
+                Marshal.WriteInt16(pgalReg3, 54, (short)m_nRefreshRate);
+                Marshal.WriteInt16(pgalReg3, 58, (short)m_nPortAddress2);
+                Marshal.WriteInt16(pgalReg3, 50, (short)m_nDMAChannel);
+                Marshal.WriteInt16(pgalReg3, 62, (short)m_nCommWaitMethod);
+                Marshal.WriteInt16(pgalReg3, 68, (short)m_nDataRecordCacheDepth);
             }
         }
 
@@ -524,15 +524,15 @@ namespace Veltevik
                 {
                     var withBlock = this;
                     base.FillGalReg3FromMembers(pgalReg3);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 42, (short)m_nPortAddress);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 40, (short)m_nIOStyle);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 44, (short)m_nInterruptStyle);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 48, (short)m_nDataRecordAccess);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 52, (short)m_nDataRecordSize);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 54, (short)m_nRefreshRate);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 58, (short)m_nPortAddress2);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 62, (short)m_nCommWaitMethod);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 68, (short)m_nDataRecordCacheDepth);
+                    Marshal.WriteInt16(pgalReg3, 42, (short)m_nPortAddress);
+                    Marshal.WriteInt16(pgalReg3, 40, (short)m_nIOStyle);
+                    Marshal.WriteInt16(pgalReg3, 44, (short)m_nInterruptStyle);
+                    Marshal.WriteInt16(pgalReg3, 48, (short)m_nDataRecordAccess);
+                    Marshal.WriteInt16(pgalReg3, 52, (short)m_nDataRecordSize);
+                    Marshal.WriteInt16(pgalReg3, 54, (short)m_nRefreshRate);
+                    Marshal.WriteInt16(pgalReg3, 58, (short)m_nPortAddress2);
+                    Marshal.WriteInt16(pgalReg3, 62, (short)m_nCommWaitMethod);
+                    Marshal.WriteInt16(pgalReg3, 68, (short)m_nDataRecordCacheDepth);
                 }
             }
         }
@@ -759,20 +759,20 @@ namespace Veltevik
                     Int32 nMask = default;
                     int nStrIndex = 0;
                     base.FillGalReg3FromMembers(pgalReg3);
-                    Marshal.WriteInt32((System.IntPtr)pgalReg3, 36, m_nPrimaryTCPPort);
+                    Marshal.WriteInt32(pgalReg3, 36, m_nPrimaryTCPPort);
                     for (nStrIndex = 0; nStrIndex <= 31; nStrIndex++)
                     {
                         if (nStrIndex < m_sIPv4Address.Length)
                         {
-                            Marshal.WriteByte((System.IntPtr)pgalReg3, 40 + nStrIndex, (byte)m_sIPv4Address[nStrIndex]);
+                            Marshal.WriteByte(pgalReg3, 40 + nStrIndex, (byte)m_sIPv4Address[nStrIndex]);
                         }
                         else
                         {
-                            Marshal.WriteByte((System.IntPtr)pgalReg3, 40 + nStrIndex, 0);
+                            Marshal.WriteByte(pgalReg3, 40 + nStrIndex, 0);
                         }
                     }
 
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 72, (short)m_nPrimaryProtocol);
+                    Marshal.WriteInt16(pgalReg3, 72, (short)m_nPrimaryProtocol);
                     // The flag word is read first and only bits 0, 1 and 2 are changed, so every
                     // other bit already in the record is kept.
                     nMask = Marshal.ReadInt32(pgalReg3, 76);
@@ -805,14 +805,14 @@ namespace Veltevik
                         nMask = nMask & ~4;
                     }
 
-                    Marshal.WriteInt32((System.IntPtr)pgalReg3, 76, nMask);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 80, (short)m_nMsgProtocol);
+                    Marshal.WriteInt32(pgalReg3, 76, nMask);
+                    Marshal.WriteInt16(pgalReg3, 80, (short)m_nMsgProtocol);
                     // Booleans are stored as 16-bit 0 or 1. On the read side, any nonzero value
                     // counts as true.
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 82, Convert.ToInt16(m_bUseEthernetWait));
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 84, Convert.ToInt16(m_bUseUnsolicitedDR));
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 86, (short)m_nDRRefreshRate);
-                    Marshal.WriteInt16((System.IntPtr)pgalReg3, 88, (short)m_nDRCacheDepth);
+                    Marshal.WriteInt16(pgalReg3, 82, Convert.ToInt16(m_bUseEthernetWait));
+                    Marshal.WriteInt16(pgalReg3, 84, Convert.ToInt16(m_bUseUnsolicitedDR));
+                    Marshal.WriteInt16(pgalReg3, 86, (short)m_nDRRefreshRate);
+                    Marshal.WriteInt16(pgalReg3, 88, (short)m_nDRCacheDepth);
                 }
             }
         }
