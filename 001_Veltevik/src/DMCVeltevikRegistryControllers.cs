@@ -120,20 +120,17 @@ namespace Veltevik
             /// </summary>
             private protected void SetMembersFromGalReg3(IntPtr pgalreg3)
             {
-                {
-                    var withBlock = this;
-                    // Casting through ushort makes a stored value of 0x8000 or higher become a
-                    // positive enum value rather than a negative one.
-                    withBlock.m_nControllerType = (DMCProductType)(ushort)Marshal.ReadInt16(pgalreg3, 20);
-                    withBlock.m_nSerialNumber = Marshal.ReadInt32(pgalreg3, 32);
-                    withBlock.m_nTimeout = Marshal.ReadInt32(pgalreg3, 24);
-                    // PtrToStringAnsi stops at the first zero byte. If the 16 bytes written by
-                    // FillGalReg3FromMembers hold no zero, the read runs past the field until it
-                    // meets one.
-                    withBlock.m_sModelString = Marshal.PtrToStringAnsi(IntPtr.Add(pgalreg3, 2));
-                    withBlock.m_sDescription = Marshal.PtrToStringAnsi(IntPtr.Add(pgalreg3, 132));
-                    withBlock.m_ModelId = (DMCModelId)(ushort)Marshal.ReadInt16(pgalreg3, 18);
-                }
+                // Casting through ushort makes a stored value of 0x8000 or higher become a
+                // positive enum value rather than a negative one.
+                m_nControllerType = (DMCProductType)(ushort)Marshal.ReadInt16(pgalreg3, 20);
+                m_nSerialNumber = Marshal.ReadInt32(pgalreg3, 32);
+                m_nTimeout = Marshal.ReadInt32(pgalreg3, 24);
+                // PtrToStringAnsi stops at the first zero byte. If the 16 bytes written by
+                // FillGalReg3FromMembers hold no zero, the read runs past the field until it
+                // meets one.
+                m_sModelString = Marshal.PtrToStringAnsi(IntPtr.Add(pgalreg3, 2));
+                m_sDescription = Marshal.PtrToStringAnsi(IntPtr.Add(pgalreg3, 132));
+                m_ModelId = (DMCModelId)(ushort)Marshal.ReadInt16(pgalreg3, 18);
             }
 
             /// <summary>
@@ -521,19 +518,16 @@ namespace Veltevik
 
             internal void FillGalReg3FromMembers(IntPtr pgalReg3)
             {
-                {
-                    var withBlock = this;
-                    base.FillGalReg3FromMembers(pgalReg3);
-                    Marshal.WriteInt16(pgalReg3, 42, (short)m_nPortAddress);
-                    Marshal.WriteInt16(pgalReg3, 40, (short)m_nIOStyle);
-                    Marshal.WriteInt16(pgalReg3, 44, (short)m_nInterruptStyle);
-                    Marshal.WriteInt16(pgalReg3, 48, (short)m_nDataRecordAccess);
-                    Marshal.WriteInt16(pgalReg3, 52, (short)m_nDataRecordSize);
-                    Marshal.WriteInt16(pgalReg3, 54, (short)m_nRefreshRate);
-                    Marshal.WriteInt16(pgalReg3, 58, (short)m_nPortAddress2);
-                    Marshal.WriteInt16(pgalReg3, 62, (short)m_nCommWaitMethod);
-                    Marshal.WriteInt16(pgalReg3, 68, (short)m_nDataRecordCacheDepth);
-                }
+                base.FillGalReg3FromMembers(pgalReg3);
+                Marshal.WriteInt16(pgalReg3, 42, (short)m_nPortAddress);
+                Marshal.WriteInt16(pgalReg3, 40, (short)m_nIOStyle);
+                Marshal.WriteInt16(pgalReg3, 44, (short)m_nInterruptStyle);
+                Marshal.WriteInt16(pgalReg3, 48, (short)m_nDataRecordAccess);
+                Marshal.WriteInt16(pgalReg3, 52, (short)m_nDataRecordSize);
+                Marshal.WriteInt16(pgalReg3, 54, (short)m_nRefreshRate);
+                Marshal.WriteInt16(pgalReg3, 58, (short)m_nPortAddress2);
+                Marshal.WriteInt16(pgalReg3, 62, (short)m_nCommWaitMethod);
+                Marshal.WriteInt16(pgalReg3, 68, (short)m_nDataRecordCacheDepth);
             }
         }
 
@@ -544,10 +538,7 @@ namespace Veltevik
         {
             internal DMCRegUSB SetMembersFromGalReg3(IntPtr pgalReg3)
             {
-                {
-                    var withBlock = this;
-                    base.SetMembersFromGalReg3(pgalReg3);
-                }
+                base.SetMembersFromGalReg3(pgalReg3);
 
                 return this;
             }
@@ -555,10 +546,7 @@ namespace Veltevik
             internal void FillGalReg3FromMembers(IntPtr pgalReg3)
 
             {
-                {
-                    var withBlock = this;
-                    base.FillGalReg3FromMembers(pgalReg3);
-                }
+                base.FillGalReg3FromMembers(pgalReg3);
             }
         }
 
@@ -754,66 +742,63 @@ namespace Veltevik
             internal void FillGalReg3FromMembers(IntPtr pgalReg3)
 
             {
+                Int32 nMask = default;
+                int nStrIndex = 0;
+                base.FillGalReg3FromMembers(pgalReg3);
+                Marshal.WriteInt32(pgalReg3, 36, m_nPrimaryTCPPort);
+                for (nStrIndex = 0; nStrIndex <= 31; nStrIndex++)
                 {
-                    var withBlock = this;
-                    Int32 nMask = default;
-                    int nStrIndex = 0;
-                    base.FillGalReg3FromMembers(pgalReg3);
-                    Marshal.WriteInt32(pgalReg3, 36, m_nPrimaryTCPPort);
-                    for (nStrIndex = 0; nStrIndex <= 31; nStrIndex++)
+                    if (nStrIndex < m_sIPv4Address.Length)
                     {
-                        if (nStrIndex < m_sIPv4Address.Length)
-                        {
-                            Marshal.WriteByte(pgalReg3, 40 + nStrIndex, (byte)m_sIPv4Address[nStrIndex]);
-                        }
-                        else
-                        {
-                            Marshal.WriteByte(pgalReg3, 40 + nStrIndex, 0);
-                        }
-                    }
-
-                    Marshal.WriteInt16(pgalReg3, 72, (short)m_nPrimaryProtocol);
-                    // The flag word is read first and only bits 0, 1 and 2 are changed, so every
-                    // other bit already in the record is kept.
-                    nMask = Marshal.ReadInt32(pgalReg3, 76);
-                    if (m_bNoMultiCastHandle)
-                    {
-                        nMask = nMask | 1;
+                        Marshal.WriteByte(pgalReg3, 40 + nStrIndex, (byte)m_sIPv4Address[nStrIndex]);
                     }
                     else
                     {
-                        nMask = nMask & ~1;
+                        Marshal.WriteByte(pgalReg3, 40 + nStrIndex, 0);
                     }
-
-                    if (m_bOpenMsgHandle)
-                    {
-                        nMask = nMask | 2;
-                    }
-                    else
-                    {
-                        nMask = nMask & ~2;
-                    }
-
-                    // Bit 2 is always written as the inverse of bit 1. Bit 2 has no field of its
-                    // own in this class.
-                    if (m_bOpenMsgHandle == false)
-                    {
-                        nMask = nMask | 4;
-                    }
-                    else
-                    {
-                        nMask = nMask & ~4;
-                    }
-
-                    Marshal.WriteInt32(pgalReg3, 76, nMask);
-                    Marshal.WriteInt16(pgalReg3, 80, (short)m_nMsgProtocol);
-                    // Booleans are stored as 16-bit 0 or 1. On the read side, any nonzero value
-                    // counts as true.
-                    Marshal.WriteInt16(pgalReg3, 82, Convert.ToInt16(m_bUseEthernetWait));
-                    Marshal.WriteInt16(pgalReg3, 84, Convert.ToInt16(m_bUseUnsolicitedDR));
-                    Marshal.WriteInt16(pgalReg3, 86, (short)m_nDRRefreshRate);
-                    Marshal.WriteInt16(pgalReg3, 88, (short)m_nDRCacheDepth);
                 }
+
+                Marshal.WriteInt16(pgalReg3, 72, (short)m_nPrimaryProtocol);
+                // The flag word is read first and only bits 0, 1 and 2 are changed, so every
+                // other bit already in the record is kept.
+                nMask = Marshal.ReadInt32(pgalReg3, 76);
+                if (m_bNoMultiCastHandle)
+                {
+                    nMask = nMask | 1;
+                }
+                else
+                {
+                    nMask = nMask & ~1;
+                }
+
+                if (m_bOpenMsgHandle)
+                {
+                    nMask = nMask | 2;
+                }
+                else
+                {
+                    nMask = nMask & ~2;
+                }
+
+                // Bit 2 is always written as the inverse of bit 1. Bit 2 has no field of its
+                // own in this class.
+                if (m_bOpenMsgHandle == false)
+                {
+                    nMask = nMask | 4;
+                }
+                else
+                {
+                    nMask = nMask & ~4;
+                }
+
+                Marshal.WriteInt32(pgalReg3, 76, nMask);
+                Marshal.WriteInt16(pgalReg3, 80, (short)m_nMsgProtocol);
+                // Booleans are stored as 16-bit 0 or 1. On the read side, any nonzero value
+                // counts as true.
+                Marshal.WriteInt16(pgalReg3, 82, Convert.ToInt16(m_bUseEthernetWait));
+                Marshal.WriteInt16(pgalReg3, 84, Convert.ToInt16(m_bUseUnsolicitedDR));
+                Marshal.WriteInt16(pgalReg3, 86, (short)m_nDRRefreshRate);
+                Marshal.WriteInt16(pgalReg3, 88, (short)m_nDRCacheDepth);
             }
         }
     }
