@@ -138,7 +138,7 @@ namespace Veltevik
                 }
                 default:
                 {
-                    throw new DMCException(-18, 0, 0, "Controller type not found.");
+                    throw new DMCException(DMCErrorCode.DMCError_Registry, 0, 0, "Controller type not found.");
                 }
             }
         }

@@ -1578,7 +1578,7 @@ namespace Veltevik
 					m_pEventRelay = null;
                     
 					// Tell the worker thread to exit before we delete it.
-					PostThreadMessageA((uint)m_nWorkerThreadId, 0x0012u /* WM_QUIT */, 0u, 0); 
+					PostThreadMessageA((uint)m_nWorkerThreadId, WM_QUIT, 0u, 0); 
 					m_pThrdEventRelay = null;
 
 					throw new DMCMoreException(string.Format("An DMCException occurred while trying to open a communication handle to the controller number:{0}",
@@ -1644,7 +1644,7 @@ namespace Veltevik
 					m_pEventRelay = null;
                     
 					// Tell the worker thread to exit before we delete it.
-					PostThreadMessageA((uint)m_nWorkerThreadId, 0x0012u /* WM_QUIT */, 0u, 0);
+					PostThreadMessageA((uint)m_nWorkerThreadId, WM_QUIT, 0u, 0);
 					m_pThrdEventRelay = null;
 
 					throw new DMCMoreException(string.Format("An DMCException occurred while trying to open a communication handle to the controller with description string:{0}",
