@@ -1018,9 +1018,7 @@ namespace Veltevik
                 binCmd = (byte*)cs2cpp.allocateBytes(binaryCommandSize);
 
                 //Move the .NET string into a C++ friendly pointer
-                IntPtr intptrTemp;
-                intptrTemp = (IntPtr)binCmd;
-                Marshal.Copy(binaryCmd, 0, intptrTemp, (int) binaryCommandSize);
+                Marshal.Copy(binaryCmd, 0, (IntPtr)binCmd, (int) binaryCommandSize);
 
                 //Allocate space for the null terminated sbyte* (for DMC response)
                 response = (sbyte*)cs2cpp.allocateString(1024);
@@ -1430,9 +1428,8 @@ namespace Veltevik
 			int nError = DMCClear(m_hDmc);
 			if (nError != (int)DMCErrorCode.DMCError_None)
 			{
-				string sTemp = "";
 				throw new DMCException(nError, m_nController, m_hDmc, DMCException.BuildParameterInfo(
-					"apiClearFifos", sTemp, sTemp));
+					"apiClearFifos", "", ""));
 			}
 			//If we got here, everything went okay
 			return this;
@@ -1454,9 +1451,8 @@ namespace Veltevik
 			int nError = DMCReset(m_hDmc);
 			if (nError != (int)DMCErrorCode.DMCError_None)
 			{
-				string sTemp = "";
 				throw new DMCException(nError, m_nController, m_hDmc, DMCException.BuildParameterInfo(
-					"apiReset", sTemp, sTemp));
+					"apiReset", "", ""));
 			}
 			//If we got here, everything went okay
 			return this;
@@ -1478,9 +1474,8 @@ namespace Veltevik
 			int nError = DMCMasterReset(m_hDmc);
 			if (nError != (int)DMCErrorCode.DMCError_None)
 			{
-				string sTemp = "";
 				throw new DMCException(nError, m_nController, m_hDmc, DMCException.BuildParameterInfo(
-					"apiMasterReset", sTemp, sTemp));
+					"apiMasterReset", "", ""));
 			}
 			//If we got here, everything went okay
 			return this;
@@ -1502,9 +1497,8 @@ namespace Veltevik
 			int nError = DMCDiagnosticsOff(m_hDmc);
 			if (nError != (int)DMCErrorCode.DMCError_None)
 			{
-				string sTemp = "";
 				throw new DMCException(nError, m_nController, m_hDmc, DMCException.BuildParameterInfo(
-					"apiDiagnosticsOff", sTemp, sTemp));
+					"apiDiagnosticsOff", "", ""));
 			}
 			//If we got here, everything went okay
 			return this;
@@ -1676,26 +1670,22 @@ namespace Veltevik
 		/// </summary>
 		private void SetEventMask()
 		{
-            DMCEIEventMask EventMask = m_EventMask;
-			int nUserMask = (int)EventMask & 0x0000FFFF;
-			int nPrefix = ((int)EventMask >> 16)& 0x000000FF;
+			int nUserMask = (int)m_EventMask & 0x0000FFFF;
+			int nPrefix = ((int)m_EventMask >> 16)& 0x000000FF;
 
 			// The two-argument EI form is used only when the prefix byte is nonzero. With a zero
 			// prefix and a zero user mask, no command is sent.
 			if (nPrefix > 0)
 			{
-				int nPrefix1 = nPrefix;
-				int nUserMask1 = nUserMask;
 				// The status from ecCmdDiscard is not checked, so a failed EI does not raise an
 				// error from SetEventMask.
-				int nError = ecCmdDiscard(string.Format("EI {0},{1}", nUserMask1.ToString(), nPrefix1.ToString()));
+				ecCmdDiscard(string.Format("EI {0},{1}", nUserMask.ToString(), nPrefix.ToString()));
 			}
 			else
 			{
 				if (nUserMask > 0)
 				{
-					int nUserMask1 = nUserMask;
-					int nError = ecCmdDiscard(string.Format("EI {0}", nUserMask1.ToString()));
+					ecCmdDiscard(string.Format("EI {0}", nUserMask.ToString()));
 				}
 			}
 		}
