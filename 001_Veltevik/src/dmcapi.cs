@@ -1288,16 +1288,16 @@ namespace Veltevik
 		/// <summary>
 		/// Converts the entire contents of an ascii command file into a binary buffer.
 		/// </summary>
-		/// <param name="sBinaryInputFileName">The file containing the commands to convert.</param>
-		/// <param name="sAsciiOutputFileName">The name of the file to put the results in.</param>
+		/// <param name="sAsciiInputFileName">The file containing the commands to convert.</param>
+		/// <param name="sBinaryOutputFileName">The name of the file to put the results in.</param>
 		/// <returns>Instance of this DMCAPI class.</returns>
-		public DMCAPI apiConvertAsciiCmdFileToBinary(string sBinaryInputFileName, string sAsciiOutputFileName)
+		public DMCAPI apiConvertAsciiCmdFileToBinary(string sAsciiInputFileName, string sBinaryOutputFileName)
 		{
-			int nError = ecConvertAsciiCmdFileToBinary(sBinaryInputFileName, sAsciiOutputFileName);
+			int nError = ecConvertAsciiCmdFileToBinary(sAsciiInputFileName, sBinaryOutputFileName);
 			if (nError != (int)DMCErrorCode.DMCError_None)
 			{
 				throw new DMCException(nError, m_nController, m_hDmc, DMCException.BuildParameterInfo(
-					"apiConvertAsciiCmdFileToBinary", "sAsciiInputFileName", sBinaryInputFileName, "sBinaryOutputFileName", sAsciiOutputFileName));
+					"apiConvertAsciiCmdFileToBinary", "sAsciiInputFileName", sAsciiInputFileName, "sBinaryOutputFileName", sBinaryOutputFileName));
 			}
 			//If we got here, everything went okay
 			return this;
