@@ -11,20 +11,20 @@ namespace Veltevik
         public object[] GetAllControllersFromRegistry()
         {
             ushort nCount = 0;
-            int nRetcode = Module1.DMCEnumVeltevikRegistry(ref nCount, IntPtr.Zero);
+            int nRetcode = RegistryInterop.DMCEnumVeltevikRegistry(ref nCount, IntPtr.Zero);
             if (nRetcode != 0)
                 throw new DMCException(nRetcode, 0, 0, "GetAllControllersFromRegistry--Could not read the registry.");
 
-            IntPtr pRecords = Marshal.AllocHGlobal(Module1.REGISTRY_RECORD_SIZE * Math.Max((int)nCount, 1));
+            IntPtr pRecords = Marshal.AllocHGlobal(RegistryInterop.REGISTRY_RECORD_SIZE * Math.Max((int)nCount, 1));
             try
             {
-                nRetcode = Module1.DMCEnumVeltevikRegistry(ref nCount, pRecords);
+                nRetcode = RegistryInterop.DMCEnumVeltevikRegistry(ref nCount, pRecords);
                 if (nRetcode != 0)
                     throw new DMCException(nRetcode, 0, 0, "GetAllControllersFromRegistry--Could not read the registry.");
 
                 object[] objArray = new object[nCount];
                 for (int i = 0; i < nCount; i++)
-                    objArray[i] = CreateRegObjectFromGalReg3(IntPtr.Add(pRecords, i * Module1.REGISTRY_RECORD_SIZE));
+                    objArray[i] = CreateRegObjectFromGalReg3(IntPtr.Add(pRecords, i * RegistryInterop.REGISTRY_RECORD_SIZE));
                 return objArray;
             }
             finally

@@ -64,7 +64,7 @@ namespace Veltevik
             /// Registry "index" of the controller to be deleted.
             /// </param>
 
-            int nRetcode = Module1.DMCDeleteVeltevikRegistry((short)nControllerIndex);
+            int nRetcode = RegistryInterop.DMCDeleteVeltevikRegistry((short)nControllerIndex);
             if (nRetcode != 0)
                 throw new DMCException(nRetcode, nControllerIndex, 0, DMCException.BuildParameterInfo("DeleteController--Could not delete Registry entry.", "nControllerNum", Convert.ToString(nControllerIndex)));
         }
@@ -85,7 +85,7 @@ namespace Veltevik
             /// <returns>
             /// 1-based registry "index" of the controller selected for use.
             /// </returns>
-            return Module1.DMCSelectController(hWnd.ToInt32());
+            return RegistryInterop.DMCSelectController(hWnd.ToInt32());
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace Veltevik
             /// <returns>
             /// Nothing (sub)
             /// </returns>
-            Module1.DMCEditRegistry(hWnd.ToInt32());
+            RegistryInterop.DMCEditRegistry(hWnd.ToInt32());
         }
 
         /// <summary>

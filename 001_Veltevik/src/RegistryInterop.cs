@@ -6,7 +6,7 @@ namespace Veltevik
 	/// <summary>
 	/// The DMC Function library's registry calls.
 	/// </summary>
-	internal static class Module1
+	internal static class RegistryInterop
 	{
 		/// <summary>
 		/// Bytes of one registry record, as DMCRegBase and its derived classes read it.
