@@ -32,7 +32,7 @@ namespace Veltevik
             objArray = this.GetAllControllersFromRegistry();
 
             nRegIndex = 0;
-            for (int nRegLoopIndex = 0, loopTo = objArray.Length - 1; nRegLoopIndex <= loopTo; nRegLoopIndex++)
+            for (int nRegLoopIndex = 0; nRegLoopIndex < objArray.Length; nRegLoopIndex++)
             {
                 // The "as" cast gives null for any element that is not a DMCRegBase, and reading
                 // SerialNumber then throws a NullReferenceException. Every element is therefore
