@@ -186,7 +186,7 @@ namespace VeltaDex.Iris
 
                 // The check starts with the third position. Before that, prevProfilePos is still
                 // the empty instance created before the loop.
-                if ((curMove > 1) && !profilePos.ProfileDataIsOkay(prevProfilePos, (int)MicronMoveDistance, (int)(100)))
+                if ((curMove > 1) && !profilePos.ProfileDataIsOkay(prevProfilePos, MicronMoveDistance, 100))
                 {
                     // The expected encoder value is the previous one plus one step. For example, a
                     // previous value of 20000 and a current value of 20990 give diffX 10.

@@ -267,12 +267,12 @@ namespace VeltaDex.Iris
 			// when both checks pass. Turning them off has no such checks.
 			if (!motionControl.CarriageIsHome)
 			{
-				LogEvent(new LogEventArgs("ISI", "WARNING:  The carriage must be at the maintenance station before the lamps can be turned on.", EventLogEntryType.Warning, 0, (short)0, true));
+				LogEvent(new LogEventArgs("ISI", "WARNING:  The carriage must be at the maintenance station before the lamps can be turned on.", EventLogEntryType.Warning, 0, 0, true));
 				return;
 			}
 			if (!motionControl.CarriageEncoderIsOkay())
 			{
-				LogEvent(new LogEventArgs("ISI", "WARNING:  The bulbs cannot be turned on while the motion controller is in an error state..", EventLogEntryType.Warning, 0, (short)0, true));
+				LogEvent(new LogEventArgs("ISI", "WARNING:  The bulbs cannot be turned on while the motion controller is in an error state..", EventLogEntryType.Warning, 0, 0, true));
 				return;
 			}
 			this.GoToBulbOn();
@@ -330,7 +330,7 @@ namespace VeltaDex.Iris
                     }
                     catch (Exception ex)
                     {
-                        LogEvent(new LogEventArgs("ISI", ex.Message, EventLogEntryType.Error, 0, (short)0, true));
+                        LogEvent(new LogEventArgs("ISI", ex.Message, EventLogEntryType.Error, 0, 0, true));
                         GUITools.ControlSetText(this, imagePath_TextBox, "");
                     }
                 }
@@ -338,7 +338,7 @@ namespace VeltaDex.Iris
                 {
                     // Category -1 keeps this message out of the system log, so it appears in the
                     // status window only.
-                    LogEventArgs message = new LogEventArgs("ISI", "ERROR:  Only .isi or .ism files may be selected.", EventLogEntryType.Error, 0, (short)-1, true);
+                    LogEventArgs message = new LogEventArgs("ISI", "ERROR:  Only .isi or .ism files may be selected.", EventLogEntryType.Error, 0, -1, true);
                     LogEvent(message);     
                 }
 			}

@@ -733,7 +733,7 @@ namespace VeltaDex.Iris
 			AdjustHeadPositionsByWaveform(waveMap, printAlignment, printMode, false);
 			carriage.LoadWaveforms(printMode, waveMap, printAlignment, false);
 			carriage.SetHeadProperties(horizontalResolution, verticalResolution, 0x04);  
-			carriage.PrintInit((double)waveMap.FireFrequency);
+			carriage.PrintInit(waveMap.FireFrequency);
 			carriage.CarriageController.VoltageController.PowerOn();
 			// This is a short settle time after head power-on, before the fire voltages are set.
 			Thread.Sleep(50);

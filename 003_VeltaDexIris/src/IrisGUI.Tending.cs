@@ -286,7 +286,7 @@ namespace VeltaDex.Iris
                         }
                         else
                         {
-                            LogEvent(new LogEventArgs("VELVOVO", string.Format("ERROR:  Tried to set voltage out of range for head {0}.\nWaveform adjustment:  {1}\nThermal adjustment:  {2}\nFinal voltage:  {3}", new object[]{head.Name, head.FireVoltageAdjustment, thermalAdjust, newVoltage}), EventLogEntryType.Error, 0, 0, false));
+                            LogEvent(new LogEventArgs("VELVOVO", string.Format("ERROR:  Tried to set voltage out of range for head {0}.\nWaveform adjustment:  {1}\nThermal adjustment:  {2}\nFinal voltage:  {3}", head.Name, head.FireVoltageAdjustment, thermalAdjust, newVoltage), EventLogEntryType.Error, 0, 0, false));
                             fireVoltages7[head.Address] = head.CalculatedVoltage;
                         }
                     }
@@ -403,7 +403,7 @@ namespace VeltaDex.Iris
                     GUITools.ControlSetEnabled(this, runPump_Button, false);
                     try
                     {
-                        tendingManager.InkControl.Fill(Convert.ToString(GUITools.ComboBoxGetSelectedItem(this, inkManagementTank_ComboBox)), TimeSpan.FromMilliseconds((double)runPump_IntegerTextBox.Value));
+                        tendingManager.InkControl.Fill(Convert.ToString(GUITools.ComboBoxGetSelectedItem(this, inkManagementTank_ComboBox)), TimeSpan.FromMilliseconds(runPump_IntegerTextBox.Value));
                     }
                     finally
                     {
@@ -538,7 +538,7 @@ namespace VeltaDex.Iris
                 }
             }
             // The logged time leaves out the extra 2 s that PurgeHeads adds.
-            LogEvent(new LogEventArgs("VELVOVO", string.Format("INFO:  Purging all heads for {0} seconds.", TimeSpan.FromMilliseconds((double)durationMilliseconds).TotalSeconds), EventLogEntryType.Information, 0, 0, true));
+            LogEvent(new LogEventArgs("VELVOVO", string.Format("INFO:  Purging all heads for {0} seconds.", TimeSpan.FromMilliseconds(durationMilliseconds).TotalSeconds), EventLogEntryType.Information, 0, 0, true));
             // PurgeHeads stops and restarts restJetTimer itself, so the timer is already running
             // when PurgeHeads returns.
             this.restJetTimer.Stop();
@@ -556,7 +556,7 @@ namespace VeltaDex.Iris
             });
             // 2 s is added, so a 5000 ms request purges for 7 s. "cmyk" and "w" are the same keys
             // that PurgeColor and PurgeWhite pass to Purge.
-            this.tendingManager.InkControl.PurgeMultiple(colors, TimeSpan.FromMilliseconds((double)(durationMilliseconds + 2000)));
+            this.tendingManager.InkControl.PurgeMultiple(colors, TimeSpan.FromMilliseconds(durationMilliseconds + 2000));
             this.restJetTimer.Start();
         }
 

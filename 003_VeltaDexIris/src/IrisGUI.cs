@@ -416,7 +416,7 @@ namespace VeltaDex.Iris
 				Shutdown(ex);
 			}
 			string firmwareVersion = motionIO.FirmwareVersion;
-			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  MotionIO firmware version is {0}.", (object)firmwareVersion), EventLogEntryType.Information, 0, 0, true));
+			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  MotionIO firmware version is {0}.", firmwareVersion), EventLogEntryType.Information, 0, 0, true));
 			LogEvent(new LogEventArgs("ISI", "INFO:  Motion subsystem started.", EventLogEntryType.Information, 0, 0, true));
 			// This pauses 2 seconds between the motion and tending start-ups. The UI does not
 			// repaint during the pause.
@@ -426,9 +426,9 @@ namespace VeltaDex.Iris
 			// The tending GUI needs tendingManager, so it must come after InitTendingManager.
 			InitTendingGUI();
 			firmwareVersion = tendingManager.HeaterControl.FirmwareVersion;
-			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  Heater firmware version is {0}.", (object)firmwareVersion), EventLogEntryType.Information, 0, 0, true));
+			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  Heater firmware version is {0}.", firmwareVersion), EventLogEntryType.Information, 0, 0, true));
 			firmwareVersion = tendingManager.InkControl.FirmwareVersion;
-			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  Vacuum firmware version is {0}.", (object)firmwareVersion), EventLogEntryType.Information, 0, 0, true));
+			LogEvent(new LogEventArgs("ISI", string.Format("INFO:  Vacuum firmware version is {0}.", firmwareVersion), EventLogEntryType.Information, 0, 0, true));
 			LogEvent(new LogEventArgs("ISI", "INFO:  Tending subsystem started.", EventLogEntryType.Information, 0, 0, true));
 			LogEvent(new LogEventArgs("ISI", "INFO:  Starting print control subsystem.", EventLogEntryType.Information, 0, 0, true));
 			InitPrintControl();
@@ -515,7 +515,7 @@ namespace VeltaDex.Iris
 			bulbStateTimer.Elapsed += new ElapsedEventHandler(StateMachine);
 			// This timer repeats every bulbStateTimerInterval, and StateMachine runs on a
 			// thread-pool thread.
-			bulbStateTimer.Interval = (int)bulbStateTimerInterval.TotalMilliseconds;
+			bulbStateTimer.Interval = bulbStateTimerInterval.TotalMilliseconds;
 			bulbStateTimer.AutoReset = true;
 			bulbStateTimer.Start();
 			// Both lamps start ticking only after the shared state timer is running.
@@ -573,8 +573,8 @@ namespace VeltaDex.Iris
 				GUITools.ControlSetEnabled(this, cancelEmptyingWhite_Button, false);
 			}
 			// The head temperature boxes show the configured supply targets, not live readings.
-			headTemp0Setting_NumericTextBox.Value = (double)configObject.InkModuleSettings.Settings.SupplySettings.Supply0.Settings.TargetDegrees;
-			headTemp1Setting_NumericTextBox.Value = (double)configObject.InkModuleSettings.Settings.SupplySettings.Supply1.Settings.TargetDegrees;
+			headTemp0Setting_NumericTextBox.Value = configObject.InkModuleSettings.Settings.SupplySettings.Supply0.Settings.TargetDegrees;
+			headTemp1Setting_NumericTextBox.Value = configObject.InkModuleSettings.Settings.SupplySettings.Supply1.Settings.TargetDegrees;
 		}
 
 		/// <summary>
