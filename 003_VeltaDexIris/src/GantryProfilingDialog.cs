@@ -75,7 +75,7 @@ namespace VeltaDex.Iris
         /// </summary>
         private void ProfileAsync(object state)
         {
-            DateTime time1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             TimeSpan diff;
             double timePerMove;
 
@@ -125,7 +125,7 @@ namespace VeltaDex.Iris
             writer = XmlWriter.Create(fs, settings);
             // Restarted here so the homing and approach time is not counted in the per-move
             // average.
-            time1 = DateTime.Now;
+            startTime = DateTime.Now;
 
             while (moveStartX < moveEndX && !cancel)
             {
@@ -134,7 +134,7 @@ namespace VeltaDex.Iris
                 // by zero.
                 if (curMove > 2)
                 {
-                    timePerMove = (DateTime.Now - time1).TotalSeconds / curMove;
+                    timePerMove = (DateTime.Now - startTime).TotalSeconds / curMove;
                     diff = TimeSpan.FromSeconds(timePerMove * (maxMoves - curMove));
                     GUITools.ControlSetText(this, timeRemaining_Label, String.Format("Estimated time remaining:  {0:D2}:{1:D2}:{2:D2}",
                         diff.Hours, diff.Minutes, diff.Seconds));

@@ -225,34 +225,34 @@ namespace VeltaDex.Iris
 			bool errorShown = false;
 			IrisGantryProfilePosition prevProfilePosition = new IrisGantryProfilePosition();
 
-			foreach (IrisGantryProfilePosition curProPo in gantryProfile)
+			foreach (IrisGantryProfilePosition profilePosition in gantryProfile)
 			{
 				// The first entry only seeds the previous position. It has no earlier point to
 				// compare against.
 				if (prevX == -1 && prevY == -1)
 				{
-					prevX = curProPo.EncoderPositionX;
-					prevY = curProPo.EncoderPositionY;
-					prevProfilePosition = curProPo;
+					prevX = profilePosition.EncoderPositionX;
+					prevY = profilePosition.EncoderPositionY;
+					prevProfilePosition = profilePosition;
 				}
 				else
 				{
 					// The warning is shown at most once per check, however many entries fail.
-					if (!curProPo.ProfileDataIsOkay(prevProfilePosition, stepCount, foundExtraPointTolerance) && !errorShown)
+					if (!profilePosition.ProfileDataIsOkay(prevProfilePosition, stepCount, foundExtraPointTolerance) && !errorShown)
 					{
 						MessageBox.Show("Profile data error.  There may be a problem with the motors or encoders.");
 						errorShown = true;
 					}
 					//get the max error
-					if ((curProPo.EncoderPositionX - (prevProfilePosition.EncoderPositionX + stepCount)) > prevMaxX)
+					if ((profilePosition.EncoderPositionX - (prevProfilePosition.EncoderPositionX + stepCount)) > prevMaxX)
 					{
-						prevMaxX = (curProPo.EncoderPositionX - (prevProfilePosition.EncoderPositionX + stepCount));
+						prevMaxX = (profilePosition.EncoderPositionX - (prevProfilePosition.EncoderPositionX + stepCount));
 					}
-					if ((curProPo.EncoderPositionY - (prevProfilePosition.EncoderPositionY + stepCount)) > prevMaxY)
+					if ((profilePosition.EncoderPositionY - (prevProfilePosition.EncoderPositionY + stepCount)) > prevMaxY)
 					{
-						prevMaxY = (curProPo.EncoderPositionY - (prevProfilePosition.EncoderPositionY + stepCount));
+						prevMaxY = (profilePosition.EncoderPositionY - (prevProfilePosition.EncoderPositionY + stepCount));
 					}
-					prevProfilePosition = curProPo;
+					prevProfilePosition = profilePosition;
 				}
 				i++;
 			}

@@ -27,7 +27,7 @@ namespace VeltaDex.Iris
         /// </summary>
         private void InitGridView()
         {
-            int rowNum;
+            int headAddress;
             int count = 0;
 
             lastInkLowMessageTimes = new Dictionary<string, DateTime>();
@@ -41,11 +41,11 @@ namespace VeltaDex.Iris
                 // grid row index to head address, and CellValueNeeded depends on that map. Two
                 // heads with the same address would still get separate rows, since the key is the
                 // row index.
-                rowNum = stats.Address;
+                headAddress = stats.Address;
                 headData_DataGridView.Rows.Add();
                 //This sets the value that differentiates is from the other head rows
-                headData_DataGridView.Rows[count].Cells["headNum_DataGridViewColumn"].Value = rowNum;
-                headModuleOrderInDataGrid.Add(count, rowNum);
+                headData_DataGridView.Rows[count].Cells["headNum_DataGridViewColumn"].Value = headAddress;
+                headModuleOrderInDataGrid.Add(count, headAddress);
                 count++;
             }
 
@@ -672,8 +672,8 @@ namespace VeltaDex.Iris
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            AboutDialog ab = new AboutDialog();
-            ab.ShowDialog();
+            AboutDialog aboutDialog = new AboutDialog();
+            aboutDialog.ShowDialog();
         }
 
         private void optionsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -868,7 +868,7 @@ namespace VeltaDex.Iris
             ThreadPool.QueueUserWorkItem(new WaitCallback(SimulateCarriageMovement));
         }
 
-        private void SimulateCarriageMovement(object sender)
+        private void SimulateCarriageMovement(object state)
         {
             double startPoint;
             double endPoint;

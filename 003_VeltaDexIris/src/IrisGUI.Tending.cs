@@ -171,7 +171,7 @@ namespace VeltaDex.Iris
             fireVoltages[15] = 39d;
             if (map != null)
             {
-                double dbValue, adjustmentValue, fireSetting;
+                double baseVoltage, adjustmentValue, fireSetting;
                 CustomWaveformEntry cwe = new CustomWaveformEntry();
                 IrisTTecConfigurationGroup defaultGroup = new IrisTTecConfigurationGroup(map.DefaultWaveform), currentGroup;
                 foreach (TTecHeadElement head in configObject.HeadDefinitions.HeadProperties)
@@ -179,9 +179,9 @@ namespace VeltaDex.Iris
                     TTecHeadStats stats = tendingManager.GetHeadStatsAtAddress(head.Address);
                     // multibit picks the 7-drop base voltage, otherwise the 1-drop one.
                     if (multibit)
-                        dbValue = head.FireVoltage7Drop;
+                        baseVoltage = head.FireVoltage7Drop;
                     else
-                        dbValue = head.FireVoltage1Drop;
+                        baseVoltage = head.FireVoltage1Drop;
                     currentGroup = defaultGroup;
                     // A head uses its custom waveform only when the map has an entry for its name,
                     // its address is 0-15 and the waveform string is non-empty. Otherwise the
@@ -196,7 +196,7 @@ namespace VeltaDex.Iris
                     // Example: base 20 V with XFactor 1.1 and XOffset 0.5 gives 22.5 V. A head at
                     // 40 C with reference 35 C and coefficient 0.1 adds 0.5 V, so the channel gets
                     // 23 V plus the head's FireVoltageAdjustment.
-                    adjustmentValue = CalculateVoltageAdjustment(dbValue, currentGroup.XFactor, currentGroup.XOffset);
+                    adjustmentValue = CalculateVoltageAdjustment(baseVoltage, currentGroup.XFactor, currentGroup.XOffset);
                     double thermalAdjustment;
                     if (configObject.CarriageSettings.ThermalCompensationEnabled)
                         thermalAdjustment = CalculateThermalCompensationAdjustment(stats.HeadTemp, currentGroup.ThermalCompensation);

@@ -391,7 +391,7 @@ namespace VeltaDex.Iris
 		/// Runs once on the UI thread. It stops its own timer first so a second tick cannot start
 		/// initialisation again while this method is still blocking.
 		/// </summary>
-		private void InitIris(object state, EventArgs e)
+		private void InitIris(object sender, EventArgs e)
 		{
 			initTimer.Stop();
 			// Logging must be ready before the first LogEvent call that follows.
@@ -448,10 +448,10 @@ namespace VeltaDex.Iris
 				// leads to Shutdown.
 				tendingManager.StartUpdateThread();
 			}
-			catch (InkModuleException ex2)
+			catch (InkModuleException ex)
 			{
 				MessageBox.Show("The heater module could not be found.  Make sure all boards are connected, then restart the program.", "Ink module missing", MessageBoxButtons.OK);
-				Shutdown(ex2);
+				Shutdown(ex);
 			}
 			// The carriage and motion encoders are synced first. The carriage is then marked as
 			// not homed, so it counts as unhomed until the operator agrees to home it.
