@@ -650,8 +650,6 @@ namespace VeltaDex.Iris
 		/// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
 		private void simulateGantryPrint_Button_Click(object sender, EventArgs e)
 		{
-			LogEventArgs arg = new LogEventArgs("ISI", "", EventLogEntryType.Information, 0, 0, true);
-
 			//start at printlift of 20 inches
 			double printLift = 20;
 			//start at a 0.13" shingle height

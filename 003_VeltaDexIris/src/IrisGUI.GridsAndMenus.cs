@@ -237,8 +237,6 @@ namespace VeltaDex.Iris
                     // the order in which InitGridView added the rows.
                     headAddress = tendingManager.HeadModules[e.RowIndex].Address;
 
-                    string headName = tendingManager.HeadModules[e.RowIndex].Name;
-
                     switch (headData_DataGridView.Columns[e.ColumnIndex].Name)
                     {
                         case "fireVoltageAdjustment_DataGridViewColumn":

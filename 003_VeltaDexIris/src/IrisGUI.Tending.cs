@@ -171,7 +171,7 @@ namespace VeltaDex.Iris
             fireVoltages[15] = 39d;
             if (map != null)
             {
-                double baseVoltage, adjustmentValue, fireSetting;
+                double baseVoltage, adjustmentValue;
                 CustomWaveformEntry cwe = new CustomWaveformEntry();
                 IrisTTecConfigurationGroup defaultGroup = new IrisTTecConfigurationGroup(map.DefaultWaveform), currentGroup;
                 foreach (TTecHeadElement head in configObject.HeadDefinitions.HeadProperties)
