@@ -715,7 +715,7 @@ namespace VeltaDex.Iris
 		private void DoIdleSpit()
 		{
 			double horizontalResolution = 604.761905;
-			double verticalResolution = 601.183432;
+			double verticalResolution = IrisTTecPrinthead.FullHeadVDPI;
 			PrintMode printMode = GetPrintMode(8, verticalResolution, PrintDirection.Unidirectional, 1, false);
 			WaveformMap waveMap = GetWaveformMap(horizontalResolution, verticalResolution);
 			PrintAlignment printAlignment = GetPrintAlignment(horizontalResolution, verticalResolution);

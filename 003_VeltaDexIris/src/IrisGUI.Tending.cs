@@ -163,12 +163,12 @@ namespace VeltaDex.Iris
         /// </summary>
         private bool AdjustHeadFireVoltagesFromWaveformMap(WaveformMap map, bool multibit)
         {
-            double[] fireVoltages = new double[16];
+            double[] fireVoltages = new double[T660VoltageController.ChannelCount];
             for (int i = 0; i < fireVoltages.Length; i++)
             {
                 fireVoltages[i] = 24; //Default value
             }
-            fireVoltages[15] = 39d;
+            fireVoltages[T660VoltageController.V39Channel] = 39d;
             if (map != null)
             {
                 double baseVoltage, adjustmentValue;
@@ -250,8 +250,8 @@ namespace VeltaDex.Iris
             double newVoltage;
             double maxVoltage = 31.1;
             double minVoltage = 13.9;
-            double[] fireVoltages7 = new double[16];
-            fireVoltages7[15] = 39;
+            double[] fireVoltages7 = new double[T660VoltageController.ChannelCount];
+            fireVoltages7[T660VoltageController.V39Channel] = 39;
             TTecHeadStats stats;
             double thermalAdjust;
             foreach (TTecHeadElement head in configObject.HeadDefinitions.HeadProperties)
@@ -311,7 +311,7 @@ namespace VeltaDex.Iris
                 if (voltages != null)
                 {
                     GUITools.ControlSetBackColor(this, v39Reading_NumericTextBox, SystemColors.ControlLight);
-                    GUITools.ControlSetText(this, v39Reading_NumericTextBox, string.Format("{0:f2}", voltages[15]));  //39 Index
+                    GUITools.ControlSetText(this, v39Reading_NumericTextBox, string.Format("{0:f2}", voltages[T660VoltageController.V39Channel]));
                 }
                 else
                 {

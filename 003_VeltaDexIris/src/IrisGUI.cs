@@ -398,8 +398,7 @@ namespace VeltaDex.Iris
 			InitLog();
 			Version version = Assembly.GetExecutingAssembly().GetName().Version;
 			string versionText = version.ToString();
-			string buildDate = "Tue 09/11/2012 17:05:04.20";
-			LogEvent(new LogEventArgs("ISI", "INFO:  T1000 Control Program version is " + versionText + " (" + buildDate.ToString() + ").", EventLogEntryType.Information, 0, 0, true));
+			LogEvent(new LogEventArgs("ISI", "INFO:  T1000 Control Program version is " + versionText + " (" + BuildInformation.BUILD_DATETIME + ").", EventLogEntryType.Information, 0, 0, true));
 			LogEvent(new LogEventArgs("ISI", "INFO:  Starting carriage subsystem.", EventLogEntryType.Information, 0, 0, true));
 			InitCarriage();
 			LogEvent(new LogEventArgs("ISI", "INFO:  Carriage subsystem started.", EventLogEntryType.Information, 0, 0, true));
