@@ -931,9 +931,6 @@ namespace VeltaDex.Iris
         private void SelectedImageChanged(string imagePath)
         {
             MethodInvoker loadAndPreviewImageFile = null;
-            MethodInvoker loadAndPreviewImageFileSingle = null;
-            MethodInvoker loadAndPreviewImageFileMultiSingle = null;
-            MethodInvoker noImageSetup = null;
 
             if (imagePath != null && imagePath != "")
 			{
@@ -952,28 +949,18 @@ namespace VeltaDex.Iris
                     // loaded or cleared.
                     if (Path.GetExtension(imagePath).ToLower() == ".isi")
                     {
-                        if (loadAndPreviewImageFileSingle == null)
+                        loadAndPreviewImageFile = delegate()
                         {
-                            loadAndPreviewImageFileSingle = delegate()
-                            {
-                                this.SelectedImageChangedISI(imagePath);
-                            };
-                        }
-                        loadAndPreviewImageFile = loadAndPreviewImageFileSingle;
+                            this.SelectedImageChangedISI(imagePath);
+                        };
                     }
 
                     if (Path.GetExtension(imagePath).ToLower() == ".ism")
                     {
+                        loadAndPreviewImageFile = delegate()
                         {
-                            if (loadAndPreviewImageFileMultiSingle == null)
-                            {
-                                loadAndPreviewImageFileMultiSingle = delegate()
-                                {
-                                    this.SelectedImageChangedISM(imagePath);
-                                };
-                            }
-                            loadAndPreviewImageFile = loadAndPreviewImageFileMultiSingle;
-                        }
+                            this.SelectedImageChangedISM(imagePath);
+                        };
                     }
                 }
 				catch
@@ -986,14 +973,10 @@ namespace VeltaDex.Iris
 			}
 			else
 			{
-				if (noImageSetup == null)
+				loadAndPreviewImageFile = delegate()
 				{
-					noImageSetup = delegate()
-					{
-                        this.SelectedImageChangedInvalid();
-					};
-				}
-				loadAndPreviewImageFile = noImageSetup;
+                    this.SelectedImageChangedInvalid();
+				};
 			}
 
 			// The loaders touch controls, so they must run on the UI thread. Invoke is synchronous

@@ -381,8 +381,7 @@ namespace VeltaDex.Iris
 				{
 					// Priority is raised for the print and restored to Normal in FinishPrint.
 					mainProcess.PriorityClass = ProcessPriorityClass.AboveNormal;
-					if (goToLiveGUI == null)
-						goToLiveGUI = delegate() { gui_TabControl.SelectTab("tending_TabPage"); };
+					goToLiveGUI = delegate() { gui_TabControl.SelectTab("tending_TabPage"); };
 					this.Invoke(goToLiveGUI);
 					modalPrintDialog.Clear();
 					postPrintTimeoutTimer.Stop();
@@ -390,19 +389,18 @@ namespace VeltaDex.Iris
 					motionControl.BeepOnMoves = false;
 					printControl.StartPrint(printInfoList);
 					 
-					if(showDlgPrintActiveWindow == null)
-						showDlgPrintActiveWindow = 
-							delegate()
-							{
-								Point modalPrintDialogLocation = new Point(0, 0); 
-								modalPrintDialogLocation = headData_DataGridView.PointToScreen(modalPrintDialogLocation);
-								modalPrintDialogLocation.Y = modalPrintDialogLocation.Y + headData_DataGridView.Height + 20; //20 is a value established visually
-								modalPrintDialog.Location = modalPrintDialogLocation;										 
-								// The main form stays disabled while the modal print dialog is
-								// shown. FinishPrint enables it again.
-								this.Enabled = false;
-								modalPrintDialog.ShowDialog(this); 
-							}; 
+					showDlgPrintActiveWindow = 
+						delegate()
+						{
+							Point modalPrintDialogLocation = new Point(0, 0); 
+							modalPrintDialogLocation = headData_DataGridView.PointToScreen(modalPrintDialogLocation);
+							modalPrintDialogLocation.Y = modalPrintDialogLocation.Y + headData_DataGridView.Height + 20; //20 is a value established visually
+							modalPrintDialog.Location = modalPrintDialogLocation;										 
+							// The main form stays disabled while the modal print dialog is
+							// shown. FinishPrint enables it again.
+							this.Enabled = false;
+							modalPrintDialog.ShowDialog(this); 
+						}; 
 					if (InvokeRequired)
 					{
 						Invoke(showDlgPrintActiveWindow); 

@@ -236,8 +236,7 @@ namespace VeltaDex.Iris
         /// </summary>
         private double SolveThermalCompensationBackwards(double finalVoltage, double voltageAdjustment, double thermalCompensation)
         {
-            double result = ((finalVoltage - voltageAdjustment) / thermalCompensation) + configObject.GuiSettings.InkReferenceTemperature;
-            return result;
+            return ((finalVoltage - voltageAdjustment) / thermalCompensation) + configObject.GuiSettings.InkReferenceTemperature;
         }
 
         /// <summary>
