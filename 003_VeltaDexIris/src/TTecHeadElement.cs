@@ -190,7 +190,7 @@ namespace VeltaDex.Iris
             get { return ConfigurationElementCollectionType.AddRemoveClearMap; }
         }
 
-        public new TTecHeadElement this[Int32 address]
+        public TTecHeadElement this[Int32 address]
         {
             // The address is the element key, not a position in the collection.
             get { return (TTecHeadElement)BaseGet((Object)address); }
