@@ -83,28 +83,28 @@ namespace VeltaDex.Iris
                     switch (innerTank.TempThermistor)
                     {
                         case 0:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm0);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm0);
                             break;
                         case 1:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm1);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm1);
                             break;
                         case 2:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm2);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm2);
                             break;
                         case 3:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm3);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm3);
                             break;
                         case 4:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm4);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm4);
                             break;
                         case 5:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm5);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm5);
                             break;
                         case 6:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm6);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm6);
                             break;
                         case 7:
-                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm7);
+                            tank.TankTemperature = TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm7);
                             break;
                         default:
                             tank.TankTemperature = 0;
@@ -241,7 +241,7 @@ namespace VeltaDex.Iris
             {
                 // Cyan, magenta, yellow and black all read Therm1, so these four properties always
                 // return the same value.
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm1);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm1);
             }
         }
 
@@ -252,7 +252,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm1);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm1);
             }
         }
 
@@ -263,7 +263,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm1);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm1);
             }
         }
 
@@ -274,7 +274,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm1);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm1);
             }
         }
 
@@ -286,7 +286,7 @@ namespace VeltaDex.Iris
             get
             {
                 // Both white tanks read Therm0, so WhiteA and WhiteB always return the same value.
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm0);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm0);
             }
         }
 
@@ -297,7 +297,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm0);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm0);
             }
         }
 
@@ -312,7 +312,7 @@ namespace VeltaDex.Iris
                 // OldTemperatureResistanceLookup, while every other channel uses
                 // TemperatureResistanceLookup. Keep the table that matches the sensor when
                 // changing a channel.
-                return OldTemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm6);
+                return OldTemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm6);
             }
         }
         /// <summary>
@@ -324,7 +324,7 @@ namespace VeltaDex.Iris
             {
                 // Loop 0 uses Therm2 for water in and Therm3 for water out; loop 1 uses Therm4 and
                 // Therm5.
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm3);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm3);
             }
         }
 
@@ -335,7 +335,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm2);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm2);
             }
         }
 
@@ -346,7 +346,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return OldTemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm7);
+                return OldTemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm7);
             }
         }
 
@@ -357,7 +357,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm5);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm5);
             }
         }
 
@@ -368,7 +368,7 @@ namespace VeltaDex.Iris
         {
             get
             {
-                return TemperatureResistanceLookup.CountToTemperature((int)data.ADCReading.Therm4);
+                return TemperatureResistanceLookup.CountToTemperature(data.ADCReading.Therm4);
             }
         }
     }
