@@ -111,15 +111,15 @@ namespace VeltaDex.Iris
 
         private double[] VoltageFromBytes(byte[] buffer)
         {
-            int high;
+            int counts;
 
 
             double[] voltages = new double[buffer.Length / 2];
             for (int i = 0; i < buffer.Length; i += 2)
             {
                 // Each reading is a big-endian 16-bit word: the high byte comes first.
-                high = (buffer[i] << 8) + buffer[i + 1];
-                voltages[i / 2] = this.VoltageFromCounts(high);
+                counts = (buffer[i] << 8) + buffer[i + 1];
+                voltages[i / 2] = this.VoltageFromCounts(counts);
             }
             return voltages;
         }
@@ -127,26 +127,26 @@ namespace VeltaDex.Iris
         private double[] TemperatureFromBytes(byte[] buffer)
         {
             int counts;
-            double[] voltages = new double[buffer.Length / 2];
+            double[] temperatures = new double[buffer.Length / 2];
             for (int i = 0; i < buffer.Length; i += 2)
             {
                 counts = (buffer[i] << 8) + buffer[i + 1];
-                voltages[i / 2] = VoltageControllerTemperatureResistanceLookup.CountToTemperature(counts);
+                temperatures[i / 2] = VoltageControllerTemperatureResistanceLookup.CountToTemperature(counts);
             }
-            return voltages;
+            return temperatures;
         }
 
         private byte[] BytesFromVoltage(double[] voltages)
         {
-            int high;
+            int count;
             
             byte[] counts = new byte[voltages.Length * 2];
             for (int i = 0; i < voltages.Length; i++)
             {
-                high = CountsFromVoltage(voltages[i]);
+                count = CountsFromVoltage(voltages[i]);
                 // Stores each value as a big-endian 16-bit word. Bits above 16 are dropped.
-                counts[2 * i] = (byte)((high & 0xFF00) >> 8);
-                counts[(2 * i) + 1] = (byte)(high);
+                counts[2 * i] = (byte)((count & 0xFF00) >> 8);
+                counts[(2 * i) + 1] = (byte)(count);
             }
             return counts;
         }
@@ -335,9 +335,9 @@ namespace VeltaDex.Iris
             byte[] voltageBytes, temperatureBytes;
             int bytesRead;
 
-            bool getUCCount = GetADCCounts(out voltageBytes, out temperatureBytes, out bytesRead);
+            bool success = GetADCCounts(out voltageBytes, out temperatureBytes, out bytesRead);
 
-            if (!getUCCount)
+            if (!success)
             {
                 this.NoAdcResponseEvent.Fire(this);
             }
@@ -349,7 +349,7 @@ namespace VeltaDex.Iris
             voltages = this.VoltageFromBytes(voltageBytes);
             temperatures = this.TemperatureFromBytes(temperatureBytes);
 
-            return getUCCount;
+            return success;
 
         }
 
@@ -360,9 +360,9 @@ namespace VeltaDex.Iris
             byte[] voltageBytes, temperatureBytes;
             int bytesRead;
 
-            bool getUCCount = GetADCCounts(out voltageBytes, out temperatureBytes, out bytesRead);
+            bool success = GetADCCounts(out voltageBytes, out temperatureBytes, out bytesRead);
 
-            if (!getUCCount)
+            if (!success)
             {
                 this.NoAdcResponseEvent.Fire(this);
             }
