@@ -93,9 +93,7 @@ namespace VeltaDex.Iris
             // Scales the output through a 4700 / 104700 divider onto a 2.5 V, 12-bit range. For
             // example, 20 V gives 0.8978 V, which is 1470 counts.
             double lowVoltage = (voltage * 4700) / 104700;
-            int counts = (int)((lowVoltage / vcc) * 4096);
-
-            return counts;
+            return (int)((lowVoltage / vcc) * 4096);
         }
 
         private double VoltageFromCounts(int counts)
@@ -104,9 +102,7 @@ namespace VeltaDex.Iris
             // Inverse of the divider scaling. For example, 1470 counts reads back as about 19.99
             // V.
             double lowVoltage = (vcc * counts) / 4095;
-            double voltage = (lowVoltage * 104700) / 4700;
-
-            return voltage;
+            return (lowVoltage * 104700) / 4700;
         }
 
         private double[] VoltageFromBytes(byte[] buffer)
@@ -355,8 +351,6 @@ namespace VeltaDex.Iris
 
         public double[] GetVoltages()
         {
-            double[] voltages;
-
             byte[] voltageBytes, temperatureBytes;
             int bytesRead;
 
@@ -371,8 +365,7 @@ namespace VeltaDex.Iris
                 this.BadAdcResponseEvent.Fire(this);
             }
 
-            voltages = this.VoltageFromBytes(voltageBytes);
-            return voltages;
+            return this.VoltageFromBytes(voltageBytes);
         }
 
         public List<double> GetTargetVoltages()
@@ -534,7 +527,7 @@ namespace VeltaDex.Iris
             // each change. Other channels keep their state, and the raw byte overloads accept any
             // bit pattern.
             this.activePowerChannels |= channel;
-            return this.parent.LoadFpgaRegister(T660VoltageController.powerEnableRegister,(byte)this.activePowerChannels);
+            return this.parent.LoadFpgaRegister(T660VoltageController.powerEnableRegister,this.activePowerChannels);
         }
 
         public bool PowerDisable(T660VoltageController.PowerChannels channel)
@@ -545,7 +538,7 @@ namespace VeltaDex.Iris
         public bool PowerDisable(byte channel)
         {
             this.activePowerChannels &= (byte)~channel;
-            return this.parent.LoadFpgaRegister(T660VoltageController.powerEnableRegister,(byte)this.activePowerChannels);
+            return this.parent.LoadFpgaRegister(T660VoltageController.powerEnableRegister,this.activePowerChannels);
         }
 
         public bool IsPowerOn
