@@ -1305,7 +1305,7 @@ namespace VeltaDex.Iris
 				PrintMode pMode;
 				PrintPassMoveInfo moveBlock = new PrintPassMoveInfo();
 				ImageLineSource imageSource;
-				double rewindSpeed;
+				double printSpeed;
 				int expectedPasses = 0;
 				int printPassCount = 0;
 				bool badExitFlag = false;
@@ -1338,8 +1338,8 @@ namespace VeltaDex.Iris
 					pMode = currentPrint.PrintMode;
 					// Carriage speed equals fire frequency over dots per inch, giving inches per
 					// second so each fire lands on the next dot.
-					rewindSpeed = currentPrint.WaveformMap.FireFrequency / currentPrint.HorizontalDPI;
-					double accelTime_ms = 50.0;
+					printSpeed = currentPrint.WaveformMap.FireFrequency / currentPrint.HorizontalDPI;
+					double rewindSpeed = 50.0;
 					try
 					{
 						ResetCarriageBuffers();
@@ -1386,7 +1386,7 @@ namespace VeltaDex.Iris
 						rightLeftAdjustment = currentPrint.PrintAlignment.LeftRightAdjustment;
 						ResetThreadSignals();
 						InitThreads(currentPrint, imgCache, phaseMask);
-						motion.SetCarriageMotionParams(rewindSpeed, 282, 282);
+						motion.SetCarriageMotionParams(printSpeed, 282, 282);
 						// InitMoveBlock may throw for bounds after the threads are created but
 						// before they start. The finally block then releases signals for threads
 						// that never ran. StopThreads does not wait on them, since IsAlive is
@@ -1455,7 +1455,7 @@ namespace VeltaDex.Iris
 						// Lamp settings are sent again after the carriage has moved to the start
 						// position.
 						SetLampPowers(currentPrint, moveBlock);
-						motion.SetCarriageMotionParams(rewindSpeed, 282, 282);
+						motion.SetCarriageMotionParams(printSpeed, 282, 282);
 						FirePrintStartedEvent(new PrintEventArgs(
 							string.Format("Print started: {0} - Mode: {1} layer# {2} at {3:G}\nWaveform:  {4}\n{5} pass {6}x{7}",
 								currentPrint.ImagePath, pMode.Name, layerIndex, DateTime.Now,
@@ -1533,15 +1533,11 @@ namespace VeltaDex.Iris
 											{
 												if (moveBlock.PrintModePassBlock.PrintReverseFlag)
 												{
-													// WaitForCarriageReturn's parameters are named
-													// rewind then print, but here they get accelTime_ms
-													// then rewindSpeed. The move is done at 50 and then
-													// set back to rewindSpeed.
-													WaitForCarriageReturn(moveBlock.RightDestination, moveBlock.RightGantryTrigger, accelTime_ms, rewindSpeed);
+													WaitForCarriageReturn(moveBlock.RightDestination, moveBlock.RightGantryTrigger, rewindSpeed, printSpeed);
 												}
 												else
 												{
-													WaitForCarriageReturn(moveBlock.LeftDestination, moveBlock.LeftGantryTrigger, accelTime_ms, rewindSpeed);
+													WaitForCarriageReturn(moveBlock.LeftDestination, moveBlock.LeftGantryTrigger, rewindSpeed, printSpeed);
 												}
 											}
 										}
@@ -1638,11 +1634,11 @@ namespace VeltaDex.Iris
 									{
 										if (moveBlock.PrintModePassBlock.PrintReverseFlag)
 										{
-											WaitForCarriageReturn(moveBlock.RightDestination, moveBlock.RightGantryTrigger, accelTime_ms, rewindSpeed);
+											WaitForCarriageReturn(moveBlock.RightDestination, moveBlock.RightGantryTrigger, rewindSpeed, printSpeed);
 										}
 										else
 										{
-											WaitForCarriageReturn(moveBlock.LeftDestination, moveBlock.LeftGantryTrigger, accelTime_ms, rewindSpeed);
+											WaitForCarriageReturn(moveBlock.LeftDestination, moveBlock.LeftGantryTrigger, rewindSpeed, printSpeed);
 										}
 									}
 								}
