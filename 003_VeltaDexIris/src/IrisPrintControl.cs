@@ -934,14 +934,14 @@ namespace VeltaDex.Iris
 			/// </summary>
 			private PrintPassMoveInfo InitMoveBlock(SinglePrintInfo currentPrint, long imageWidthDots)
 			{
-				PrintPassMoveInfo FBInfo = new PrintPassMoveInfo();
+				PrintPassMoveInfo moveInfo = new PrintPassMoveInfo();
 				PrintMode pMode = currentPrint.PrintMode;
 				double headHeight = carriage.GetFullCarriageHeight();
 				int forwardPassPage;
 				int reversePassPage;
-				int bitInterleave;
+				int bitsPerPixel;
 				int pixelCount;
-				int dotPrintMask;
+				int dotsPerByte;
 				double forwardCarriageWidth;
 				double reverseCarriageWidth;
 				double printHeight;
@@ -953,54 +953,54 @@ namespace VeltaDex.Iris
 				if (reversePassPage < 1) reversePassPage = 1;
 				forwardPassPage = currentPrint.PrintMode.NumberOfPasses / 2;
 				if (forwardPassPage < 1) forwardPassPage = 1;
-				bitInterleave = currentPrint.BitsPerPixel;
+				bitsPerPixel = currentPrint.BitsPerPixel;
 				// Dots per byte. For example, 2 bpp gives 4. This assumes BitsPerPixel divides 8,
 				// and 0 would throw.
-				dotPrintMask = 8 / bitInterleave;
+				dotsPerByte = 8 / bitsPerPixel;
 
 				// Rounds the width up to a whole byte of dots. For example, 1001 dots at 4 dots
 				// per byte becomes 1004.
-				pixelCount = (int)((imageWidthDots + (dotPrintMask - 1)) / dotPrintMask);
-				pixelCount = pixelCount * dotPrintMask;
+				pixelCount = (int)((imageWidthDots + (dotsPerByte - 1)) / dotsPerByte);
+				pixelCount = pixelCount * dotsPerByte;
 				forwardCarriageWidth = carriage.GetForwardEffectiveCarriageWidthInches();
 				reverseCarriageWidth = carriage.GetReverseEffectiveCarriageWidthInches();
 				printHeight = (double)currentPrint.ImageSource.VerticalDots / currentPrint.PrintMode.ImageVerticalDPI;
-				FBInfo.EvenOdd = currentPrint.EvenOdd;
-				FBInfo.PrintBackwards = currentPrint.PrintBackwards;
-				FBInfo.ImageHorizontalDPI = currentPrint.HorizontalDPI;
-				FBInfo.ImageVerticalDPI = pMode.ImageVerticalDPI;
+				moveInfo.EvenOdd = currentPrint.EvenOdd;
+				moveInfo.PrintBackwards = currentPrint.PrintBackwards;
+				moveInfo.ImageHorizontalDPI = currentPrint.HorizontalDPI;
+				moveInfo.ImageVerticalDPI = pMode.ImageVerticalDPI;
 				// The width is measured from the first dot to the last dot, so it uses
 				// pixelCount-1 gaps.
-				FBInfo.ImageWidth = (pixelCount - 1) / currentPrint.WaveformMap.HResolution;
-				FBInfo.InterleaveMoveCount = 0;
-				FBInfo.GantryLineAccumulator = 0;
-				FBInfo.LeftImageEdge = currentPrint.LeftEdge;
-				FBInfo.MaskInterleave = forwardPassPage;
-				FBInfo.SingleColumnPush = 1.0 / currentPrint.WaveformMap.HResolution;
+				moveInfo.ImageWidth = (pixelCount - 1) / currentPrint.WaveformMap.HResolution;
+				moveInfo.InterleaveMoveCount = 0;
+				moveInfo.GantryLineAccumulator = 0;
+				moveInfo.LeftImageEdge = currentPrint.LeftEdge;
+				moveInfo.MaskInterleave = forwardPassPage;
+				moveInfo.SingleColumnPush = 1.0 / currentPrint.WaveformMap.HResolution;
 				// Test prints with no horizontal interlace use a different deceleration distance.
 				// Both branches add 6 inches before the left edge and 10.5 inches after the right,
 				// plus the carriage width.
 				if (currentPrint.HorizontalInterlace == 1)
 				{
-					FBInfo.LeftDestination = FBInfo.LeftImageEdge - motion.CarriageDecelerationDistance1xTestPrint - 6;
-					FBInfo.RightDestination = FBInfo.LeftImageEdge + FBInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + motion.CarriageDecelerationDistance1xTestPrint + 10.5;
+					moveInfo.LeftDestination = moveInfo.LeftImageEdge - motion.CarriageDecelerationDistance1xTestPrint - 6;
+					moveInfo.RightDestination = moveInfo.LeftImageEdge + moveInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + motion.CarriageDecelerationDistance1xTestPrint + 10.5;
 				}
 				else
 				{
-					FBInfo.LeftDestination = FBInfo.LeftImageEdge - motion.CarriageDecelerationDistance - 6;
-					FBInfo.RightDestination = FBInfo.LeftImageEdge + FBInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + motion.CarriageDecelerationDistance + 10.5;
+					moveInfo.LeftDestination = moveInfo.LeftImageEdge - motion.CarriageDecelerationDistance - 6;
+					moveInfo.RightDestination = moveInfo.LeftImageEdge + moveInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + motion.CarriageDecelerationDistance + 10.5;
 				}
 
 
-				FBInfo.LeftGantryTrigger = FBInfo.LeftImageEdge;
+				moveInfo.LeftGantryTrigger = moveInfo.LeftImageEdge;
 				// The right gantry trigger includes half the left/right adjustment, unlike the
 				// print trigger, which includes all of it.
-				FBInfo.RightGantryTrigger = FBInfo.LeftImageEdge + FBInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + carriageReturnTiltOffset;
+				moveInfo.RightGantryTrigger = moveInfo.LeftImageEdge + moveInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + carriageReturnTiltOffset;
 
-				FBInfo.LeftPrintTrigger = FBInfo.LeftImageEdge;
+				moveInfo.LeftPrintTrigger = moveInfo.LeftImageEdge;
 				if (!currentPrint.EvenOdd)
 				{
-					FBInfo.RightPrintTrigger = FBInfo.LeftImageEdge + FBInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + rightLeftAdjustment;
+					moveInfo.RightPrintTrigger = moveInfo.LeftImageEdge + moveInfo.ImageWidth + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + rightLeftAdjustment;
 				}
 				else
 				{
@@ -1008,11 +1008,11 @@ namespace VeltaDex.Iris
 					// triggers then add that column back for phase-1 passes.
 					int numberOfColumns = pixelCount - 1 - 1;
 					double widthPushed = (double)numberOfColumns / currentPrint.WaveformMap.HResolution;
-					FBInfo.RightPrintTrigger = FBInfo.LeftImageEdge + widthPushed + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + rightLeftAdjustment;
+					moveInfo.RightPrintTrigger = moveInfo.LeftImageEdge + widthPushed + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + rightLeftAdjustment;
 				}
-				FBInfo.LeftPrintTriggerPushed = FBInfo.LeftPrintTrigger + FBInfo.SingleColumnPush;
-				FBInfo.RightPrintTriggerPushed = FBInfo.RightPrintTrigger + FBInfo.SingleColumnPush;
-				carriage.SetPrintTriggerPoints(FBInfo.LeftPrintTrigger, FBInfo.RightPrintTrigger);
+				moveInfo.LeftPrintTriggerPushed = moveInfo.LeftPrintTrigger + moveInfo.SingleColumnPush;
+				moveInfo.RightPrintTriggerPushed = moveInfo.RightPrintTrigger + moveInfo.SingleColumnPush;
+				carriage.SetPrintTriggerPoints(moveInfo.LeftPrintTrigger, moveInfo.RightPrintTrigger);
 
 				// A forward print starts above the top edge by the blank lines put in front, so
 				// the first head rows land on the image. Half the block is used when every row
@@ -1030,9 +1030,9 @@ namespace VeltaDex.Iris
 					  	firstBlockIsZeroPrependVariable = (double)currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
 					}
 
-					FBInfo.TopGantryPosition = currentPrint.TopEdge;
-					FBInfo.TopGantryPosition = FBInfo.TopGantryPosition - firstBlockIsZeroPrependVariable;
-					FBInfo.BottomGantryPosition = currentPrint.TopEdge + printHeight;
+					moveInfo.TopGantryPosition = currentPrint.TopEdge;
+					moveInfo.TopGantryPosition = moveInfo.TopGantryPosition - firstBlockIsZeroPrependVariable;
+					moveInfo.BottomGantryPosition = currentPrint.TopEdge + printHeight;
 				}
 				else
 				{
@@ -1042,14 +1042,14 @@ namespace VeltaDex.Iris
 					double headHeightBuffer;
 					headHeightBuffer = headHeight - gap;
 
-					FBInfo.TopGantryPosition = currentPrint.TopEdge;
-					FBInfo.BottomGantryPosition = currentPrint.TopEdge + printHeight - headHeightBuffer;
+					moveInfo.TopGantryPosition = currentPrint.TopEdge;
+					moveInfo.BottomGantryPosition = currentPrint.TopEdge + printHeight - headHeightBuffer;
 				}
 				// reversePassPage / ImageVerticalDPI divides an int by a double, so the margin is
 				// usually a fraction that Ceiling rounds up to 1 inch.
-				FBInfo.MaxGantryPosition = currentPrint.MaxBottomEdge + Math.Ceiling(reversePassPage / pMode.ImageVerticalDPI);
-				FBInfo.PrintModePassBlock = pMode.ControlBlockList[0];
-				rightImageEdge = FBInfo.LeftImageEdge + FBInfo.ImageWidth;
+				moveInfo.MaxGantryPosition = currentPrint.MaxBottomEdge + Math.Ceiling(reversePassPage / pMode.ImageVerticalDPI);
+				moveInfo.PrintModePassBlock = pMode.ControlBlockList[0];
+				rightImageEdge = moveInfo.LeftImageEdge + moveInfo.ImageWidth;
 				// Test prints with known size use the global check. Test prints with DoBoundsCheck
 				// off skip all bounds checks.
 				if (currentPrint.UsePrecalculatedBounds && currentPrint.TestPrintWidth > 0 && currentPrint.TestPrintHeight > 0)
@@ -1061,25 +1061,25 @@ namespace VeltaDex.Iris
 				}
 				else
 				{
-					if (FBInfo.LeftDestination < 0)
+					if (moveInfo.LeftDestination < 0)
 					{
 						throw new ImageOutOfBoundsException("The print's left edge is off the table.");
 					}
 					// Check if carriage destination is within the table boundaries OR if the print crosses the table boundaries
-					if (FBInfo.RightDestination > motion.CarriageMaintenancePositionInches || rightImageEdge > currentPrint.MaxPrintX + currentPrint.PrintOriginX)
+					if (moveInfo.RightDestination > motion.CarriageMaintenancePositionInches || rightImageEdge > currentPrint.MaxPrintX + currentPrint.PrintOriginX)
 					{
 						throw new ImageOutOfBoundsException(string.Format("The print's right edge is off the table. {0}", rightImageEdge));
 					}
-					if (FBInfo.TopGantryPosition < 0 || FBInfo.TopGantryPosition > currentPrint.MaxBottomEdge)
+					if (moveInfo.TopGantryPosition < 0 || moveInfo.TopGantryPosition > currentPrint.MaxBottomEdge)
 					{
 						throw new ImageOutOfBoundsException(string.Format("The gantry cannot move above 0 or below {0}.", currentPrint.MaxBottomEdge));
 					}
-					if (FBInfo.BottomGantryPosition > currentPrint.MaxBottomEdge)
+					if (moveInfo.BottomGantryPosition > currentPrint.MaxBottomEdge)
 					{
 						throw new ImageOutOfBoundsException("The print is too long to fit on the table.");
 					}
 				}
-				return FBInfo;
+				return moveInfo;
 			}
 
 			/// <summary>
