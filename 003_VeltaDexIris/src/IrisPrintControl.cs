@@ -896,24 +896,24 @@ namespace VeltaDex.Iris
 			/// </summary>
 			private void DoGlobalTestBoundCheck(SinglePrintInfo currentPrint)
 			{
-				double LeftImageEdge;
-				double RightImageEdge;
+				double leftDestination;
+				double rightDestination;
 				double globalRightImageEdge;
 				double topGantryPosition;
 				double bottomGantryPosition;
 
 				double width = 0.2;
-				LeftImageEdge = currentPrint.GlobalXStart - motion.CarriageDecelerationDistance - 6;
-				RightImageEdge = currentPrint.GlobalXStart + currentPrint.TestPrintWidth + IrisCarriage.CarriageWidthInInches + width + motion.CarriageDecelerationDistance + 10.5;
+				leftDestination = currentPrint.GlobalXStart - motion.CarriageDecelerationDistance - 6;
+				rightDestination = currentPrint.GlobalXStart + currentPrint.TestPrintWidth + IrisCarriage.CarriageWidthInInches + width + motion.CarriageDecelerationDistance + 10.5;
 				topGantryPosition = currentPrint.GlobalYStart;
 				bottomGantryPosition = currentPrint.GlobalYStart + currentPrint.TestPrintHeight;
 				globalRightImageEdge = currentPrint.GlobalXStart + currentPrint.TestPrintWidth;
-				if (LeftImageEdge < 0)
+				if (leftDestination < 0)
 				{
 					throw new ImageOutOfBoundsException("The print's left edge is off the table.");
 				}
 				// Check if carriage destination is within the table boundaries OR if global print bounds cross the table boundaries
-				if (RightImageEdge > motion.CarriageMaintenancePositionInches || (globalRightImageEdge > currentPrint.MaxPrintX + currentPrint.PrintOriginX))
+				if (rightDestination > motion.CarriageMaintenancePositionInches || (globalRightImageEdge > currentPrint.MaxPrintX + currentPrint.PrintOriginX))
 				{
 					throw new ImageOutOfBoundsException(string.Format("The print's right edge is off the table. {0}", globalRightImageEdge));
 				}
