@@ -752,7 +752,7 @@ namespace VeltaDex.Iris
 			/// the X or Y encoder column. The result can be -1, below the first point, or Count-1,
 			/// at or past the last point. The caller clamps it.
 			/// </summary>
-			private int FindProfileIndex(bool xIndex, long micronDestination, int indexGuess)
+			private int FindProfileIndex(bool xEncoder, long micronDestination, int indexGuess)
 			{
 
 				// A guess outside the list is clamped and returned with no walk, so the index it
@@ -764,7 +764,7 @@ namespace VeltaDex.Iris
 					indexGuess = gantryProfile.Count - 2;
 				else
 				{
-					if (xIndex)
+					if (xEncoder)
 					{
 						while (indexGuess >= 0)
 						{
