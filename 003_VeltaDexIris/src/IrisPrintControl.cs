@@ -665,7 +665,6 @@ namespace VeltaDex.Iris
 			/// </summary>
 			public void CalculateMotorCount(double inchesDestination, out long xCounts, out long yCounts, int gantryOrthagonalityMicrons)
 			{
-				long xColumn, yColumn;
 				int xIndex, yIndex;
 
 				double orthogonalAdjustment = gantryOrthagonalityMicrons;
@@ -673,9 +672,6 @@ namespace VeltaDex.Iris
 				// Y target equals X target plus the skew offset. For example, with an X target of
 				// 250000 and an adjustment of 40, the Y target is 250040.
 				long destinationYmicrons = (long)(destinationXmicrons + orthogonalAdjustment);
-
-				xColumn = destinationXmicrons;
-				yColumn = destinationYmicrons;
 
 				// Records the last target in encoder units for callers to read.
 				XPreviousMicronDestination = destinationXmicrons;
@@ -721,15 +717,15 @@ namespace VeltaDex.Iris
 
 				// Each slope is encoder units per motor count between neighbouring profile points.
 				// Two profile points with equal motor counts give a division by zero.
-				xSlope = (double)(positionIndexXPlusOne - positionIndexX) / (double)(digitalIndexXPlusOne - digitalIndexX);
-				xOffset = (double)(positionIndexX) - xSlope * (double)digitalIndexX;
-				ySlope = (double)(positionIndexYPlusOne - positionIndexY) / (double)(digitalIndexYPlusOne - digitalIndexY);
-				yOffset = (double)(positionIndexY) - ySlope * (double)digitalIndexY;
+				xSlope = (positionIndexXPlusOne - positionIndexX) / (digitalIndexXPlusOne - digitalIndexX);
+				xOffset = positionIndexX - xSlope * digitalIndexX;
+				ySlope = (positionIndexYPlusOne - positionIndexY) / (digitalIndexYPlusOne - digitalIndexY);
+				yOffset = positionIndexY - ySlope * digitalIndexY;
 				// Counts = (target - offset) / slope. For example, with profile points (1000, 900)
 				// and (2000, 1900), the slope is 1 and the offset is 100, so a target of 1500
 				// gives 1400 counts.
-				xCounts = (long)Math.Round(((double)(xColumn - xOffset) / xSlope), 8);
-				yCounts = (long)Math.Round(((double)(yColumn - yOffset) / ySlope), 8);
+				xCounts = (long)Math.Round(((destinationXmicrons - xOffset) / xSlope), 8);
+				yCounts = (long)Math.Round(((destinationYmicrons - yOffset) / ySlope), 8);
 			}
 
 			/// <summary>
@@ -742,9 +738,7 @@ namespace VeltaDex.Iris
 
 				double loadCellOffset = 2.688;
 				double indexEstimateRemainder = micronDestination - (motion.GantryPrintOrigin - loadCellOffset) * motion.GantryLinearEncoderStepsPerInch;
-				int guess = (int)(indexEstimateRemainder / 1000);
-
-				return guess;
+				return (int)(indexEstimateRemainder / 1000);
 			}
 
 			/// <summary>
@@ -964,7 +958,7 @@ namespace VeltaDex.Iris
 				pixelCount = pixelCount * dotsPerByte;
 				forwardCarriageWidth = carriage.GetForwardEffectiveCarriageWidthInches();
 				reverseCarriageWidth = carriage.GetReverseEffectiveCarriageWidthInches();
-				printHeight = (double)currentPrint.ImageSource.VerticalDots / currentPrint.PrintMode.ImageVerticalDPI;
+				printHeight = currentPrint.ImageSource.VerticalDots / currentPrint.PrintMode.ImageVerticalDPI;
 				moveInfo.EvenOdd = currentPrint.EvenOdd;
 				moveInfo.PrintBackwards = currentPrint.PrintBackwards;
 				moveInfo.ImageHorizontalDPI = currentPrint.HorizontalDPI;
@@ -1007,7 +1001,7 @@ namespace VeltaDex.Iris
 					// In even/odd mode the right trigger is one column narrower. The pushed
 					// triggers then add that column back for phase-1 passes.
 					int numberOfColumns = pixelCount - 1 - 1;
-					double widthPushed = (double)numberOfColumns / currentPrint.WaveformMap.HResolution;
+					double widthPushed = numberOfColumns / currentPrint.WaveformMap.HResolution;
 					moveInfo.RightPrintTrigger = moveInfo.LeftImageEdge + widthPushed + IrisCarriage.CarriageWidthInInches + leftRightHeadOffset + rightLeftAdjustment;
 				}
 				moveInfo.LeftPrintTriggerPushed = moveInfo.LeftPrintTrigger + moveInfo.SingleColumnPush;
@@ -1023,11 +1017,11 @@ namespace VeltaDex.Iris
 					double firstBlockIsZeroPrependVariable;
 					if (firstBlockIsZero)
 					{
-					  	firstBlockIsZeroPrependVariable = (double)currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountHalf / currentPrint.PrintMode.ImageVerticalDPI;
+					  	firstBlockIsZeroPrependVariable = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountHalf / currentPrint.PrintMode.ImageVerticalDPI;
 					}
 					else
 					{
-					  	firstBlockIsZeroPrependVariable = (double)currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
+					  	firstBlockIsZeroPrependVariable = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
 					}
 
 					moveInfo.TopGantryPosition = currentPrint.TopEdge;
@@ -1038,7 +1032,7 @@ namespace VeltaDex.Iris
 				{
 					// A backward print ends one head height short of the bottom, less the
 					// prepended gap, because passes start there and work upward.
-					double gap = (double)currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
+					double gap = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
 					double headHeightBuffer;
 					headHeightBuffer = headHeight - gap;
 
@@ -1567,9 +1561,7 @@ namespace VeltaDex.Iris
 					{
 						stopFlag = true;
 						badExitFlag = true;
-						// ImageOutOfBoundsException is handled as a PrintFailException here to
-						// read its message.
-						lastErrorMessage = (ex as PrintFailException).Message;
+						lastErrorMessage = ex.Message;
 					}
 					catch (Exception ex)
 					{
