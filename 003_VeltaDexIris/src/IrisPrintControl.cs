@@ -702,25 +702,25 @@ namespace VeltaDex.Iris
 					yIndex = gantryProfile.Count - 2;
 				}
 
-				double positionIndexX, digitalIndexX, positionIndexXPlusOne, digitalIndexXPlusOne;
-				double positionIndexY, digitalIndexY, positionIndexYPlusOne, digitalIndexYPlusOne;
+				double encoderX, motorCountsX, encoderXPlusOne, motorCountsXPlusOne;
+				double encoderY, motorCountsY, encoderYPlusOne, motorCountsYPlusOne;
 				double xSlope, xOffset, ySlope, yOffset;
 
-				positionIndexX = gantryProfile[xIndex].EncoderPositionX;
-				digitalIndexX = gantryProfile[xIndex].XMotorCounts;
-				positionIndexXPlusOne = gantryProfile[xIndex + 1].EncoderPositionX;
-				digitalIndexXPlusOne = gantryProfile[xIndex + 1].XMotorCounts;
-				positionIndexY = gantryProfile[yIndex].EncoderPositionY;
-				digitalIndexY = gantryProfile[yIndex].YMotorCounts;
-				positionIndexYPlusOne = gantryProfile[yIndex + 1].EncoderPositionY;
-				digitalIndexYPlusOne = gantryProfile[yIndex + 1].YMotorCounts;
+				encoderX = gantryProfile[xIndex].EncoderPositionX;
+				motorCountsX = gantryProfile[xIndex].XMotorCounts;
+				encoderXPlusOne = gantryProfile[xIndex + 1].EncoderPositionX;
+				motorCountsXPlusOne = gantryProfile[xIndex + 1].XMotorCounts;
+				encoderY = gantryProfile[yIndex].EncoderPositionY;
+				motorCountsY = gantryProfile[yIndex].YMotorCounts;
+				encoderYPlusOne = gantryProfile[yIndex + 1].EncoderPositionY;
+				motorCountsYPlusOne = gantryProfile[yIndex + 1].YMotorCounts;
 
 				// Each slope is encoder units per motor count between neighbouring profile points.
 				// Two profile points with equal motor counts give a division by zero.
-				xSlope = (positionIndexXPlusOne - positionIndexX) / (digitalIndexXPlusOne - digitalIndexX);
-				xOffset = positionIndexX - xSlope * digitalIndexX;
-				ySlope = (positionIndexYPlusOne - positionIndexY) / (digitalIndexYPlusOne - digitalIndexY);
-				yOffset = positionIndexY - ySlope * digitalIndexY;
+				xSlope = (encoderXPlusOne - encoderX) / (motorCountsXPlusOne - motorCountsX);
+				xOffset = encoderX - xSlope * motorCountsX;
+				ySlope = (encoderYPlusOne - encoderY) / (motorCountsYPlusOne - motorCountsY);
+				yOffset = encoderY - ySlope * motorCountsY;
 				// Counts = (target - offset) / slope. For example, with profile points (1000, 900)
 				// and (2000, 1900), the slope is 1 and the offset is 100, so a target of 1500
 				// gives 1400 counts.
