@@ -1014,18 +1014,18 @@ namespace VeltaDex.Iris
 				if (!currentPrint.PrintBackwards)
 				{
 					bool firstBlockIsZero = currentPrint.RowIndicesUsed.TrueForAll(delegate(int val) { return val == 0; });
-					double firstBlockIsZeroPrependVariable;
+					double prependedHeight;
 					if (firstBlockIsZero)
 					{
-					  	firstBlockIsZeroPrependVariable = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountHalf / currentPrint.PrintMode.ImageVerticalDPI;
+					  	prependedHeight = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountHalf / currentPrint.PrintMode.ImageVerticalDPI;
 					}
 					else
 					{
-					  	firstBlockIsZeroPrependVariable = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
+					  	prependedHeight = currentPrint.PrintMode.ControlBlockList[0].PrependedBlankLineCountFull / currentPrint.PrintMode.ImageVerticalDPI;
 					}
 
 					moveInfo.TopGantryPosition = currentPrint.TopEdge;
-					moveInfo.TopGantryPosition = moveInfo.TopGantryPosition - firstBlockIsZeroPrependVariable;
+					moveInfo.TopGantryPosition = moveInfo.TopGantryPosition - prependedHeight;
 					moveInfo.BottomGantryPosition = currentPrint.TopEdge + printHeight;
 				}
 				else
