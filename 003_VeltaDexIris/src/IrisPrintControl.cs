@@ -387,8 +387,7 @@ namespace VeltaDex.Iris
 					if (useMasks)
 					{
 						// Only the first phase mask is used.
-						int imageIndex = 0;
-						carriage.FillHeadsFromCache(imgCache, phaseMask[imageIndex], 0, currentBlock.TopLine, currentBlock.BottomLine, currentBlock.TopLineB, currentBlock.BottomLineB, currentBlock.PrintReverseFlag, horizontalInterlace, currentBlock.HorizontalInterlacePhase);
+						carriage.FillHeadsFromCache(imgCache, phaseMask[0], 0, currentBlock.TopLine, currentBlock.BottomLine, currentBlock.TopLineB, currentBlock.BottomLineB, currentBlock.PrintReverseFlag, horizontalInterlace, currentBlock.HorizontalInterlacePhase);
 
 					}
 					else
