@@ -783,9 +783,9 @@ namespace VeltaDex.Iris {
 
             while (runUpdateLoop) {
                 //Board pressure
-                double boardPressure;
-                double boardPressureStart;
-                this.inkControl.GetBoardPressureAndShutdown(out boardPressureStart, out boardPressure, out pumpShutdown);
+                double vacuum2;
+                double vacuum1;
+                this.inkControl.GetBoardPressureAndShutdown(out vacuum1, out vacuum2, out pumpShutdown);
                 // pumpShutdownErrorCount is incremented on each shutdown reading until it reaches
                 // 10. The next consecutive shutdown reading then fires PumpShutdownEvent and ends
                 // this thread, so eleven in a row are needed. Any reading without a shutdown
@@ -872,7 +872,7 @@ namespace VeltaDex.Iris {
                 }
                 // The pressure readings are raised once per pass even when autofill is disabled.
                 // The sender passed is null.
-                this.InkValuesUpdatedEvent.Fire(null, new InkValuesUpdatedEventArgs(boardPressureStart, boardPressure));
+                this.InkValuesUpdatedEvent.Fire(null, new InkValuesUpdatedEventArgs(vacuum1, vacuum2));
                 Thread.Sleep(this.updateThreadLoopInterval);
             }
             if (exception != null) throw exception;
