@@ -756,9 +756,9 @@ namespace VeltaDex.Iris {
         }
 
         private void AutoFillThread() {
-            TimeSpan highLowInkDuration = TimeSpan.FromMilliseconds(750);
+            TimeSpan colorFillDuration = TimeSpan.FromMilliseconds(750);
             //Static low ink_level_status status duration duration time constants, for showing warnings
-            TimeSpan lowLowInkDuration = TimeSpan.FromSeconds(1.5);
+            TimeSpan whiteFillDuration = TimeSpan.FromSeconds(1.5);
             TimeSpan tankEmptyingTime = TimeSpan.FromSeconds(2);
             TimeSpan lowInkWarningTime = TimeSpan.FromSeconds(60.0);
             TimeSpan waterCheckDelay = TimeSpan.FromSeconds(1.0);
@@ -827,10 +827,10 @@ namespace VeltaDex.Iris {
                     // other colours get 0.75 s.
                     if (lowInkTanks.Count > 0) {
                         if (lowInkTanks[0].Contains("white")) {
-                            this.inkControl.Fill(lowInkTanks[0], lowLowInkDuration);
+                            this.inkControl.Fill(lowInkTanks[0], whiteFillDuration);
                         }
                         else {
-                            this.inkControl.Fill(lowInkTanks[0], highLowInkDuration);
+                            this.inkControl.Fill(lowInkTanks[0], colorFillDuration);
                         }
                         lowInkTanks.RemoveAt(0);
                     }
