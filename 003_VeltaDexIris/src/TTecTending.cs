@@ -385,19 +385,19 @@ namespace VeltaDex.Iris {
 
                 headModules.Add(headModule);
                 if (!this.tankModules.ContainsKey(headColorName)) {
-                    IrisTank tempTank = new IrisTank();
-                    tempTank.Color = headColorName;
-                    if (group0Color.Find(s => tempTank.Color.StartsWith(s)) != null) {
-                        tempTank.TargetTankTemp = this.inkModuleSettings.HeaterSettings.Heater0.TargetDegrees;
+                    IrisTank tank = new IrisTank();
+                    tank.Color = headColorName;
+                    if (group0Color.Find(s => tank.Color.StartsWith(s)) != null) {
+                        tank.TargetTankTemp = this.inkModuleSettings.HeaterSettings.Heater0.TargetDegrees;
                     }
                     else {
-                        tempTank.TargetTankTemp = this.inkModuleSettings.HeaterSettings.Heater1.TargetDegrees;
+                        tank.TargetTankTemp = this.inkModuleSettings.HeaterSettings.Heater1.TargetDegrees;
                     }
 
-                    tempTank.HighLimit = tempTank.TargetTankTemp + this.carriageSettings.HeadPrintStartTemperatureOffsetHigh;
-                    tempTank.LowLimit = tempTank.TargetTankTemp - this.carriageSettings.HeadPrintStartTemperatureOffsetLow;
+                    tank.HighLimit = tank.TargetTankTemp + this.carriageSettings.HeadPrintStartTemperatureOffsetHigh;
+                    tank.LowLimit = tank.TargetTankTemp - this.carriageSettings.HeadPrintStartTemperatureOffsetLow;
 
-                    this.tankModules.Add(headColorName, tempTank);
+                    this.tankModules.Add(headColorName, tank);
                 }
             }
         }
@@ -529,7 +529,7 @@ namespace VeltaDex.Iris {
         private void UpdateHeadTemperatures() {
             double group0Temp;
             double group1Temp;
-            double[] tempTemps;
+            double[] headTemperatures;
             List<int> convertedTemps = new List<int>();
             double group0TargetTemp;
             double group1TargetTemp;
@@ -552,10 +552,10 @@ namespace VeltaDex.Iris {
             }
 
             // Head temperatures are indexed by head address, in the same way as the voltages.
-            tempTemps = this.voltageController.GetTemperatures();
-            for (int i = 0; i < this.headModules.Count && i < tempTemps.Length; i++) {
-                if (tempTemps.Length > this.headModules[i].Address) {
-                    this.headModules[i].HeadTemp = tempTemps[this.headModules[i].Address];
+            headTemperatures = this.voltageController.GetTemperatures();
+            for (int i = 0; i < this.headModules.Count && i < headTemperatures.Length; i++) {
+                if (headTemperatures.Length > this.headModules[i].Address) {
+                    this.headModules[i].HeadTemp = headTemperatures[this.headModules[i].Address];
                 }
             }
             List<double> averageTemps = this.GetAverageHeadTemps();
