@@ -418,8 +418,7 @@ namespace VeltaDex.Iris
                 // nothing and fires no event.
                 pumpController.RunPurgeGroup(block.PurgeGroup, seconds);
                 System.Threading.Thread.Sleep((int)(seconds * 1000));
-                InkRunDoneEventArgs e = new InkRunDoneEventArgs();
-                FirePurgeDoneEvent(e);
+                FirePurgeDoneEvent(new InkRunDoneEventArgs());
             }
         }
 
@@ -437,8 +436,7 @@ namespace VeltaDex.Iris
                 {
                     pumpController.RunPurgeGroup(block.PurgeGroup, duration.TotalSeconds);
                     System.Threading.Thread.Sleep((int)duration.TotalMilliseconds);
-                    InkRunDoneEventArgs e = new InkRunDoneEventArgs();
-                    FirePurgeDoneEvent(e);
+                    FirePurgeDoneEvent(new InkRunDoneEventArgs());
                 }
             }
         }
@@ -465,8 +463,7 @@ namespace VeltaDex.Iris
         {
             // Linear search by exact, case-sensitive name; returns null when the name is not
             // found.
-            InkTank tank = tanks.Find(delegate(InkTank t) { return t.Name == tankName; });
-            return tank;
+            return tanks.Find(delegate(InkTank t) { return t.Name == tankName; });
         }
 
         /// <summary>
@@ -476,8 +473,7 @@ namespace VeltaDex.Iris
         /// <returns>The TankBlock instance.</returns>
         protected TankBlock BlockSearch(string blockName)
         {
-            TankBlock block = blocks.Find(delegate(TankBlock b) { return b.Name == blockName; });
-            return block;
+            return blocks.Find(delegate(TankBlock b) { return b.Name == blockName; });
         }
 
         /// <summary>
