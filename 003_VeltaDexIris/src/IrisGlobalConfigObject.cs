@@ -253,14 +253,14 @@ namespace VeltaDex.Iris
         {
             // Fixed print resolution used to look up the alignment. Values are compared at three
             // decimals, so 302.3809 and 302.381 both match.
-            double tempHRes = 302.380952;
-            double tempVRes = 601.183432;
+            double horizontalDpi = IrisTTecPrinthead.HalfHeadHDPI;
+            double verticalDpi = IrisTTecPrinthead.FullHeadVDPI;
 
             waveformMaps = XmlFileLoader.LoadFile<WaveformMap>(WaveformFile);
             printAlignments = XmlFileLoader.LoadFile<PrintAlignment>(PrintAlignmentsFile);
             PrintAlignment pa = printAlignments.Find( delegate(PrintAlignment alignment) {
-                return (Math.Round(tempHRes,3) == Math.Round(alignment.HResolution,3)
-                        && Math.Round(tempVRes,3) == Math.Round(alignment.VResolution,3));
+                return (Math.Round(horizontalDpi,3) == Math.Round(alignment.HResolution,3)
+                        && Math.Round(verticalDpi,3) == Math.Round(alignment.VResolution,3));
             });
 
             if (pa == null)
@@ -268,8 +268,8 @@ namespace VeltaDex.Iris
                 //if their X resolution isn't in here, add it.
                 PrintAlignment defaultAlignment = printAlignments[0];
                 pa = new PrintAlignment();
-                pa.HResolution = tempHRes;
-                pa.VResolution = tempVRes;
+                pa.HResolution = horizontalDpi;
+                pa.VResolution = verticalDpi;
 
                 pa.LeftRightAdjustment = 0;
 
