@@ -258,20 +258,20 @@ namespace VeltaDex.Iris
 
             waveformMaps = XmlFileLoader.LoadFile<WaveformMap>(WaveformFile);
             printAlignments = XmlFileLoader.LoadFile<PrintAlignment>(PrintAlignmentsFile);
-            PrintAlignment pa = printAlignments.Find( delegate(PrintAlignment alignment) {
+            PrintAlignment printAlignment = printAlignments.Find( delegate(PrintAlignment alignment) {
                 return (Math.Round(horizontalDpi,3) == Math.Round(alignment.HResolution,3)
                         && Math.Round(verticalDpi,3) == Math.Round(alignment.VResolution,3));
             });
 
-            if (pa == null)
+            if (printAlignment == null)
             {
                 //if their X resolution isn't in here, add it.
                 PrintAlignment defaultAlignment = printAlignments[0];
-                pa = new PrintAlignment();
-                pa.HResolution = horizontalDpi;
-                pa.VResolution = verticalDpi;
+                printAlignment = new PrintAlignment();
+                printAlignment.HResolution = horizontalDpi;
+                printAlignment.VResolution = verticalDpi;
 
-                pa.LeftRightAdjustment = 0;
+                printAlignment.LeftRightAdjustment = 0;
 
                 //make a copy of the head adjustments, set the voltage adjustment to 0.
                 foreach (HeadWaveformAdjustments adjustment in defaultAlignment .HeadAdjustments)
@@ -280,7 +280,7 @@ namespace VeltaDex.Iris
                     // clearing the voltage also clears it in the template alignment.
                     HeadWaveformAdjustments newAdjustment=adjustment;
                     newAdjustment.VoltageAdjustment = 0;
-                    pa.HeadAdjustments.Add(newAdjustment);
+                    printAlignment.HeadAdjustments.Add(newAdjustment);
                 }
 
                 foreach (ColorAdjustment colorAdjustment in defaultAlignment .ColorAdjustments)
@@ -292,10 +292,10 @@ namespace VeltaDex.Iris
                     newColorAdjustment.ColorToColorAdjustmentReverse = 0;
                     newColorAdjustment.HalfheadAlignmentAdjustment = 0;
                     newColorAdjustment.HalfheadAlignmentAdjustmentReverse = 0;
-                    pa.ColorAdjustments.Add(newColorAdjustment);
+                    printAlignment.ColorAdjustments.Add(newColorAdjustment);
                 }
 
-                printAlignments.Add(pa);
+                printAlignments.Add(printAlignment);
                 // Persists the new alignment right away, so the lookup finds it on the next load.
                 SaveWaveformMaps();
             }
