@@ -641,10 +641,10 @@ namespace VeltaDex.Iris
                 {
                     // The clone is changed and sent while the stored heaterConfig is left alone,
                     // so a later Reload or UpdateSettings puts back the configured targets.
-                    DoubleBoardLib.HeaterDoubleBoard.HeaterConfig temp_heaterConfig = heaterConfig.Clone();
-                    temp_heaterConfig.InkHeater0.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
-                    temp_heaterConfig.InkHeater1.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
-                    heaterBoard.SetHeaterConfigs(temp_heaterConfig);
+                    DoubleBoardLib.HeaterDoubleBoard.HeaterConfig temporaryConfig = heaterConfig.Clone();
+                    temporaryConfig.InkHeater0.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
+                    temporaryConfig.InkHeater1.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
+                    heaterBoard.SetHeaterConfigs(temporaryConfig);
                 }
             }
         }
@@ -697,10 +697,10 @@ namespace VeltaDex.Iris
                 {
                     // Same pattern as SetTemporaryTankTemps: only the clone is sent, so Reload
                     // puts back the stored supply targets.
-                    DoubleBoardLib.HeaterDoubleBoard.SupplyConfig temp_supplyConfig = supplyConfig.Clone();
-                    temp_supplyConfig.Supply0.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
-                    temp_supplyConfig.Supply1.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
-                    heaterBoard.SetSupplyConfigs(temp_supplyConfig);
+                    DoubleBoardLib.HeaterDoubleBoard.SupplyConfig temporaryConfig = supplyConfig.Clone();
+                    temporaryConfig.Supply0.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
+                    temporaryConfig.Supply1.Target = TemperatureResistanceLookup.TemperatureToCount(temp);
+                    heaterBoard.SetSupplyConfigs(temporaryConfig);
                 }
             }
         }
