@@ -488,7 +488,7 @@ namespace VeltaDex.Iris {
         /// </summary>
         private void UpdateVoltages() {
             double[] voltages;
-            List<double> targetVoltages = new List<double>();
+            List<double> targetVoltages;
 
             voltages = this.voltageController.GetVoltages();
             targetVoltages = this.voltageController.GetTargetVoltages();
@@ -955,8 +955,7 @@ namespace VeltaDex.Iris {
         }
 
         public TTecHeadStats GetHeadStatsAtAddress(int address) {
-            int matchingModuleIndex = -1;
-            matchingModuleIndex = this.headModules.FindIndex(stats => stats.Address == address);
+            int matchingModuleIndex = this.headModules.FindIndex(stats => stats.Address == address);
             if (matchingModuleIndex > -1) {
                 // Callers receive copies, so changing them does not affect the tracked state.
                 return this.headModules[matchingModuleIndex].GetCopy();
