@@ -585,10 +585,10 @@ namespace VeltaDex.Iris
 				ImageLineSource maskImageSource = null;
 				int maskImageHeight = 0;
 				List<MaskPhase> phaseList = new List<MaskPhase>();
-				byte[] UpscaleMap1, UpscaleMap2;
+				byte[] upscaleMap1To2, upscaleMap2To4;
 
-				UpscaleMap1 = new byte[] { 0, 3 };
-				UpscaleMap2 = new byte[] { 0, 3, 9, 15 };
+				upscaleMap1To2 = new byte[] { 0, 3 };
+				upscaleMap2To4 = new byte[] { 0, 3, 9, 15 };
 				// phaseMask is passed by value. A collection created here is not seen by the
 				// caller, so callers need to pass one that already exists, as PrintControl does.
 				if (phaseMask != null)
@@ -628,12 +628,12 @@ namespace VeltaDex.Iris
 					{
 						case 2:
 							{
-								maskImageSource = new UpscaleImageLineSource1To2(fileSource, UpscaleMap1);
+								maskImageSource = new UpscaleImageLineSource1To2(fileSource, upscaleMap1To2);
 								break;
 							}
 						case 4:
 							{
-								maskImageSource = new UpscaleImageLineSource2To4(new UpscaleImageLineSource1To2(fileSource, UpscaleMap1), UpscaleMap2);
+								maskImageSource = new UpscaleImageLineSource2To4(new UpscaleImageLineSource1To2(fileSource, upscaleMap1To2), upscaleMap2To4);
 								break;
 							}
 						default:
