@@ -148,14 +148,13 @@ namespace VeltaDex.GUIControls
             {
                 // Always 16 bytes, zero-padded and truncated: "AB" becomes 0x41 0x42 plus 14 zero
                 // bytes. Non-ASCII characters encode as '?'.
-                byte[] data = new byte[16];
+                byte[] data = new byte[EEPROM_ID_LENGTH];
                 byte[] tmp = System.Text.Encoding.ASCII.GetBytes(nameTextbox.Text);
                 int length = tmp.Length;
-                if (length > 16)
-                    length = 16;
+                if (length > EEPROM_ID_LENGTH)
+                    length = EEPROM_ID_LENGTH;
                 Array.Copy(tmp, data, length);
-                // The literals equal EEPROM_ID_LENGTH and EEPROM_ID_ADDRESS; keep them in step.
-                bool ret = core.WriteEeprom(data, 0x10, 0x20);
+                bool ret = core.WriteEeprom(data, EEPROM_ID_LENGTH, EEPROM_ID_ADDRESS);
                 if (ret == false)
                 {
                     MessageBox.Show("Failed to write new id to EEPROM!", "Write Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
