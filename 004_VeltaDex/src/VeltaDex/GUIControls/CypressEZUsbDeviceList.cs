@@ -149,11 +149,11 @@ namespace VeltaDex.GUIControls
                 // Always 16 bytes, zero-padded and truncated: "AB" becomes 0x41 0x42 plus 14 zero
                 // bytes. Non-ASCII characters encode as '?'.
                 byte[] data = new byte[EEPROM_ID_LENGTH];
-                byte[] tmp = System.Text.Encoding.ASCII.GetBytes(nameTextbox.Text);
-                int length = tmp.Length;
+                byte[] typedBytes = System.Text.Encoding.ASCII.GetBytes(nameTextbox.Text);
+                int length = typedBytes.Length;
                 if (length > EEPROM_ID_LENGTH)
                     length = EEPROM_ID_LENGTH;
-                Array.Copy(tmp, data, length);
+                Array.Copy(typedBytes, data, length);
                 bool ret = core.WriteEeprom(data, EEPROM_ID_LENGTH, EEPROM_ID_ADDRESS);
                 if (ret == false)
                 {
