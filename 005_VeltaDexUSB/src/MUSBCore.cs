@@ -288,19 +288,19 @@ namespace VeltaDex.USB
     /// </summary>
     public class ObjectLock : IDisposable
     {
-        object lobj = null;
+        object lockedObject = null;
 
-        public ObjectLock(object obj)
+        public ObjectLock(object lockObject)
         {
-            lobj = obj;
+            lockedObject = lockObject;
             // Enter throws on a null object, so the lock object has to exist before an ObjectLock
             // is created.
-            System.Threading.Monitor.Enter(lobj);
+            System.Threading.Monitor.Enter(lockedObject);
         }
 
         private void UnlockObj()
         {
-            System.Threading.Monitor.Exit(lobj);
+            System.Threading.Monitor.Exit(lockedObject);
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace VeltaDex.USB
             if (disposing)
             {
                 // get rid of managed resources
-                System.Threading.Monitor.Exit(lobj);
+                System.Threading.Monitor.Exit(lockedObject);
             }
         }
 
