@@ -85,26 +85,26 @@ namespace VeltaDex.USB
         /// </summary>
         public virtual bool SendControlCode(ref byte status, byte reqCode, UInt16 value, UInt16 index)
         {
-            int bytesWritten = 0;
-            return SendControlCodeEx(ref status, reqCode, value, index, ref bytesWritten);
+            int bytesRead = 0;
+            return SendControlCodeEx(ref status, reqCode, value, index, ref bytesRead);
         }
 
         public virtual bool SendControlCode(byte[] buffer, byte reqCode, UInt16 value, UInt16 index)
         {
-            int bytesWritten = 0;
-            return SendControlCodeEx(buffer, reqCode, value, index, ref bytesWritten);
+            int bytesRead = 0;
+            return SendControlCodeEx(buffer, reqCode, value, index, ref bytesRead);
         }
 
         public virtual bool SendControlCode(ref byte status, byte reqCode, byte value)
         {
-            int bytesWritten = 0;
-            return SendControlCodeEx(ref status, reqCode, value, ref bytesWritten);
+            int bytesRead = 0;
+            return SendControlCodeEx(ref status, reqCode, value, ref bytesRead);
         }
 
         public virtual bool SendControlCode(byte[] buffer, byte reqCode, byte value)
         {
-            int bytesWritten = 0;
-            return SendControlCodeEx(buffer, reqCode, value, ref bytesWritten);
+            int bytesRead = 0;
+            return SendControlCodeEx(buffer, reqCode, value, ref bytesRead);
         }
 
         public virtual bool SendControlCodeWrite(byte[] buffer, byte reqCode, UInt16 value, UInt16 index)
