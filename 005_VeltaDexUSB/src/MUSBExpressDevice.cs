@@ -9,10 +9,9 @@ namespace VeltaDex.USB
     public partial class MUSBExpressDevice : IDisposable
     {
         /// <summary>
+        /// Used to build a lookup device dictionary. The key for the dictionary is the hardware serial number.
         /// Shared across all instances, so access to it has to be synchronized by its users.
         /// </summary>
-        //used to build a lookup device dictionary. The
-        /// Key for the dictionary is the hardware serial number
         private static Dictionary<string, MUSBExpressDevice> deviceLookup = new Dictionary<string, MUSBExpressDevice>();
 
         //used for accessing one device at a time.

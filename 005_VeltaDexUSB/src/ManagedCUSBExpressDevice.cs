@@ -5,9 +5,6 @@ namespace VeltaDex.USB
     /// <summary>
     /// Wraps one SiUSBXp device handle and serializes calls on it with a per-instance lock.
     /// </summary>
-    /// <summary>
-    /// Used as a managed wrapper to a usb express device
-    /// </summary>
     public class ManagedCUSBExpressDevice : IDisposable
     {
         private uint numDevices;
